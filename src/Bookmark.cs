@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Scripts.Common.Serialization;
 using Assets.Scripts.Level.Objects;
 using UnityEngine;
 #pragma warning disable CS0108
@@ -85,7 +84,7 @@ public class Bookmark : InteractiveItem
         }
 
         OnActionStart(this);
-        OnChangeState(Assets.Scripts.Level.Objects.Event.BmStartMoved, new Dictionary<string, object> { { "bookmark", this } });
+        OnChangeState(Assets.Scripts.Level.Objects.Event.BookmarkStartMove, new Dictionary<string, object> { { "bookmark", this } });
     }
 
     /// <summary>
@@ -277,7 +276,7 @@ public class Bookmark : InteractiveItem
     }
     /// <summary>
     /// destIndex -1 means pick the nearest position; any other value is used as given. Either way
-    /// the actual glide starts only when a BmStartSmooth listener calls StartSmooth.
+    /// the actual glide starts only when a BookmarkWillMoveToState listener calls StartSmooth.
     /// </summary>
     private void Closer(int destIndex = -1)
     {
@@ -335,7 +334,7 @@ public class Bookmark : InteractiveItem
                 break;
         }
         var vec1 = Bone.GetLookDir();
-        OnChangeState(Assets.Scripts.Level.Objects.Event.BmStartSmooth, new Dictionary<string, object> { { "item", this }, { "state", destIndex }, { "startDir", vec1 } });
+        OnChangeState(Assets.Scripts.Level.Objects.Event.BookmarkWillMoveToState, new Dictionary<string, object> { { "item", this }, { "state", destIndex }, { "startDir", vec1 } });
     }
 
     public void StartSmooth(int destIndex, float endHeight, Vector3 startDir)
@@ -458,7 +457,7 @@ public class Bookmark : InteractiveItem
         }
         State = ControlState.Inactive;
         _isTap = false;
-        OnChangeState(Assets.Scripts.Level.Objects.Event.BmMotionEnd, new Dictionary<string, object> { { "items", new List<InteractiveItem> { this } }, { "firstTime", true } });
+        OnChangeState(Assets.Scripts.Level.Objects.Event.BookmarkEndMove, new Dictionary<string, object> { { "items", new List<InteractiveItem> { this } }, { "firstTime", true } });
         OnActionEnd(this);
 
         if (SubPart != null)

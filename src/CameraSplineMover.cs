@@ -55,9 +55,9 @@ public class CameraSplineMover : CustomBehaviour
     {
         _callback = callback;
 
-        if (mode == AnimPlayMode.REWIND)
+        if (mode == AnimPlayMode.FORWARD)
         {
-            // Rewind runs at speed 40 when instantly is set, otherwise at 1.
+            // Forward play starts at 0 and runs at speed 40 when instantly is set, otherwise at 1.
             splines[dummyIndex].positionDummy.playClip("Go", instantly ? 40 : 1, mode, 0f, false);
             splines[dummyIndex].rotationDummy.playClip("Go", instantly ? 40 : 1, mode, 0f, false);
         }

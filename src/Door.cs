@@ -92,14 +92,14 @@ public class Door : CustomBehaviour
 
     /// <summary>
     /// Runs on any key's state change; the door opens only when every key has reached at least
-    /// DONE_GO_TO_RUN, and an empty key list counts as all done.
+    /// Pass, and an empty key list counts as all done.
     /// </summary>
     void CheckLock()
     {
         var isAllKeysActivated = true;
         foreach (var key in Keys)
         {
-            if ((int)key.State < (int)Key.EState.DONE_GO_TO_RUN)
+            if ((int)key.State < (int)Key.KeyState.Pass)
                 isAllKeysActivated = false;
         }
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Assets.Scripts.Common;
 using Assets.Scripts.Common.Config;
 using Assets.Scripts.Common.Etc;
-using Assets.Scripts.Common.Extensions;
 using Assets.Scripts.Common.Shop;
 using Assets.Scripts.Gui.Popups;
 using Assets.Scripts.Gui.Popups.Common;
@@ -110,7 +109,7 @@ public class GameManager : Singleton<GameManager>
 
         _scoreCounter = new GameObject("ScoreCounter").AddComponent<ScoreCounter>();
 
-        if (Platform.hardwareLevel == HardwareLevel.MID)
+        if (Platform.hardwareLevel == HardwareLevel.MIDDLE)
         {
             Destroy(shadowCamera);
         }

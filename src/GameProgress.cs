@@ -124,9 +124,9 @@ public class GameProgress : NonScriptableSingleton<GameProgress> {
     }
 
     public LevelResult MergeLevelResults(LevelResult resultOne, LevelResult resultTwo) {
-        // A new result whose state does not order above Incomplete leaves the old result
+        // A new result whose state does not order above Opened leaves the old result
         // unchanged.
-        var passed = resultTwo.levelState > LevelState.Incomplete;
+        var passed = resultTwo.levelState > LevelState.Opened;
         var result = new LevelResult() {
             levelState = resultTwo.levelState > resultOne.levelState ? resultTwo.levelState : resultOne.levelState,
             score = resultTwo.score > resultOne.score ? resultTwo.score : resultOne.score,

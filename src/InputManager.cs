@@ -377,7 +377,7 @@ public class InputManager : Singleton<InputManager>
             position = t.position,
             deltaPosition = t.deltaPosition,
             timeDelta = t.deltaTime,
-            phase = t.phase,
+            phase = (iPhoneTouchPhase)t.phase,
         };
     }
 

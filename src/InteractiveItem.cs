@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common.Etc;
-using Assets.Scripts.Gui.Interactive;
 using Assets.Scripts.Level;
 using Assets.Scripts.Level.Objects;
 using UnityEngine;
@@ -34,31 +33,31 @@ public class InteractiveItem : LevelObject
     // Resetting to 0 makes the next GeneratePositionEvent call treat the item as being at its
     // start position.
     _oldProgress = 0;
-    OnChangeState(Event.Start, new Dictionary<string, object> { { "item", item } });
+    OnChangeState(Event.ItemStartMove, new Dictionary<string, object> { { "item", item } });
   }
 
   protected void OnActionEnd(InteractiveItem item){
-    OnChangeState(Event.End, new Dictionary<string, object> { { "item", item } });
+    OnChangeState(Event.ItemEndMove, new Dictionary<string, object> { { "item", item } });
   }
 
   protected void OnActionTap(InteractiveItem item){
-    OnChangeState(Event.Tap, new Dictionary<string, object> { { "item", item } });
+    OnChangeState(Event.ItemTap, new Dictionary<string, object> { { "item", item } });
   }
 
   private void OnActionInStartPosition(InteractiveItem item){
-    OnChangeState(Event.InStartPosition, new Dictionary<string, object> {{"item", item}});
+    OnChangeState(Event.ItemMovedToStart, new Dictionary<string, object> {{"item", item}});
   }
 
   private void OnActionChangeDirectionMove(InteractiveItem item, float progress){
-    OnChangeState(Event.ChangeDirectionMove, new Dictionary<string, object> {{"item", item}, {"progress", progress}});
+    OnChangeState(Event.ItemChangeDir, new Dictionary<string, object> {{"item", item}, {"progress", progress}});
   }
 
   private void OnActionInEndPosition(InteractiveItem item){
-    OnChangeState(Event.InEndPosition, new Dictionary<string, object> {{"item", item}});
+    OnChangeState(Event.ItemMovedToEnd, new Dictionary<string, object> {{"item", item}});
   }
 
   private void OnActionInPosition(InteractiveItem item, float progress){
-    OnChangeState(Event.InPosition, new Dictionary<string, object> { { "item", item }, { "progress", progress } });
+    OnChangeState(Event.ItemMoved, new Dictionary<string, object> { { "item", item }, { "progress", progress } });
   }
 
   public Bone Bone{
@@ -111,7 +110,7 @@ public class InteractiveItem : LevelObject
 
   /// <summary>
   /// Progress is expected in 0..1. The 0.01 margins count values near either end as reached, e.g.
-  /// 0.995 fires InEndPosition once until progress drops to 0.99 or below.
+  /// 0.995 fires ItemMovedToEnd once until progress drops to 0.99 or below.
   /// </summary>
   protected void GeneratePositionEvent(float progress){
     // An old progress of 0 (just after OnActionStart) also counts as the start, so the first
@@ -148,7 +147,7 @@ public class InteractiveItem : LevelObject
       }
     }
 
-    // Repeated identical samples raise no InPosition event.
+    // Repeated identical samples raise no ItemMoved event.
     if(_oldProgress != progress){
       OnActionInPosition(this, progress);
     }
@@ -183,6 +182,11 @@ public class InteractiveItem : LevelObject
 
   public float GetHeight(){
     return BoneObject.transform.position.y;
+  }
+
+  public enum FPState{
+    Zero,
+    First
   }
 
   protected enum ControlState{

@@ -8,13 +8,6 @@ using System;
 using Assets.Scripts.Level;
 using Event = Assets.Scripts.Level.Objects.Event;
 
-public enum PlayerState {
-	IDLE,
-	WALK,
-	BLOCK,
-	FLATTEN
-}
-
 /// <summary>
 /// Singleton that owns the hero: wires its child controllers, forwards their move events as
 /// PlayerMoveEvent, and controls visibility and the day/night material fade.
@@ -165,7 +158,7 @@ public class Player : Singleton<Player> {
 
     void MoveControllerMoveEndEventHandler(Waypoint waypoint, Vector3 playerPos) {
 		if (PlayerMoveEvent != null) {
-			PlayerMoveEvent(Event.PlayerMove, new Dictionary<string, object>() {
+			PlayerMoveEvent(Event.PlayerEndMove, new Dictionary<string, object>() {
 								{"waypoint", waypoint},
 								{"pos", playerPos}
 							});
@@ -179,7 +172,7 @@ public class Player : Singleton<Player> {
     {
         if (PlayerMoveEvent != null)
         {
-            PlayerMoveEvent(Event.UpdatedDistance, new Dictionary<string, object>() 
+            PlayerMoveEvent(Event.PlayerDelta, new Dictionary<string, object>() 
             { 
                 { "delta", distance }
             });

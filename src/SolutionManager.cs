@@ -5,7 +5,6 @@ using Eon;
 using UnityEngine;
 
 using Assets.Scripts.Common;
-using Assets.Scripts.Common.Achievements;
 using Assets.Scripts.Common.Analytics.Events;
 using Assets.Scripts.Common.Analytics.Events.Gameplay;
 using Assets.Scripts.Common.Config;
@@ -13,7 +12,6 @@ using Assets.Scripts.Common.Etc;
 using Assets.Scripts.Common.Shop;
 using Assets.Scripts.Gui.Screens;
 using Assets.Scripts.Level;
-using Vectors;
 
 /// <summary>
 /// Chooses the next path to light up or opens a teleport hint, charging gems unless a free tutorial
@@ -128,7 +126,7 @@ public class SolutionManager : Singleton<SolutionManager> {
     /// </summary>
     void CallHint(SolutionType solType) {
         ResetReminder();
-        var cosSpline = Level.GetPlayerSpline();
+        var cosSpline = Assets.Scripts.Level.Level.GetPlayerSpline();
         bool isBranchySpline = cosSpline.RouteType == Spline.RouteConnectionType.Branchy;
         var finishPoint = Singleton<GameManager>.instance.CurrentLevel.FinishWaypoint;
         Spline lastConnectedSpline;
@@ -327,8 +325,8 @@ public class SolutionManager : Singleton<SolutionManager> {
                 if (!success) {
                     Singleton<GameManager>.instance.ShowShop();
                     var source = type == SolutionType.Spline ?
-                        Monetization.GemShopOpenedBy.NotEnoughGemsForHint1 :
-                        Monetization.GemShopOpenedBy.NotEnoughGemsForHint2;
+                        Monetization.GemShopOpenedBy.Hint :
+                        Monetization.GemShopOpenedBy.Teleport;
                     Monetization.GemsShopOpenedFromGameplay(source);
                     return;
                 }

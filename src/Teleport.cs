@@ -148,12 +148,12 @@ public class Teleport : LevelObject
 
 		Singleton<Player>.instance.Show(false);
 
-		Event state = Event.TeleportComplite;
+		Event state = Event.Teleport;
 		Dictionary<string, object> disc = new Dictionary<string, object>();
 		disc.Add("waypoint", targetWP);
 		disc.Add("hint", _isHint);
 		disc.Add("levelObject", this);
-		// Moving the player is left to the TeleportComplite listener, and it happens while the
+		// Moving the player is left to the Teleport listener, and it happens while the
 		// player is hidden.
 		OnChangeState(state, disc);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common.Config;
 using Assets.Scripts.Common.Etc;
-using Assets.Scripts.UI.Controls;
 using UnityEngine;
 
 namespace Eon

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Eon.Gui;
 using Assets.Scripts.Common.Etc;
-using Assets.Scripts.Common.Etc.Sounds;
 using UnityEngine;
 using System.Reflection;
 

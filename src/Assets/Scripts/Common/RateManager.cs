@@ -65,7 +65,7 @@ namespace Assets.Scripts.Common
         public static void ShowRate(Action onClose)
         {
             Action onYes = onClose;
-            PopupManager.Open<RateGP>(onClose: onYes);
+            PopupManager.Open<RateGP>(closed: onYes);
         }
 
         /// <summary>

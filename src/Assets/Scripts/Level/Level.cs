@@ -526,7 +526,7 @@ namespace Assets.Scripts.Level
           ink.ChangeInk(_levelMode);
         StoryController.SetPuzzleVisible(_levelMode == LevelMode.Day);
         Singleton<Player>.instance.ChangeMaterial(_levelMode);
-        Singleton<Table>.instance.ChangeMaterial(_levelMode);
+        Singleton<InteractiveTable>.instance.ChangeMaterial(_levelMode);
         foreach(var spline in SplinesList)
           spline.OnLevelModeChanged(_levelMode);
         LevelModeChangeEvent(_levelMode);

@@ -209,7 +209,7 @@ namespace Assets.Scripts.Level
         private void SetProgress(float progress)
         {
             _deltaAnimProgress = _curAnimProgress - _prevAnimProgress;
-            Event state = Event.SegmentAnim;
+            Event state = Event.SegmentUpdated;
             Dictionary<string, object> disc = new Dictionary<string, object>();
             disc.Add("animationProgress", progress);
             OnChangeState(state, disc);
@@ -253,7 +253,7 @@ namespace Assets.Scripts.Level
             MoveOrientation orientation;
             Utils.GetTouchDirections(t.deltaPosition, out dir, out orientation, out _normalizeDirection);
 
-            Event state = Event.MovedSegment;
+            Event state = Event.SegmentMoved;
             Dictionary<string, object> disc = new Dictionary<string, object>();
             disc.Add("segment", this);
             disc.Add("byTap", false);
@@ -264,7 +264,7 @@ namespace Assets.Scripts.Level
 
         private void MovedByTap()
         {
-            Event state = Event.MovedSegment;
+            Event state = Event.SegmentMoved;
             Dictionary<string, object> disc = new Dictionary<string, object>();
             disc.Add("segment", this);
             disc.Add("byTap", true);

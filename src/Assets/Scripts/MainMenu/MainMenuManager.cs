@@ -363,7 +363,7 @@ namespace Assets.Scripts.MainMenu
                 LevelItem currentLevelItem = worldItem.levelItems[levelNum];
                 
                 bool skip = NonScriptableSingleton<GameProgress>.instance.GetWorldProgress(worldNum)[levelNum].skip;
-                LevelState state = skip ? LevelState.Skipped : LevelState.Completed;
+                LevelState state = skip ? LevelState.Skip : LevelState.Completed;
                 currentLevelItem.ChangeLevelState(state, true);
 
                 var nextLevelItemPosition = nextLevelItem.transform.position;
@@ -688,7 +688,7 @@ namespace Assets.Scripts.MainMenu
 		        return;
 	        }
 
-	        if (UserConfig.GetNeverShowRewarded() || !Rewarded.IsReady(true))
+	        if (UserConfig.GetNeverShowRewarded() || !Assets.Scripts.Common.PSDK.Rewarded.IsReady(true))
                 LoadGame(world, level);
             else
                 LoadGame(world, level);

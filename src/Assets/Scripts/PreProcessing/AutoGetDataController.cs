@@ -7,7 +7,6 @@ using Assets.Scripts.Common.Etc;
 using Assets.Scripts.Game;
 using Assets.Scripts.Level.Controllers;
 using Assets.Scripts.Level.Solutions.Folder;
-using Assets.Scripts.Level.UI.Solutions;
 using Assets.Scripts.Managers;
 using UnityEngine;
 

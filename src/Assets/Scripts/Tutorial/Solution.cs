@@ -123,7 +123,7 @@ namespace Assets.Scripts.Tutorial
           // Input and GUI stay blocked for _fadeTime seconds in WaitForHintPressMulti so the
           // player cannot dismiss the fade before it appears.
           Singleton<InputManager>.instance.SetEnable(false);
-          Singleton<InputManager>.instance.BlockGUI();
+          Singleton<InputManager>.instance.BlockGUI(true);
           Singleton<TutorialManager>.instance.TutorialBlockPause = true;
 
           var camera = Singleton<TutorialCamera>.instance.GetComponent<Camera>();

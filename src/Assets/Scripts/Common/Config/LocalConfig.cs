@@ -58,6 +58,7 @@ namespace Assets.Scripts.Common.Config
             /// </summary>
             public enum Id
             {
+                Invalid = 0,
                 GemPackSmall = 1,
                 GemPackMedium,
                 GemPackLarge,
@@ -71,7 +72,7 @@ namespace Assets.Scripts.Common.Config
             }
 
             /// <summary>
-            /// Every Id needs an entry here, because a missing key throws on indexed lookup.
+            /// Every valid Id needs an entry here, because a missing key throws on indexed lookup.
             /// </summary>
             public static readonly Dictionary<Id, string> Ids = new Dictionary<Id, string>
             {

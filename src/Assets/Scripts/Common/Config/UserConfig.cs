@@ -131,7 +131,7 @@ namespace Assets.Scripts.Common.Config
 			var cloudResult = GameProgress.LevelResultFromString(resultString);
 
 			var mergedResult = GameProgress.instance.MergeLevelResults(localResult, cloudResult);
-			if (mergedResult.levelState >= LevelResult.State.Complete)
+			if (mergedResult.levelState >= LevelState.Completed)
 			{
 				var score = mergedResult.score;
 				var skip = mergedResult.skip;

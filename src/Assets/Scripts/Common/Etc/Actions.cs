@@ -18,7 +18,7 @@ namespace Assets.Scripts.Common.Etc
 			callback();
 		}
 
-		public static void Exec(Action<bool> callback, bool value1)
+		public static void Exec(this Action<bool> callback, bool value1)
 		{
 			if (callback == null)
 			{
@@ -28,7 +28,7 @@ namespace Assets.Scripts.Common.Etc
 			callback(value1);
 		}
 
-		public static void Exec(Action<bool, int> callback, bool value1, int value2)
+		public static void Exec(this Action<bool, int> callback, bool value1, int value2)
 		{
 			if (callback == null)
 			{

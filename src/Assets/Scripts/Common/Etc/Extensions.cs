@@ -43,7 +43,7 @@ namespace Assets.Scripts.Common.Etc
 					prevPosition = prevPos,
 					deltaPosition = touch.position - prevPos,
 					timeDelta = touch.deltaTime,
-					phase = touch.phase
+					phase = (iPhoneTouchPhase)touch.phase
 				};
 		}
 	}

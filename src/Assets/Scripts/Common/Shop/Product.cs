@@ -1,10 +1,11 @@
 namespace Assets.Scripts.Common.Shop
 {
     /// <summary>
-    /// Values start at 1, so default(Product) matches no member.
+    /// NaN = 0 is default(Product), the value for no product.
     /// </summary>
     public enum Product
     {
+        NaN = 0,
         Hint1 = 1,
         Hint2 = 2,
         World2 = 3,

@@ -134,7 +134,7 @@ namespace Assets.Scripts.Common.Shop
 			string currency = product.CurrencyCode;
 
 			PsdkServices.ReportPurchase(price, currency);
-			Events.Monetization.StorePurchased(storeId, price, currency);
+			Analytics.Events.Monetization.StorePurchased(storeId, price, currency);
 
 			CallPurchasedCallback(storeId, true);
 		}

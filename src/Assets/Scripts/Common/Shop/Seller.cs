@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common.Config;
-using Assets.Scripts.Common.Config.LocalConfig;
 using Assets.Scripts.Common.Etc;
 using Assets.Scripts.Common.Shop.GemProviders;
 using UnityEngine;
@@ -36,10 +35,10 @@ namespace Assets.Scripts.Common.Shop
 		{
 			{ Product.Hint1, new ProductInfo { IsConsumable = true } },
 			{ Product.Hint2, new ProductInfo { IsConsumable = true } },
-			{ Product.World2, new ProductInfo { StoreId = Purchases.Ids[Purchases.Id.World2] } },
-			{ Product.World3, new ProductInfo { StoreId = Purchases.Ids[Purchases.Id.World3] } },
-			{ Product.AllWorlds, new ProductInfo { StoreId = Purchases.Ids[Purchases.Id.AllWorlds] } },
-			{ Product.Vip, new ProductInfo { StoreId = Purchases.Ids[Purchases.Id.Vip] } },
+			{ Product.World2, new ProductInfo { StoreId = LocalConfig.Purchases.Ids[LocalConfig.Purchases.Id.World2] } },
+			{ Product.World3, new ProductInfo { StoreId = LocalConfig.Purchases.Ids[LocalConfig.Purchases.Id.World3] } },
+			{ Product.AllWorlds, new ProductInfo { StoreId = LocalConfig.Purchases.Ids[LocalConfig.Purchases.Id.AllWorlds] } },
+			{ Product.Vip, new ProductInfo { StoreId = LocalConfig.Purchases.Ids[LocalConfig.Purchases.Id.Vip] } },
 		};
 
 		private static readonly Dictionary<GemProvider, IGemProvider> GemProviders = new Dictionary<GemProvider, IGemProvider>
@@ -508,8 +507,7 @@ namespace Assets.Scripts.Common.Shop
 				.Where(pair => pair.Value.StoreId == storeId)
 				.Select(pair => pair.Key)
 				.FirstOrDefault();
-			// FirstOrDefault gives the enum's default value when nothing matches; this check
-			// assumes that value is Product.NaN.
+			// FirstOrDefault gives the enum's default value, Product.NaN, when nothing matches.
 			if (product == Product.NaN)
 				Debug.LogWarning(string.Format("Seller: product for storeId {0} not found", storeId));
 

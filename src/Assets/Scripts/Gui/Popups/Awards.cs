@@ -133,7 +133,7 @@ namespace Assets.Scripts.Gui.Popups
         /// </summary>
         private void UpdateRewardedVisibility()
         {
-            RewardedButton.SetEnable(Rewarded.IsReady(true), false);
+            RewardedButton.SetEnable(Assets.Scripts.Common.PSDK.Rewarded.IsReady(true), false);
         }
 
         /// <summary>
@@ -437,7 +437,7 @@ namespace Assets.Scripts.Gui.Popups
         {
             // Visibility is refreshed from both callbacks, so the button tracks readiness however
             // the video ends.
-            Rewarded.Show(true, false,
+            Assets.Scripts.Common.PSDK.Rewarded.Show(true, false,
                 finished => { UpdateRewardedVisibility(); },
                 UpdateRewardedVisibility);
         }

@@ -187,13 +187,13 @@ namespace Assets.Scripts.Gui.Popups
         private void GetFreePack()
         {
             // A rewarded ad that is not ready shows an error popup instead of calling Show.
-            if (!Rewarded.IsReady(true))
+            if (!Assets.Scripts.Common.PSDK.Rewarded.IsReady(true))
             {
                 Utils.ShowInfoPopop("advertisement_error");
                 return;
             }
 
-            Rewarded.Show();
+            Assets.Scripts.Common.PSDK.Rewarded.Show(true, false);
         }
 
         /// <summary>

@@ -173,7 +173,7 @@ namespace Assets.Scripts.Gui.Popups
                     {
                         Singleton<MainMenuManager>.instance.UpdateProgress();
                         Singleton<MenuScreen>.instance.UpdateMenuElements();
-                        Common.Analytics.Events.Monetization.PurchasesRestored();
+                        Assets.Scripts.Common.Analytics.Events.Monetization.PurchasesRestored();
                     }
 
                     var title = success

@@ -520,8 +520,8 @@ namespace Assets.Scripts.Level.Controllers
 
         public AnimationType TempAnimType()
         {
-            // SIMPLE when there are no second base items, MULTI otherwise.
-            return (_secondBaseItems.Count == 0 ? AnimationType.SIMPLE : AnimationType.MULTI);
+            // Default when there are no second base items, Move otherwise.
+            return (_secondBaseItems.Count == 0 ? AnimationType.Default : AnimationType.Move);
         }
     }
 }

@@ -128,10 +128,10 @@ namespace Assets.Scripts.Level.Objects
 			if (!stickyPoint.IsEnabled) return;
 
             SoundManager.PlayGlue();
-			var eventId = (int)Event.StickyPointRecharge;
+			var eventId = (int)Event.StickyPointTurnPlayer;
 			var eventArgs = new Dictionary<string, object>();
 			eventArgs.Add("stickyPoint", stickyPoint);
-            OnChangeState((Level.Event)eventId, eventArgs);
+            OnChangeState((Event)eventId, eventArgs);
         }
         
         /// <summary>

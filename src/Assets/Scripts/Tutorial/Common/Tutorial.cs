@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Assets.Scripts.Common.GUI;
 using UnityEngine;
 using Eon;
 using Tutorial_AnalyticsEvent = Assets.Scripts.Common.Analytics.Events.Gameplay.Tutorial;

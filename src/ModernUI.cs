@@ -1,8 +1,12 @@
 using Assets.Scripts.Common.Etc;
+using System;
 using System.Collections;
 using UnityEngine;
 
-public class Fader : Singleton<Fader> 
+/// <summary>
+/// The screen fader: a black quad whose alpha runs between 0 (scene visible) and 1 (covered).
+/// </summary>
+public class ModernUI : Singleton<ModernUI> 
 {
     public bool isFaded
     {
@@ -12,6 +16,11 @@ public class Fader : Singleton<Fader>
 
     public const float FADE_SPEED = 2.5f;
 
+    /// <summary>
+    /// Set while a scene loads behind the covered screen; cleared when the screen is revealed.
+    /// </summary>
+    public bool showLoadingText;
+
     Shader sh;
     public MeshRenderer fadeRenderer;
 
@@ -19,6 +28,22 @@ public class Fader : Singleton<Fader>
         // Unfading does not deactivate the renderer; only the end of FadeOut does.
         if(faded) fadeRenderer.gameObject.SetActive(true);
         fadeRenderer.material.SetColor("_Color", new Color(0f, 0f, 0f, faded ? 1: 0));    
+    }
+
+    public void SetFadeAmount(float amount)
+    {
+        fadeRenderer.gameObject.SetActive(true);
+        fadeRenderer.material.SetColor("_Color", new Color(0f, 0f, 0f, amount));
+    }
+
+    /// <summary>
+    /// toBlack covers the screen, false reveals the scene; onComplete runs when the fade ends.
+    /// </summary>
+    public void StartFade(bool toBlack, Action onComplete)
+    {
+        if (!toBlack)
+            showLoadingText = false;
+        StartFade(toBlack ? FadeType.IN : FadeType.OUT, onComplete == null ? null : new Callback(onComplete));
     }
 
     public void StartFade(FadeType type, Callback callback = null)

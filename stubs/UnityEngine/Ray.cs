@@ -1,0 +1,21 @@
+// Stand-in for the Unity engine API (UnityEngine.Ray), written from the game's calls.
+namespace UnityEngine
+{
+    public struct Ray
+    {
+        public Ray(Vector3 origin, Vector3 direction)
+        {
+            this.origin = origin;
+            this.direction = direction.normalized;
+        }
+
+        public Vector3 origin { get; private set; }
+
+        public Vector3 direction { get; private set; }
+
+        public Vector3 GetPoint(float distance)
+        {
+            return origin + direction * distance;
+        }
+    }
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Common.Etc;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The paper polygons that path joining and waypoint blocking rest on.
+    /// </summary>
+    public class GeometryTests
+    {
+        [Fact]
+        public void HullOfPointsHoldsInnerPointsAndNotOuterOnes()
+        {
+            var points = new List<Vector2> { new Vector2(0, 0), new Vector2(4, 0), new Vector2(2, 1), new Vector2(4, 4), new Vector2(0, 4) };
+
+            var hull = Geometry.CreatePolygonFromPoints(points);
+
+            Assert.Equal(4, hull[0].Count);
+            Assert.True(Geometry.IsPointInPolygons(hull, new Vector2(2, 2)));
+            Assert.True(Geometry.IsPointInPolygon(hull[0].ToArray(), new Vector2(4, 2)));
+            Assert.False(Geometry.IsPointInPolygons(hull, new Vector2(5, 2)));
+        }
+    }
+}
