@@ -230,9 +230,9 @@ public class FlattenController : Singleton<FlattenController>
                 // by _speedFlatten and capped at 1. For example, with _itemProgress 0.75 and speed
                 // 2, (1 - 0.25 / 0.5) * 2 = 1, so the character is fully flat at three quarters of
                 // the move.
-                _progressFlatten = (1f - (1f - _itemProgress) / 0.5f * _speedFlatten > 1f
+                _progressFlatten = (1f - (1f - _itemProgress) / 0.5f) * _speedFlatten > 1f
                                         ? 1f
-                                        : 1f - (1f - _itemProgress) / 0.5f) * _speedFlatten;
+                                        : (1f - (1f - _itemProgress) / 0.5f) * _speedFlatten;
                 if (!Flatten)
                     Flatten = true;
             }
@@ -692,7 +692,7 @@ public class FlattenController : Singleton<FlattenController>
                         if (Utils.CurrentLevelName() == "Level_Rutherfordium" && activeItem != null)
                         {
                             var position = transform.position;
-                            var playerPos = new Vector3(position.x, 0f, position.z);
+                            var playerPos = new Vector2(position.x, position.z);
 
                             if (activeItem.name == "Paperpart1")
                             {

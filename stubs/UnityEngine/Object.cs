@@ -142,9 +142,9 @@ namespace UnityEngine
             root._name += "(Clone)";
             root.transform._localPosition = place ? position : go.transform.position;
             root.transform._localRotation = place ? rotation : go.transform.rotation;
-            foreach (var copy in objects)
-                foreach (var c in copy._components)
-                    CopyFields(c, c, c.GetType(), map);
+            foreach (var pair in new List<KeyValuePair<object, object>>(map))
+                if (pair.Key is Component source)
+                    CopyFields(source, pair.Value, source.GetType(), map);
             World.Objects.AddRange(objects);
             if (root._activeSelf)
                 World.Activate(root);

@@ -23,5 +23,17 @@ namespace Game.Tests
             Assert.True(Geometry.IsPointInPolygon(hull[0].ToArray(), new Vector2(4, 2)));
             Assert.False(Geometry.IsPointInPolygons(hull, new Vector2(5, 2)));
         }
+
+        [Fact]
+        public void PolygonsSeparatedOnlyAcrossTheirClosingEdgesDoNotOverlap()
+        {
+            // Only the x axis separates them: the normal of each triangle's last (closing) edge.
+            var right = new List<Vector2> { new Vector2(0, 0), new Vector2(4, 0), new Vector2(0, 4) };
+            var left = new List<Vector2> { new Vector2(-1, -1), new Vector2(-4, 2), new Vector2(-1, 5) };
+            var touching = new List<Vector2> { new Vector2(-1, 0), new Vector2(1, 1), new Vector2(-1, 2) };
+
+            Assert.False(Geometry.IsPolygonsOverlap(new List<List<Vector2>> { right }, new List<List<Vector2>> { left }));
+            Assert.True(Geometry.IsPolygonsOverlap(new List<List<Vector2>> { right }, new List<List<Vector2>> { touching }));
+        }
     }
 }

@@ -1,6 +1,11 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using Assets.Scripts.Common;
 using Assets.Scripts.Common.Config;
+using Assets.Scripts.Common.Etc;
 using GameAnalyticsSDK;
 using TabTale.Plugins.PSDK;
 using UnityEngine.StandIn;
@@ -37,6 +42,28 @@ namespace Game.Tests
             GameAnalytics.DesignEvents.Clear();
             GameAnalytics.ProgressionEvents.Clear();
             Array.Clear(GameAnalytics.CustomDimensions);
+        }
+
+        /// <summary>
+        /// Stands for a restart of the app in the same data folder: it quits (PlayerPrefs saved), the
+        /// world is new, and the static state that a process builds as it runs starts over: the
+        /// plain singletons, the cloud's state and the events of the SDK stand-ins.
+        /// </summary>
+        protected static void NewProcess()
+        {
+            Engine.Quit();
+            Engine.Reset();
+            foreach (var type in typeof(Balance).Assembly.GetTypes())
+                if (type.BaseType != null && type.BaseType.IsGenericType && type.BaseType.GetGenericTypeDefinition() == typeof(NonScriptableSingleton<>))
+                    type.BaseType.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            foreach (var field in typeof(iCloud).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+                field.SetValue(null, null);
+            foreach (var type in new[] { typeof(UM_InAppPurchaseManager), typeof(AndroidInAppPurchaseManager), typeof(UM_GameServiceManager), typeof(iCloudManager) })
+                foreach (var field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                {
+                    var parameters = field.FieldType.GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+                    field.SetValue(null, Expression.Lambda(field.FieldType, Expression.Empty(), parameters).Compile());
+                }
         }
 
         public virtual void Dispose()

@@ -60,6 +60,11 @@ namespace Assets.Scripts
             UserConfig.Init();
             GlobalTimeLogger.instance.EndEvent("UserConfig.Init();");
 
+            // After UserConfig.Init, which subscribes to the cloud's events.
+            GlobalTimeLogger.instance.StartEvent("iCloud.Init();");
+            iCloud.Init();
+            GlobalTimeLogger.instance.EndEvent("iCloud.Init();");
+
             GlobalTimeLogger.instance.StartEvent("RemoteConfig.Init();");
             RemoteConfig.Init();
             GlobalTimeLogger.instance.EndEvent("RemoteConfig.Init();");

@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public abstract class SA_Singleton<T> : MonoBehaviour where T : MonoBehaviour
 {
-    private static T _instance;
+    protected static T _instance;
 
     public static T instance
     {
@@ -34,29 +34,10 @@ public abstract class SA_Singleton<T> : MonoBehaviour where T : MonoBehaviour
 }
 
 /// <summary>
-/// Same shape as SA_Singleton; HasInstance tells whether the object exists without creating it.
+/// Same as SA_Singleton; HasInstance tells whether the object exists without creating it.
 /// </summary>
-public abstract class ISN_Singleton<T> : MonoBehaviour where T : MonoBehaviour
+public abstract class ISN_Singleton<T> : SA_Singleton<T> where T : MonoBehaviour
 {
-    private static T _instance;
-
-    public static T Instance
-    {
-        get
-        {
-            if (_instance == null)
-            {
-                _instance = FindObjectOfType<T>();
-            }
-            if (_instance == null)
-            {
-                _instance = new GameObject(typeof(T).Name).AddComponent<T>();
-                DontDestroyOnLoad(_instance.gameObject);
-            }
-            return _instance;
-        }
-    }
-
     public static bool HasInstance
     {
         get { return _instance != null; }

@@ -206,9 +206,13 @@ namespace Assets.Scripts.Common
         const int MAX_TYPES_NUMBER = 4;
         const string TITLE = "Fold the World";
 
+        /// <summary>
+        /// The component lives on its own object kept across scenes, so that it gets
+        /// OnApplicationPause wherever the player is.
+        /// </summary>
         public static void Init()
         {
-            
+            DontDestroyOnLoad(new GameObject("Notifications").AddComponent<Notifications>().gameObject);
         }
 
         static void Cancel()
@@ -247,7 +251,7 @@ namespace Assets.Scripts.Common
                 date = date.AddHours(-(date.Hour - 22 + 1));
             } else if (date.Hour < 6)
             {
-                date = date.AddHours(-(date.Hour + 24 - 22));
+                date = date.AddHours(-(date.Hour + 24 - 22 + 1));
 
             } else if (date.Hour < 10)
             {

@@ -155,6 +155,7 @@ namespace Assets.Scripts.Level
       StoryController.StoryHided -= ShowSomeElements;
       Connector.ConnectCompleteEvent -= ChangeStateHandler;
       Spline.PlayerChangesSplineEvent -= HandlePlayerSplineChange;
+      Teleport.HintTeleportCreateEvent -= RuntimeSubscribe;
       _animController.SideEvent -= BookmarkEndMove;
       foreach (var interactiveItem in InteractiveItemList)
         interactiveItem.ChangeStateEvent -= ChangeStateHandler;
@@ -225,6 +226,7 @@ namespace Assets.Scripts.Level
           var listItems = args["items"] as List<InteractiveItem>;
           var firstTime = (bool)args["firstTime"];
           BookmarkEndMove(listItems, firstTime);
+          Singleton<GameManager>.instance.IncreaseMoveCount();
           break;
         case Event.BookmarkWillMoveToState:
           var item = args["item"] as Bookmark;
@@ -608,7 +610,6 @@ namespace Assets.Scripts.Level
       // one.
       _firstTimeCheck = createPoly;
       _runCheckBlock = true;
-      Singleton<GameManager>.instance.IncreaseMoveCount();
     }
 
     private void ClearWaypointLists()
@@ -799,7 +800,7 @@ namespace Assets.Scripts.Level
       _levelStats.PlayTime = deltaTime;
 
       Singleton<BindingController>.instance.DisableAllBinders();
-      // Bookmark moves after completion no longer queue block checks or count moves.
+      // Folds after completion no longer queue block checks.
       _animController.SideEvent -= BookmarkEndMove;
     }
 

@@ -56,10 +56,8 @@ namespace Assets.Scripts.MainMenu
 
 			_nextWorld = UserConfig.RestoreCurrentLevel().Key;
 
-            // The stored world key is one-based and CurrentWorld is a zero-based index into
-            // worldItems, so a stored key of 2 selects worldItems[1]. A key of 0 gives -1, which
-            // later code has to tolerate.
-            CurrentWorld = _nextWorld - 1;
+            // The stored world key is zero-based, as GameProgress writes it, like CurrentWorld.
+            CurrentWorld = _nextWorld;
 
             Subscribe();
 
@@ -93,7 +91,7 @@ namespace Assets.Scripts.MainMenu
 
         private void Enable3DSoundsInWorld(int worldNum, bool state)
         {
-	        // CurrentWorld can be -1: Awake sets it, and a stored key of 0 yields it. Clamping to
+	        // CurrentWorld is -1 until StartScene reads the saved world. Clamping to
 	        // 0 keeps WorldSounds from being indexed with a negative value; in that case the first
 	        // world's sounds are switched instead.
 	        if(worldNum < 0)
@@ -113,7 +111,7 @@ namespace Assets.Scripts.MainMenu
         {
 			_nextWorld = UserConfig.RestoreCurrentLevel().Key;
 
-            CurrentWorld = _nextWorld - 1;
+            CurrentWorld = _nextWorld;
         }
 
         private void ApplyMode(MenuMode m)

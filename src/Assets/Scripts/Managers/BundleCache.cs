@@ -17,7 +17,7 @@ namespace Assets.Scripts.Managers
 		public static void Init() 
 		{
 			var remoteBundlesInfo = ResourceManager.LoadRemoteBundlesInfo();
-			foreach (var remoteBundleInfo in remoteBundlesInfo)
+			foreach (var remoteBundleInfo in remoteBundlesInfo ?? Enumerable.Empty<RemoteBundleInfo>())
 			{
 				// A missing or mismatched file stores null, which Contain treats as absent.
 				Bundles[remoteBundleInfo] = BundleCache.Get(remoteBundleInfo);

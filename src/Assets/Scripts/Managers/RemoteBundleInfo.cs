@@ -23,10 +23,10 @@ namespace Assets.Scripts.Managers
 			Url = string.Format("{0}/{1}/{2}", "https://bundles.example/resources", platform, FileName);
 		}
 
-		public string Name { get; private set; }
-		public string FileName { get; private set; }
-		public uint Hash { get; private set; }
-		public string Url { get; private set; }
+		public string Name { get; set; }
+		public string FileName { get; set; }
+		public uint Hash { get; set; }
+		public string Url { get; set; }
 
 		/// <summary>
 		/// CRC32 of the raw bytes; used both when building the info and when checking cached files.

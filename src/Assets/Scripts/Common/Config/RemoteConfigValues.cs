@@ -9,15 +9,15 @@ namespace Assets.Scripts.Common.Config
 	public class RemoteConfigValues
 	{
 		/// <summary>
-		/// The readonly fields are filled only here; everything else in the app reads them through
-		/// RemoteConfig.
+		/// Defaults are filled here; a stored remote config replaces what it carries. Everything else
+		/// in the app reads them through RemoteConfig.
 		/// </summary>
-		public readonly SerializableDictionary<Product, int> GemPrices;
-		public readonly SerializableDictionary<GemPack, int> GemPackCounts;
+		public SerializableDictionary<Product, int> GemPrices;
+		public SerializableDictionary<GemPack, int> GemPackCounts;
 		public float SkipShowingRewardedFraction;
 		public float AlternateRewardedFraction;
 		public float ForcedRewardedFractionOnLevels;
-		public readonly LevelDataContainer ForcedAdsLevelDataContainer;
+		public LevelDataContainer ForcedAdsLevelDataContainer;
 		public int InterstitialsMinLevel;
 		public int InterstitialsIntervalSeconds;
 

@@ -266,8 +266,7 @@ namespace Assets.Scripts.Common.Etc
 
         /// <summary>
         /// Separating-axis test over every pair of polygons, returning true on the first
-        /// overlapping pair. It takes edges over the concatenated vertex list, so it also tests the
-        /// two joining segments between the polygons.
+        /// overlapping pair. The axes are the normals of each polygon's own closed outline.
         /// </summary>
         public static bool IsPolygonsOverlap(List<List<Vector2>> polygons1, List<List<Vector2>> polygons2)
         {
@@ -280,16 +279,11 @@ namespace Assets.Scripts.Common.Etc
                     // Loop over the axes
                     var bufferPolygon1 = polygon1.ToList();
                     var bufferPolygon2 = polygon2.ToList();
-                    var allPoints = bufferPolygon1.Concat(bufferPolygon2).ToList();
-                    var count = allPoints.Count;
-                    for (var i = 0; i < count; i++)
+                    var edges = bufferPolygon1.Select((point, i) => bufferPolygon1[(i + 1) % bufferPolygon1.Count] - point)
+                        .Concat(bufferPolygon2.Select((point, i) => bufferPolygon2[(i + 1) % bufferPolygon2.Count] - point));
+                    foreach (var edge in edges)
                     {
-                        // Get the edge
-                        var point = allPoints[i];
-                        var nextPoint = allPoints[(i + 1) % count];
-
                         // Edge normal
-                        var edge = nextPoint - point;
                         var edgeNormal = new Vector2(-edge.y, edge.x);
                         // A zero-length edge from repeated points normalizes to the zero vector.
                         // That axis then projects both polygons to 0 and never separates them.

@@ -56,7 +56,7 @@ namespace Assets.Scripts.Common.Shop
 
 		public static void Setup()
 		{
-			PurchaseManager.StoreConnected += PriceUpdated;
+			PurchaseManager.StoreConnected += () => PriceUpdated();
 
 			AndroidInAppPurchaseManager.ActionRetrieveProducsFinished += RestorePurchasesAndroid;
 		}

@@ -160,8 +160,8 @@ namespace Assets.Scripts.Gui.Popups
             if (!Utils.HasInternet(true))
                 return;
 
-            // The second callback argument is ignored; only the confirmation matters.
-            System.Action<bool, bool> callback = delegate(bool confirmed, bool _)
+            // Only the confirmation matters; the option and back arguments are ignored.
+            System.Action<bool, bool, bool> callback = delegate(bool confirmed, bool option, bool back)
             {
                 if (!confirmed)
                     return;
@@ -194,7 +194,7 @@ namespace Assets.Scripts.Gui.Popups
         /// </summary>
         public void OnReset()
         {
-            System.Action<bool, bool> callback = delegate(bool confirmed, bool _)
+            System.Action<bool, bool, bool> callback = delegate(bool confirmed, bool option, bool back)
             {
                 if (!confirmed)
                     return;

@@ -1,0 +1,345 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Serialization;
+using Assets.Scripts.Common;
+using Assets.Scripts.Common.Config;
+using Assets.Scripts.Gui.Screens;
+using Assets.Scripts.Level;
+using Assets.Scripts.Level.Controllers;
+using Assets.Scripts.Level.Objects;
+using Assets.Scripts.PreProcessing;
+using Eon;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Builds the smallest level a test needs, as the level scene and the level's prefabs would hold
+    /// it: pages (a Bone with a Segment and its mesh) seen from above by the main camera, splines of
+    /// waypoints on them, the level's AnimController prefab, the player prefab and the stored end
+    /// polygons of each fold. Positions are given in the level's world (the game turns the level
+    /// 180 degrees about Y when it places it; the builder undoes that for its input).
+    /// </summary>
+    public class LevelBuilder
+    {
+        public const int World = 1;
+        public const int LevelNo = 6;
+        public static readonly string Name = LocalConfig.Info.LevelNames[World - 1, LevelNo - 1];
+
+        public readonly GameObject Root;
+        public readonly Level Level;
+        readonly AnimController _animController = NewPrefab("AnimController").AddComponent<AnimController>();
+        readonly List<AnimationPolygons> _polygons = new List<AnimationPolygons>();
+        readonly string _polygonsFile = Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "AnimationPolygons", "world" + World, Name + ".xml");
+
+        public LevelBuilder()
+        {
+            Root = NewPrefab(Name);
+            Root.AddComponent<Animator>();
+            Level = Root.AddComponent<Level>();
+            Level.LevelName = Name;
+            Level.RootPaperpart = Child(Root, "Root");
+            Level.RootPaperpart.AddComponent<Bone>();
+            Level.LevelRender = Root.AddComponent<LevelRenderer>();
+            Level.LevelRender.AddMeterialHolder(Holder(Root));
+            Level.InteractiveItemList = new List<InteractiveItem>();
+            Level.WaypointList = new List<Waypoint>();
+            Level.StickyPointList = new List<StickyPoint>();
+            Level.SpotList = new List<Spot>();
+            Level.ConnectorList = new List<Connector>();
+            Level.TeleportList = new List<Teleport>();
+            Level.SplinesList = new List<Spline>();
+            _animController.animations = new List<AnimationItem>();
+        }
+
+        /// <summary>A renderer with its day and night materials.</summary>
+        static MaterialHolder Holder(GameObject go)
+        {
+            go.AddComponent<MeshRenderer>();
+            var holder = go.AddComponent<MaterialHolder>();
+            holder.materialDay = Resources.Load<Material>("Materials/Day");
+            holder.materialNight = Resources.Load<Material>("Materials/Night");
+            return holder;
+        }
+
+        static GameObject NewPrefab(string name)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            return go;
+        }
+
+        public static GameObject Child(GameObject parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent.transform;
+            go.transform.localPosition = Vector3.zero;
+            return go;
+        }
+
+        /// <summary>The level's own coordinates of a world point (the level is turned 180 degrees).</summary>
+        static Vector3 Local(Vector3 world)
+        {
+            return new Vector3(-world.x, world.y, -world.z);
+        }
+
+        /// <summary>A page: a bone under the root with a Segment whose flat mesh spans the world rectangle.</summary>
+        public Segment Page(string name, Rect area, int startLevel = 0)
+        {
+            var bone = Child(Level.RootPaperpart, name + "_bone");
+            bone.AddComponent<Bone>();
+            var part = Child(bone, name);
+            part.transform.localPosition = Local(new Vector3((area.xMin + area.xMax) / 2, 0, (area.yMin + area.yMax) / 2));
+            part.layer = LayerMask.NameToLayer("TouchCollider");
+            var segment = part.AddComponent<Segment>();
+            segment.StartLevel = startLevel;
+            part.AddComponent<InputListenerHolder>().listener = part.AddComponent<InputListener>();
+            part.AddComponent<MeshCollider>().sharedMesh = Quad(area);
+            Level.LevelRender.AddMeterialHolder(Holder(part));
+            Level.InteractiveItemList.Add(segment);
+            return segment;
+        }
+
+        /// <summary>A flat mesh around the part's centre, spanning the world rectangle.</summary>
+        static Mesh Quad(Rect area)
+        {
+            float w = area.width / 2, h = area.height / 2;
+            return new Mesh
+            {
+                name = "quad",
+                vertices = new[] { Local(new Vector3(-w, 0, -h)), Local(new Vector3(w, 0, -h)), Local(new Vector3(w, 0, h)), Local(new Vector3(-w, 0, h)) },
+                triangles = new[] { 0, 1, 2, 0, 2, 3 }
+            };
+        }
+
+        /// <summary>A spline on the page's bone through waypoints at the world points (x, z), linked in order.</summary>
+        public Spline Spline(string name, InteractiveItem page, params Vector2[] points)
+        {
+            var go = Child(page.transform.parent.gameObject, name);
+            var spline = go.AddComponent<Spline>();
+            spline.Waypoints = new List<Waypoint>();
+            foreach (var point in points)
+            {
+                var wpGo = Child(go, name + "_" + spline.Waypoints.Count);
+                wpGo.transform.localPosition = Local(new Vector3(point.x, 0, point.y));
+                // A waypoint faces up from its paper (forward up); one facing down is under its page.
+                wpGo.transform.localRotation = Quaternion.Euler(-90, 0, 0);
+                var wp = wpGo.AddComponent<Waypoint>();
+                if (spline.Waypoints.Count > 0)
+                    Link(spline.Waypoints[spline.Waypoints.Count - 1], wp);
+                spline.Waypoints.Add(wp);
+                Level.WaypointList.Add(wp);
+            }
+            Level.SplinesList.Add(spline);
+            return spline;
+        }
+
+        public static void Link(Waypoint first, Waypoint second)
+        {
+            first.nextWp = second;
+            second.prevWp = first;
+        }
+
+        /// <summary>
+        /// A fold of the page (its base item) found by a drag in the direction, with the polygons its
+        /// parts end in (world rectangles), stored for both ends as the level's data holds them.
+        /// </summary>
+        public AnimationItem Fold(Segment page, MoveDirection direction, MoveOrientation orientation, Rect endArea, params InteractiveItem[] involved)
+        {
+            Func<InteractiveItem, NamedInteractiveItem> named = item => new NamedInteractiveItem { nameItem = item.name };
+            var anim = new AnimationItem
+            {
+                direction = direction,
+                orientation = orientation,
+                _layers = new List<LayerPlayer> { new LayerPlayer { _indexLayer = _animController.animations.Count } },
+                _baseItems = new List<NamedInteractiveItem> { named(page) },
+                _secondBaseItems = new List<NamedInteractiveItem>(),
+                _involvedItems = involved.Select(named).ToList(),
+                _bookmarkItems = new List<NamedInteractiveItem>(),
+                _needStateItem = new List<NeededInteractiveItem>(),
+                _subNeedStateItem = new List<NamedInteractiveItem>(),
+                _changedItem = new List<NamedInteractiveItem> { named(page) }
+            };
+            int index = _animController.animations.Count;
+            _animController.animations.Add(anim);
+            var startArea = PageArea(page);
+            _polygons.Add(EndState(index, 1, page, startArea, startArea, endArea));
+            _polygons.Add(EndState(index, 0, page, startArea, endArea, startArea));
+            return anim;
+        }
+
+        static Rect PageArea(InteractiveItem page)
+        {
+            var c = Local(page.transform.localPosition);
+            var v = page.GetComponent<MeshCollider>().sharedMesh.vertices.Select(p => Local(p) + c).ToArray();
+            return Rect.MinMaxRect(v.Min(p => p.x), v.Min(p => p.z), v.Max(p => p.x), v.Max(p => p.z));
+        }
+
+        static Vector2 Centre(Rect r)
+        {
+            return new Vector2((r.xMin + r.xMax) / 2, (r.yMin + r.yMax) / 2);
+        }
+
+        /// <summary>
+        /// The stand-in's animator moves no paper, so the part's transform stays at the page's centre
+        /// (where a stored start must match it); the final position is the centre it folds to.
+        /// </summary>
+        static AnimationPolygons EndState(int index, int end, InteractiveItem page, Rect at, Rect from, Rect to)
+        {
+            var polygons = new AnimationPolygons { AnimationIndex = index, EndProgress = end };
+            polygons.PolygonItems.Add(new PolygonItem
+            {
+                PaperpartName = page.name,
+                StartPosition = Centre(at),
+                FinalPosition = Centre(at) + Centre(to) - Centre(from),
+                Poligons = new List<List<Vector2>> { new List<Vector2> { new Vector2(to.xMin, to.yMin), new Vector2(to.xMax, to.yMin), new Vector2(to.xMax, to.yMax), new Vector2(to.xMin, to.yMax) } }
+            });
+            return polygons;
+        }
+
+        /// <summary>
+        /// Registers the level, its AnimController and the player as prefabs, writes the level's fold
+        /// polygons, builds the level scene's objects and starts the level as the scene does.
+        /// </summary>
+        public void Start(Waypoint start, Waypoint finish)
+        {
+            Level.StartWaypoint = start;
+            Level.FinishWaypoint = finish;
+            Directory.CreateDirectory(Path.GetDirectoryName(_polygonsFile));
+            using (var writer = new StreamWriter(_polygonsFile))
+                new XmlSerializer(typeof(List<AnimationPolygons>)).Serialize(writer, _polygons);
+            Engine.RegisterPrefab("Levels/world" + World + "/" + Name, Root);
+            Engine.RegisterPrefab("AnimConrollers/AnimController_" + Name, _animController.gameObject);
+            Engine.RegisterPrefab("Objects/Player", Player());
+            foreach (var path in new[] { "Prefabs/Indicator", "Prefabs/IndicatorSpot", "Prefabs/DisableIndicator", "Prefabs/Finish/RainbowParticle", "Prefabs/Finish/FinishParticle", "Prefabs/ParticleForSpot/ParticleForSpot", "Objects/LevelStart", "Objects/LevelFinish" })
+            {
+                var particle = NewPrefab(path);
+                particle.AddComponent<ParticleSystem>();
+                Engine.RegisterPrefab(path, particle);
+            }
+            // The awards popup that the level scene preloads (its view is not this area's).
+            Engine.RegisterPrefab("Prefabs/Popups/Awards", NewPrefab("Awards"));
+            Scene();
+            LocalConfig.WorldNo = World;
+            LocalConfig.LevelNo = LevelNo;
+            new GameObject("GameManager").AddComponent<GameManager>();
+            Engine.Step(2);
+        }
+
+        /// <summary>The level written for a test is removed again.</summary>
+        public void Remove()
+        {
+            File.Delete(_polygonsFile);
+        }
+
+        static GameObject Player()
+        {
+            var root = NewPrefab("Player");
+            var player = root.AddComponent<Player>();
+            player.BaseMaterial = Resources.Load<Material>("Materials/Any");
+            player.InkMaterial = Resources.Load<Material>("Materials/Any");
+            player.RenderObject = root.AddComponent<MeshRenderer>();
+            root.AddComponent<Animator>();
+            var touch = Child(root, "TouchCollider");
+            touch.layer = LayerMask.NameToLayer("TouchCollider");
+            var capsule = touch.AddComponent<CapsuleCollider>();
+            capsule.radius = 15f;
+            capsule.height = 60f;
+            var collector = touch.AddComponent<PlayerTouchCollector>();
+            touch.AddComponent<InputListenerHolder>().listener = collector;
+            var animator = Child(root, "Animator");
+            animator.AddComponent<PlayerAnimator>().animator = root.GetComponent<Animator>();
+            var flatten = root.AddComponent<FlattenController>();
+            flatten.touchCollider = touch;
+            var hubble = Child(root, "Hubble");
+            hubble.AddComponent<Projector>().material = Resources.Load<Material>("Materials/Any");
+            hubble.AddComponent<ProjectorAnimTexture>();
+            hubble.AddComponent<HubbleController>();
+            root.AddComponent<PlayerMoveController>();
+            return root;
+        }
+
+        /// <summary>The level scene's own objects: camera above the table, input, screen, services.</summary>
+        static void Scene()
+        {
+            var camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0, 600, 0);
+            camera.transform.rotation = Quaternion.Euler(90, 0, 0);
+            camera.AddComponent<Camera>();
+            new GameObject("InputManager").AddComponent<InputManager>();
+            new GameObject("ResourceContainer").AddComponent<ResourceContainer>().GameplayThemes = new[] { Resources.Load<AudioClip>("Music/Theme") };
+            new GameObject("UnityEventGeneration").AddComponent<UnityEventGeneration>();
+            new GameObject("TimeCounter").AddComponent<TimeCounter>();
+            // A global service that the start sets up.
+            new GameObject("Achievements").AddComponent<Achievements>().Setup();
+            new GameObject("AutoGetDataController").AddComponent<AutoGetDataController>();
+            new GameObject("BindingController").AddComponent<BindingController>();
+            var table = new GameObject("InteractiveTable");
+            table.AddComponent<MeshRenderer>();
+            var interactiveTable = table.AddComponent<InteractiveTable>();
+            interactiveTable.MaterialDay = Resources.Load<Material>("Materials/Any");
+            interactiveTable.MaterialNight = Resources.Load<Material>("Materials/Any");
+            var screen = new GameObject("GameScreen");
+            screen.SetActive(false);
+            var gameScreen = screen.AddComponent<GameScreen>();
+            FillViews(gameScreen);
+            gameScreen.hint1Button.gameObject.AddComponent<Animator>();
+            gameScreen.hint2Button.gameObject.AddComponent<Animator>();
+            screen.SetActive(true);
+        }
+
+        /// <summary>Every view field of the screen (a component or object) gets a child of its own.</summary>
+        static void FillViews(Component owner)
+        {
+            foreach (var field in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (typeof(Component).IsAssignableFrom(field.FieldType))
+                    field.SetValue(owner, typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(field.FieldType).Invoke(Child(owner.gameObject, field.Name), null));
+                else if (field.FieldType == typeof(GameObject))
+                    field.SetValue(owner, Child(owner.gameObject, field.Name));
+            }
+        }
+
+        /// <summary>The screen point where the main camera sees the world point.</summary>
+        public static Vector2 Screen(Vector3 world)
+        {
+            var p = Camera.main.WorldToScreenPoint(world);
+            return new Vector2(p.x, p.y);
+        }
+
+        /// <summary>A finger put down at the world point, dragged through the others in steps, and lifted.</summary>
+        public static void Drag(Vector3 from, params Vector3[] through)
+        {
+            var last = Screen(from);
+            Engine.AddTouch(new Touch { position = last, phase = TouchPhase.Began });
+            Engine.Step();
+            foreach (var point in through)
+            {
+                var target = Screen(point);
+                for (int i = 1; i <= 10; i++)
+                {
+                    var next = new Vector2(last.x + (target.x - last.x) * i / 10f, last.y + (target.y - last.y) * i / 10f);
+                    Engine.AddTouch(new Touch { position = next, deltaPosition = next - last, phase = TouchPhase.Moved });
+                    Engine.Step();
+                }
+                last = target;
+            }
+            Engine.AddTouch(new Touch { position = last, phase = TouchPhase.Ended });
+            Engine.Step();
+        }
+
+        public static void Tap(Vector3 at)
+        {
+            var p = Screen(at);
+            Engine.AddTouch(new Touch { position = p, phase = TouchPhase.Began });
+            Engine.Step();
+            Engine.AddTouch(new Touch { position = p, phase = TouchPhase.Ended });
+            Engine.Step();
+        }
+    }
+}

@@ -1,0 +1,476 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.Common.Config;
+using Assets.Scripts.Gui.Popups;
+using Assets.Scripts.Gui.Popups.Common;
+using Assets.Scripts.MainMenu;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class PopupTests : WorldTest
+    {
+        public PopupTests()
+        {
+            new GameObject("Gui").AddComponent<TextMeshScallerManager>();
+            LocaleManager.SetLocale(AppLang.en);
+            GameProgress.instance.Setup();
+            SoundManager.Init();
+            var f = typeof(InputManager).GetField("BackButtonPressedEvent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            var d = (Delegate)f.GetValue(null);
+            var op = (System.Collections.IList)typeof(PopupManager).GetField("Opened", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            System.IO.File.AppendAllText("/tmp/art-menu2/diag.txt", "ctor: " + string.Join(",", d.GetInvocationList().Select(x => x.Target == null ? "static" : x.Target.GetType().Name)) + " opened=" + op.Count + "\n");
+        }
+
+        public override void Dispose()
+        {
+            PopupManager.CloseAll();
+            Views.EndScene();
+            base.Dispose();
+        }
+
+        private static string En(string key)
+        {
+            return Views.Locale("en", key);
+        }
+
+        private static bool Shown(Popup popup)
+        {
+            return popup.transform.Find("PopupRoot").gameObject.activeSelf;
+        }
+
+        private static void InfoView()
+        {
+            Views.Popup<Info>((p, root) =>
+            {
+                p.Message = Views.Text(root, "Message");
+                Views.Button(root, "Ok", p.gameObject, "OnOk");
+            });
+        }
+
+        private static void ConfirmView()
+        {
+            Views.Popup<Confirm>((p, root) =>
+            {
+                p.Message = Views.Text(root, "Message");
+                p.OptionTitle = Views.Text(root, "OptionTitle");
+                p.OptionCheckbox = Views.Button(root, "Option", p.gameObject, "OnOption");
+                Views.Button(root, "Ok", p.gameObject, "OnOk");
+                Views.Button(root, "Cancel", p.gameObject, "OnCancel");
+            });
+        }
+
+        private static void SettingsView()
+        {
+            Views.Popup<Settings>((p, root) =>
+            {
+                var go = p.gameObject;
+                p.SoundButton = Views.Button(root, "Sound", go, "OnSound");
+                p.MusicButton = Views.Button(root, "Music", go, "OnMusic");
+                p.RestoreButton = Views.Button(root, "Restore", go, "OnRestore");
+                p.CreditsButton = Views.Button(root, "Credits", go, "OnCredits");
+                foreach (var handler in new[] { "OnReset", "OnLanguage", "OnScoring", "OnAchievement" })
+                    Views.Button(root, handler.Substring(2), go, handler);
+                p.HeaderTextMesh = Views.Text(root, "Header");
+                p.AchButtonTextMesh = Views.Text(root, "AchText");
+                p.RestoreTextMesh = Views.Text(root, "RestoreText");
+                p.ResetTextMesh = Views.Text(root, "ResetText");
+                p.CreditsTextMesh = Views.Text(root, "CreditsText");
+                p.LangTextMesh = Views.Text(root, "LangText");
+                p.SoundTextMesh = Views.Text(root, "SoundText");
+                p.MusicTextMesh = Views.Text(root, "MusicText");
+                p.ScoresTextMesh = Views.Text(root, "ScoresText");
+            });
+        }
+
+        private static Settings OpenSettings()
+        {
+            SettingsView();
+            ConfirmView();
+            InfoView();
+            return PopupManager.Open<Settings>();
+        }
+
+        [Fact]
+        public void Open_DisablesThePopupBeneath_Close_EnablesItAndCallsBackOffTheStack()
+        {
+            InfoView();
+            Views.Popup<Credits>();
+            var stackAtCallback = new List<bool>();
+            var info = PopupManager.Open<Info>(new Dictionary<string, object> { { Info.MessageLocaleKeyArgument, "internet_title" } },
+                () => stackAtCallback.Add(PopupManager.IsAnyPopupOpened));
+            var credits = PopupManager.Open<Credits>();
+
+            Assert.False(Shown(info));
+            Assert.True(Shown(credits));
+
+            Views.Back();
+
+            Assert.False(credits);
+            Assert.True(Shown(info));
+            Assert.Empty(stackAtCallback);
+
+            Views.Tap(info, "Ok");
+
+            Assert.Equal(new[] { false }, stackAtCallback);
+            Assert.False(info);
+        }
+
+        [Fact]
+        public void CloseAll_ClosesEveryPopupAndRunsEachCallback()
+        {
+            InfoView();
+            Views.Popup<Credits>();
+            var closed = new List<string>();
+            PopupManager.Open<Info>(new Dictionary<string, object> { { Info.MessageLocaleKeyArgument, "internet_title" } }, () => closed.Add("Info"));
+            PopupManager.Open<Credits>(null, () => closed.Add("Credits"));
+
+            PopupManager.CloseAll();
+            Engine.Step();
+
+            Assert.Equal(new[] { "Info", "Credits" }, closed);
+            Assert.False(PopupManager.IsAnyPopupOpened);
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<Popup>());
+        }
+
+        [Fact]
+        public void Open_ReusesThePreloadedInstance()
+        {
+            Views.Popup<Credits>();
+            PopupManager.Preload<Credits>();
+            var other = new GameObject("Other");
+            other.AddComponent<Credits>();
+            Engine.RegisterPrefab("Prefabs/Popups/Credits", other);
+
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<Credits>());
+
+            var credits = PopupManager.Open<Credits>();
+
+            Assert.Equal("Credits(Clone)", credits.name);
+        }
+
+        [Fact]
+        public void Open_RefusesAPrefabWithoutPopup()
+        {
+            var prefab = new GameObject("Credits");
+            Views.Child(prefab.transform, "PopupRoot");
+            Engine.RegisterPrefab("Prefabs/Popups/Credits", prefab);
+
+            Assert.Null(PopupManager.Open<Credits>());
+            Assert.False(PopupManager.IsAnyPopupOpened);
+        }
+
+        [Fact]
+        public void ShowInfoPopop_ShowsTheTranslatedKey_OkCloses()
+        {
+            InfoView();
+
+            Utils.HasInternet(true);
+
+            var info = UnityEngine.Object.FindObjectOfType<Info>();
+            Assert.Equal(En(LocaleManager.InternetError), info.Message.text);
+
+            Views.Tap(info, "Ok");
+
+            Assert.False(PopupManager.IsAnyPopupOpened);
+        }
+
+        [Fact]
+        public void Confirm_Ok_AnswersTrueWithTheOptionAfterItsDelay()
+        {
+            ConfirmView();
+            var answers = new List<(bool, bool, bool)>();
+            Action<bool, bool, bool> callback = (ok, option, back) => answers.Add((ok, option, back));
+            var confirm = PopupManager.Open<Confirm>(new Dictionary<string, object>
+            {
+                { Confirm.MessageLocaleKeyArgument, "reset_title" },
+                { Confirm.OptionTitleLocaleKeyArgument, LocaleManager.NeverShow },
+                { Confirm.CallbackArgument, callback }
+            });
+            Assert.Equal(En("reset_title"), confirm.Message.text);
+            Assert.Equal(En(LocaleManager.NeverShow), confirm.OptionTitle.text);
+
+            Views.Tap(confirm, "Option");
+            Views.Tap(confirm, "Ok");
+            Engine.Step(25);
+
+            Assert.Empty(answers);
+
+            Engine.Step(10);
+
+            Assert.Equal(new[] { (true, true, false) }, answers);
+            Assert.False(PopupManager.IsAnyPopupOpened);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Confirm_CancelAndBack_AnswerFalse(bool back)
+        {
+            ConfirmView();
+            var answers = new List<(bool, bool, bool)>();
+            Action<bool, bool, bool> callback = (ok, option, byBack) => answers.Add((ok, option, byBack));
+            var confirm = PopupManager.Open<Confirm>(new Dictionary<string, object>
+            {
+                { Confirm.MessageLocaleKeyArgument, "reset_title" },
+                { Confirm.CallbackArgument, callback }
+            });
+            Assert.False(confirm.OptionTitle.gameObject.activeSelf);
+
+            if (back)
+                Views.Back();
+            else
+                Views.Tap(confirm, "Cancel");
+
+            Assert.Equal(new[] { (false, false, back) }, answers);
+            Assert.False(PopupManager.IsAnyPopupOpened);
+        }
+
+        [Fact]
+        public void Gift_ShowsTheCount()
+        {
+            Views.Popup<Gift>((p, root) =>
+            {
+                p.Message = Views.Text(root, "Message");
+                p.Count = Views.Text(root, "Count");
+            });
+
+            var gift = PopupManager.Open<Gift>(new Dictionary<string, object> { { Gift.CountArgument, 15 } });
+
+            Assert.Equal("15", gift.Count.text);
+            Assert.Equal(En(LocaleManager.RewardedEarned), gift.Message.text);
+        }
+
+        [Theory]
+        [InlineData("Sound")]
+        [InlineData("Music")]
+        public void Settings_Toggles_StoreTheSwitchAndDriveSoundManager(string button)
+        {
+            var settings = OpenSettings();
+            Func<bool> stored = button == "Sound" ? (Func<bool>)UserConfig.IsSoundEnabled : UserConfig.IsMusicEnabled;
+            var before = stored();
+
+            Views.Tap(settings, button);
+
+            Assert.Equal(!before, stored());
+            if (button == "Sound")
+                Assert.Equal(!before, SoundManager.CanPlaySounds);
+
+            Views.Tap(settings, button);
+
+            Assert.Equal(before, stored());
+        }
+
+        [Fact]
+        public void Settings_Reset_AsksThroughConfirmThenResetsProgress()
+        {
+            UserConfig.SaveLevelResult(0, 3, new LevelResult { levelState = LevelState.Completed, score = 350 });
+            UserConfig.SaveCurrentLevel(new KeyValuePair<int, int>(0, 4));
+            GameProgress.instance.Setup();
+            var settings = OpenSettings();
+
+            Views.Tap(settings, "Reset");
+            var confirm = UnityEngine.Object.FindObjectOfType<Confirm>();
+            Assert.Equal(En("reset_title"), confirm.Message.text);
+            Views.Tap(confirm, "Ok");
+            Engine.Step(35);
+
+            Assert.Equal(LevelState.Closed, GameProgress.instance.GetWorldProgress(0)[3].levelState);
+            Assert.Equal(0, UserConfig.RestoreLevelResult(0, 3).score);
+            Assert.Equal(new KeyValuePair<int, int>(0, 0), UserConfig.RestoreCurrentLevel());
+            Assert.Equal(En("reset_success_info_title"), UnityEngine.Object.FindObjectOfType<Info>().Message.text);
+        }
+
+        [Fact]
+        public void Settings_Restore_OkAsksTheStoreToRestore()
+        {
+            Engine.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
+            Views.Popup<Waiting>((p, root) => p.Message = Views.Text(root, "Message"));
+            var settings = OpenSettings();
+
+            Views.Tap(settings, "Restore");
+            Views.Tap(UnityEngine.Object.FindObjectOfType<Confirm>(), "Ok");
+            Engine.Step(35);
+
+            Assert.Equal(En("waiting_title"), UnityEngine.Object.FindObjectOfType<Waiting>().Message.text);
+        }
+
+        [Fact]
+        public void Settings_Restore_WithoutInternetShowsTheInfo()
+        {
+            var settings = OpenSettings();
+
+            Views.Tap(settings, "Restore");
+
+            Assert.Null(UnityEngine.Object.FindObjectOfType<Confirm>());
+            Assert.Equal(En(LocaleManager.InternetError), UnityEngine.Object.FindObjectOfType<Info>().Message.text);
+        }
+
+        [Fact]
+        public void Settings_Credits_OpensCredits_BackReturns()
+        {
+            var settings = OpenSettings();
+            Views.Popup<Credits>();
+
+            Views.Tap(settings, "Credits");
+
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Credits>());
+            Assert.False(Shown(settings));
+
+            Views.Back();
+
+            Assert.True(Shown(settings));
+        }
+
+        [Fact]
+        public void Settings_Achievements_ShowsTheServicesUI()
+        {
+            Engine.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
+            UM_GameServiceManager.StandInSignIn();
+            var settings = OpenSettings();
+
+            Views.Tap(settings, "Achievement");
+
+            Assert.Equal(new[] { "Achievements" }, UM_GameServiceManager.ShownUI);
+        }
+
+        [Fact]
+        public void Language_SwitchesTheLocale_OpenSettingsTextsChange()
+        {
+            var other = Views.OtherLanguage();
+            var settings = OpenSettings();
+            Views.Popup<Language>((p, root) =>
+            {
+                p.Title = Views.Text(root, "Title");
+                Views.Button(root, other.ToString(), p.gameObject, Views.LanguageHandler(other));
+            });
+            Assert.Equal(En("settings_popup_header"), settings.HeaderTextMesh.text);
+
+            Views.Tap(settings, "Language");
+            var language = UnityEngine.Object.FindObjectOfType<Language>();
+            Assert.Equal(En("settings_popup_lang"), language.Title.text);
+            Views.Tap(language, other.ToString());
+
+            Assert.Equal(other.ToString(), LocaleManager.CurLang);
+            Assert.Equal(Views.Locale(other.ToString(), "settings_popup_header"), settings.HeaderTextMesh.text);
+            Assert.Equal(Views.Locale(other.ToString(), "settings_popup_sound"), settings.SoundTextMesh.text);
+            Assert.True(Shown(settings));
+            Assert.Null(UnityEngine.Object.FindObjectOfType<Language>());
+        }
+
+        [Fact]
+        public void Scoring_ShowsEachWorldsTwentyScores_AndPages()
+        {
+            UserConfig.SaveLevelResult(0, 2, new LevelResult { levelState = LevelState.Completed, score = 350 });
+            UserConfig.SaveLevelResult(2, 19, new LevelResult { levelState = LevelState.Completed, score = 420 });
+            GameProgress.instance.Setup();
+            Views.Popup<Scoring>((p, root) =>
+            {
+                p.HeaderTextMesh = Views.Text(root, "Header");
+                p.HeaderTextMesh.gameObject.AddComponent<MeshRenderer>();
+                p.HeaderTextMesh.gameObject.AddComponent<TextMeshScaler>();
+                var record = Views.Child(root, "Record");
+                Views.Text(record, "Score");
+                Views.Text(record, "Desc");
+                p.SingleRecord = record.gameObject;
+                p.RecordsPositions = Enumerable.Range(0, 20).Select(i => Views.Child(root, "Position" + i)).ToArray();
+                Views.Button(root, "Next", p.gameObject, "OnNext");
+                Views.Button(root, "Prev", p.gameObject, "OnPrev");
+            });
+
+            var scoring = PopupManager.Open<Scoring>();
+            Func<int, string> score = i => scoring.RecordsPositions[i].GetChild(0).Find("Score").GetComponent<TextMesh>().text;
+
+            Assert.Equal(En("world_name1") + " " + En("world"), scoring.HeaderTextMesh.text);
+            Assert.Equal("350", score(2));
+            Assert.Equal("---", score(0));
+            Assert.Equal("---", score(19));
+            Assert.Equal(En("pause_chapter") + " 20", scoring.RecordsPositions[19].GetChild(0).Find("Desc").GetComponent<TextMesh>().text);
+
+            Views.Tap(scoring, "Prev");
+
+            Assert.Equal(En("world_name3") + " " + En("world"), scoring.HeaderTextMesh.text);
+            Assert.Equal("420", score(19));
+            Assert.Equal("---", score(2));
+
+            Views.Tap(scoring, "Next");
+
+            Assert.Equal("350", score(2));
+        }
+
+        [Fact]
+        public void Pause_ShowsSkipsWorldAndLevel_TogglesSound()
+        {
+            Views.Popup<Pause>((p, root) =>
+            {
+                p.WorldName = Views.Text(root, "WorldName");
+                p.LevelName = Views.Text(root, "LevelName");
+                p.SkipTitle = Views.Text(root, "SkipTitle");
+                p.SkipCount = Views.Text(root, "SkipCount");
+                p.SoundButton = Views.Button(root, "Sound", p.gameObject, "ToggleSound");
+                p.MusicButton = Views.Button(root, "Music", p.gameObject, "ToggleMusic");
+            });
+
+            var pause = PopupManager.Open<Pause>(new Dictionary<string, object>
+            {
+                { Pause.WorldArgument, 1 }, { Pause.LevelArgument, 4 }, { Pause.SkipsArgument, GameProgress.instance.GetAvaliableSkips() }
+            });
+
+            Assert.Equal("2", pause.SkipCount.text);
+            Assert.Equal(En("world_name2") + " " + En("world").ToLower() + ".", pause.WorldName.text);
+            Assert.Equal(En("pause_chapter") + " 5.", pause.LevelName.text);
+
+            var sound = UserConfig.IsSoundEnabled();
+            Views.Tap(pause, "Sound");
+
+            Assert.Equal(!sound, UserConfig.IsSoundEnabled());
+            Assert.Equal(!sound, SoundManager.CanPlaySounds);
+        }
+
+        [Fact]
+        public void Gallery_ShowsThePagesOfTheWorldAsked_AndPages()
+        {
+            var items = StoryContainer.GetPageToWorld(2);
+            items[0].Collected = true;
+            var art = new GameObject("Art");
+            Engine.RegisterPrefab("Gallery/world2/" + items[0].PageName, art);
+            Views.Popup<Gallery>((p, root) =>
+            {
+                p.Title = Views.Text(root, "Title");
+                p.PageNumber = Views.Text(root, "PageNumber");
+                p.StoryText = Views.Text(root, "StoryText");
+                p.PageHolder = Views.Child(root, "PageHolder");
+                p.Locked = Views.Child(root, "Locked").gameObject;
+                Views.Button(root, "Next", p.gameObject, "OnNext");
+                Views.Button(root, "Prev", p.gameObject, "OnPrev");
+            });
+
+            var gallery = PopupManager.Open<Gallery>(new Dictionary<string, object>
+            {
+                { Gallery.WorldArgument, 2 }, { Gallery.PageArgument, 1 }, { Gallery.InGameArgument, false }
+            });
+
+            Assert.Equal(En("world_name2") + " " + En("world"), gallery.Title.text);
+            Assert.Equal("1/" + items.Count, gallery.PageNumber.text);
+            Assert.Equal(En("story_2_1_1"), gallery.StoryText.text);
+            Assert.Equal("Art(Clone)", gallery.PageHolder.GetChild(0).name);
+            Assert.False(gallery.Locked.activeSelf);
+            Assert.True(items[0].Seen);
+
+            Views.Tap(gallery, "Next");
+
+            Assert.Equal("2/" + items.Count, gallery.PageNumber.text);
+            Assert.True(gallery.Locked.activeSelf);
+            Assert.Equal("", gallery.StoryText.text);
+            Assert.Equal(0, gallery.PageHolder.childCount);
+
+            Views.Tap(gallery, "Prev");
+            Views.Tap(gallery, "Prev");
+
+            Assert.Equal(items.Count + "/" + items.Count, gallery.PageNumber.text);
+        }
+    }
+}

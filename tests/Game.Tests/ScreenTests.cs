@@ -1,0 +1,71 @@
+using Eon.Gui;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class ScreenTests : WorldTest
+    {
+        public override void Dispose()
+        {
+            Views.EndScene();
+            base.Dispose();
+        }
+
+        private static TextMeshScaler Scaler(string text, float rectWidth, int group)
+        {
+            var go = new GameObject(text);
+            go.SetActive(false);
+            go.AddComponent<TextMesh>().text = text;
+            go.AddComponent<MeshRenderer>();
+            var scaler = go.AddComponent<TextMeshScaler>();
+            go.GetComponent<RectTransform>().rect = new Rect(0f, 0f, rectWidth, 1f);
+            scaler.SizeGroup = group;
+            go.SetActive(true);
+            return scaler;
+        }
+
+        [Fact]
+        public void TextSizes_FitTheirRects_AGroupTakesItsSmallestSize()
+        {
+            var manager = new GameObject("Gui").AddComponent<TextMeshScallerManager>();
+            // Ten characters half a unit wide at size 1: 5 units, in rects 2 and 4 units wide.
+            var narrow = Scaler("0123456789", 2f, 1);
+            var wide = Scaler("0123456789", 4f, 1);
+            var alone = Scaler("0123456789", 4f, 0);
+            var fits = Scaler("0123", 4f, 0);
+
+            manager.UpdateTextSizeMulti();
+
+            Assert.InRange(narrow.CharSize, 0.4f, 0.4f + 0.016f);
+            Assert.Equal(narrow.CharSize, wide.CharSize);
+            Assert.InRange(alone.CharSize, 0.8f, 0.8f + 0.016f);
+            Assert.Equal(1f, fits.CharSize);
+        }
+
+        [Theory]
+        [InlineData(Side.TopRight, 0f, 1f, 1f)]
+        [InlineData(Side.BottomLeft, 0.25f, -0.5f, -1f)]
+        [InlineData(Side.Center, 0f, 0f, 0f)]
+        public void Button_AnchorsToTheGuiCamerasEdge(Side side, float offsetX, float expectedX, float expectedY)
+        {
+            var camera = new GameObject("GuiCamera");
+            camera.SetActive(false);
+            var cam = camera.AddComponent<Camera>();
+            cam.orthographic = true;
+            cam.orthographicSize = 5f;
+            camera.AddComponent<GuiCameraHolder>();
+            camera.SetActive(true);
+            var button = Views.Button(null, "Button");
+            button.anchor = new AnchorSetup { side = side, relativeOffset = new Vector2(offsetX, 0f) };
+
+            Engine.Step();
+
+            // Half the view is 5 units high and 5 * 1280 / 720 units wide.
+            var halfWidth = 5f * 1280f / 720f;
+            Assert.Equal(expectedX * halfWidth, button.transform.position.x, 3);
+            Assert.Equal(expectedY * 5f, button.transform.position.y, 3);
+        }
+    }
+}

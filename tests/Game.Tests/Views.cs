@@ -1,0 +1,133 @@
+using System;
+using System.IO;
+using System.Xml;
+using Eon.Gui;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Popup = Assets.Scripts.Gui.Popups.Common.Popup;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Placeholder views for the menu, screen and popup tests: the few objects and fields the code
+    /// reads, which the game's scenes and prefabs (not in the repository) would hold.
+    /// </summary>
+    internal static class Views
+    {
+        /// <summary>
+        /// Registers the prefab Prefabs/Popups/&lt;T&gt;: an inactive root with its PopupRoot child
+        /// and the popup; fill sets the fields its code reads (objects under the given PopupRoot).
+        /// </summary>
+        public static void Popup<T>(Action<T, Transform> fill = null) where T : Popup
+        {
+            var go = new GameObject(typeof(T).Name);
+            go.SetActive(false);
+            var root = Child(go.transform, "PopupRoot");
+            var popup = go.AddComponent<T>();
+            if (fill != null)
+                fill(popup, root);
+            Engine.RegisterPrefab("Prefabs/Popups/" + typeof(T).Name, go);
+        }
+
+        public static Transform Child(Transform parent, string name)
+        {
+            var go = new GameObject(name);
+            go.transform.parent = parent;
+            return go.transform;
+        }
+
+        public static TextMesh Text(Transform parent, string name = "Text")
+        {
+            return Child(parent, name).gameObject.AddComponent<TextMesh>();
+        }
+
+        /// <summary>
+        /// A button named name whose action invokes method on target; it has the on, off and icon
+        /// children that Eon.Gui.Button looks up.
+        /// </summary>
+        public static Button Button(Transform parent, string name, GameObject target = null, string method = null)
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.parent = parent;
+            foreach (var child in new[] { "Button_OFF", "Button_ON", "Button_icon", "icon_off" })
+                Child(go.transform, child);
+            var button = go.AddComponent<Button>();
+            button.action = new ActionSetup
+            {
+                target = target,
+                invokeMethod = method,
+                actionType = method == null ? ActionType.NONE : ActionType.TOUCH_UP
+            };
+            button.anchor = new AnchorSetup();
+            go.SetActive(true);
+            return button;
+        }
+
+        /// <summary>Presses and releases the button as InputManager does, then runs the frame that invokes its handler.</summary>
+        public static void Tap(Button button)
+        {
+            button.OnTouchDown();
+            button.OnTouchUp(true);
+            Engine.Step();
+        }
+
+        /// <summary>Taps the button at path under the popup's PopupRoot.</summary>
+        public static void Tap(Component popup, string path)
+        {
+            Tap(popup.transform.Find("PopupRoot/" + path).GetComponent<Button>());
+        }
+
+        /// <summary>Presses Back (Escape) through a live InputManager.</summary>
+        public static void Back()
+        {
+            if (InputManager.instance == null)
+                new GameObject("Input").AddComponent<InputManager>();
+            Engine.PressKey(KeyCode.Escape);
+            Engine.Step();
+        }
+
+        /// <summary>
+        /// Ends the scene as a scene change does: every object is destroyed and gets OnDestroy, so
+        /// the game's static events let go of it.
+        /// </summary>
+        public static void EndScene()
+        {
+            foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>())
+                UnityEngine.Object.Destroy(t.gameObject);
+            Engine.Step();
+        }
+
+        /// <summary>The first language of the data file other than English.</summary>
+        public static AppLang OtherLanguage()
+        {
+            var doc = new XmlDocument();
+            doc.Load(LocaleFile());
+            foreach (XmlNode node in doc.SelectNodes("Languages_Texts/locale"))
+                if (node.Attributes["name"].Value != "en")
+                    return (AppLang)Enum.Parse(typeof(AppLang), node.Attributes["name"].Value);
+            throw new InvalidOperationException("LocaleDB has one language");
+        }
+
+        /// <summary>The Language popup's handler that its button for lang invokes.</summary>
+        public static string LanguageHandler(AppLang lang)
+        {
+            var names = new[] { "English", "Russian", "German", "French", "Italian", "Spanish", "Korean", "Japanese", "Chinese", "ChineseTraditional", "Turkish", "Portuguese" };
+            return "On" + names[(int)lang];
+        }
+
+        private static string LocaleFile()
+        {
+            return Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "LocaleDB.xml");
+        }
+
+        /// <summary>The text of key in language lang, read from the data file the game loads.</summary>
+        public static string Locale(string lang, string key)
+        {
+            var doc = new XmlDocument();
+            doc.Load(LocaleFile());
+            var node = doc.SelectSingleNode(string.Format("Languages_Texts/locale[@name='{0}']/string[@key='{1}']", lang, key));
+            return node.Attributes["text"].Value;
+        }
+    }
+}
