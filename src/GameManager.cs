@@ -570,10 +570,10 @@ public class GameManager : Singleton<GameManager>
 
     void ReportSomeAchievements()
     {
-        // Covers the first three story worlds, indices 0 to 2.
+        // Story worlds are numbered 1 to 3; the achievements take the zero-based index.
         for (int i = 0; i < 3; i++)
         {
-            if (StoryContainer.StoryCompleteForWorld(i))
+            if (StoryContainer.StoryCompleteForWorld(i + 1))
             {
                 Singleton<Achievements>.instance.UpdateStoryCompleteAchievement(i);
             }

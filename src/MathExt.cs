@@ -48,8 +48,8 @@ public static class MathExt
 
     /// <summary>
     /// Projects point onto the line through lineStart and lineEnd. The state tells where the
-    /// projection falls: BEHIND before lineStart, AHEAD past lineEnd, MIDDLE between them, and
-    /// DEFAULT when the two ends coincide.
+    /// projection falls: BEHIND before lineStart, AHEAD past lineEnd, MIDDLE between them or on
+    /// the one point when the two ends coincide (a lone waypoint's segment).
     /// </summary>
     public static void ProjectToLineInfo(Vector3 lineStart, Vector3 lineEnd, Vector3 point, out Vector3 projection, out PointProjState state)
     {
@@ -58,7 +58,7 @@ public static class MathExt
         if (lengthSqr == 0f)
         {
             projection = lineStart;
-            state = PointProjState.DEFAULT;
+            state = PointProjState.MIDDLE;
             return;
         }
 

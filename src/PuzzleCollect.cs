@@ -74,7 +74,7 @@ public class PuzzleCollect : Assets.Scripts.Tutorial.Solution
         {
             Complete = true;
             HideText();
-            UserConfig.SaveTutorialComplete("3_0", true);
+            UserConfig.SaveTutorialComplete("3_1", true);
             UserConfig.NeedToShowPuzzleCollectInfo = true;
         }
     }

@@ -83,7 +83,7 @@ public class SolutionManager : Singleton<SolutionManager> {
         _gameState = gameState;
     }
 
-    void Destroy() {
+    void OnDestroy() {
         GameManager.LevelCompleteEvent -= RemoveTimer;
         Spline.PlayerChangesSplineEvent -= HandleSplineChange;
         Singleton<GameManager>.instance.GameStateChangedEvent -= GameStateHandler;
@@ -316,6 +316,7 @@ public class SolutionManager : Singleton<SolutionManager> {
         if (_freeTutorHint) {
             TakeAwayFreeTutorialHint();
             HintOccurredEvent();
+            Singleton<GameManager>.instance.CurrentLevel.OnHintUsed();
             callback();
         }
         else {
@@ -331,6 +332,7 @@ public class SolutionManager : Singleton<SolutionManager> {
                     return;
                 }
 
+                Singleton<GameManager>.instance.CurrentLevel.OnHintUsed();
                 callback();
             };
 

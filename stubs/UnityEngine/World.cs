@@ -55,6 +55,11 @@ namespace UnityEngine
 
         internal static void Reset()
         {
+            // The world ends as Unity ends it: every object gets OnDisable and OnDestroy, so the
+            // game's static events let go of it.
+            foreach (var go in new List<GameObject>(Objects))
+                if (!go._destroyed && go.transform._parent is null)
+                    DestroyHierarchy(go);
             foreach (var go in Objects)
                 MarkDestroyed(go);
             foreach (var asset in Assets.Values)

@@ -144,6 +144,38 @@ namespace Game.Tests
             second.prevWp = first;
         }
 
+        /// <summary>A door on the waypoint with a key on each key waypoint (passed by the player).</summary>
+        public Door Door(Waypoint at, params Waypoint[] keys)
+        {
+            var door = Child(Root, "Door").AddComponent<Door>();
+            door.DoorWaypoint = at;
+            door.Keys = keys.Select(wp =>
+            {
+                var key = Child(Root, "Key_" + wp.name).AddComponent<Key>();
+                key.KeyWaypoint = wp;
+                return key;
+            }).ToList();
+            return door;
+        }
+
+        /// <summary>An ink mark on the waypoint (its day look and night look).</summary>
+        public Ink Ink(Waypoint at)
+        {
+            var ink = Child(Root, "Ink_" + at.name).AddComponent<Ink>();
+            ink.ControlWaypoint = at;
+            return ink;
+        }
+
+        /// <summary>A teleport between the first points of its two sides.</summary>
+        public Teleport Teleport(Waypoint left, Waypoint right)
+        {
+            var teleport = Child(Root, "Teleport").AddComponent<Teleport>();
+            teleport.PointsLeftSide = new List<Waypoint> { left };
+            teleport.PointsRightSide = new List<Waypoint> { right };
+            Level.TeleportList.Add(teleport);
+            return teleport;
+        }
+
         /// <summary>
         /// A fold of the page (its base item) found by a drag in the direction, with the polygons its
         /// parts end in (world rectangles), stored for both ends as the level's data holds them.
@@ -215,7 +247,19 @@ namespace Game.Tests
             Engine.RegisterPrefab("Levels/world" + World + "/" + Name, Root);
             Engine.RegisterPrefab("AnimConrollers/AnimController_" + Name, _animController.gameObject);
             Engine.RegisterPrefab("Objects/Player", Player());
-            foreach (var path in new[] { "Prefabs/Indicator", "Prefabs/IndicatorSpot", "Prefabs/DisableIndicator", "Prefabs/Finish/RainbowParticle", "Prefabs/Finish/FinishParticle", "Prefabs/ParticleForSpot/ParticleForSpot", "Objects/LevelStart", "Objects/LevelFinish" })
+            var door = NewPrefab("Door");
+            door.AddComponent<Animator>();
+            Engine.RegisterPrefab("Objects/Door", door);
+            // A teleport's mark: the spinning sign (child 0) and the particle disc (child 1).
+            var mark = NewPrefab("Teleport");
+            Child(mark, "Sign");
+            Child(mark, "Disc").AddComponent<ParticleSystem>();
+            Engine.RegisterPrefab("Objects/Teleport", mark);
+            var ink = NewPrefab("Ink");
+            Child(ink, "Day");
+            Child(ink, "Night");
+            Engine.RegisterPrefab("Objects/Ink", ink);
+            foreach (var path in new[] { "Prefabs/Teleport/TeleportEffect", "Prefabs/Indicator", "Prefabs/IndicatorSpot", "Prefabs/DisableIndicator", "Prefabs/Finish/RainbowParticle", "Prefabs/Finish/FinishParticle", "Prefabs/ParticleForSpot/ParticleForSpot", "Objects/LevelStart", "Objects/LevelFinish" })
             {
                 var particle = NewPrefab(path);
                 particle.AddComponent<ParticleSystem>();
@@ -241,7 +285,7 @@ namespace Game.Tests
             var root = NewPrefab("Player");
             var player = root.AddComponent<Player>();
             player.BaseMaterial = Resources.Load<Material>("Materials/Any");
-            player.InkMaterial = Resources.Load<Material>("Materials/Any");
+            player.InkMaterial = Resources.Load<Material>("Materials/Ink");
             player.RenderObject = root.AddComponent<MeshRenderer>();
             root.AddComponent<Animator>();
             var touch = Child(root, "TouchCollider");
@@ -257,7 +301,8 @@ namespace Game.Tests
             flatten.touchCollider = touch;
             var hubble = Child(root, "Hubble");
             hubble.AddComponent<Projector>().material = Resources.Load<Material>("Materials/Any");
-            hubble.AddComponent<ProjectorAnimTexture>();
+            // The frames of the shadow under a page (none in the repository; the path is the prefab's).
+            hubble.AddComponent<ProjectorAnimTexture>().texturesPath = "Textures/Underpage";
             hubble.AddComponent<HubbleController>();
             root.AddComponent<PlayerMoveController>();
             return root;
@@ -282,8 +327,8 @@ namespace Game.Tests
             var table = new GameObject("InteractiveTable");
             table.AddComponent<MeshRenderer>();
             var interactiveTable = table.AddComponent<InteractiveTable>();
-            interactiveTable.MaterialDay = Resources.Load<Material>("Materials/Any");
-            interactiveTable.MaterialNight = Resources.Load<Material>("Materials/Any");
+            interactiveTable.MaterialDay = Resources.Load<Material>("Materials/Day");
+            interactiveTable.MaterialNight = Resources.Load<Material>("Materials/Night");
             var screen = new GameObject("GameScreen");
             screen.SetActive(false);
             var gameScreen = screen.AddComponent<GameScreen>();

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Assets.Scripts.Common.Config;
-using Assets.Scripts.Common.Config;
 using GameAnalyticsSDK;
 using Assets.Scripts.Level;
 using UnityEngine;
@@ -28,6 +27,8 @@ namespace Game.Tests
 
         public override void Dispose()
         {
+            // The level's objects are destroyed so that static events let go of them.
+            Views.EndScene();
             Console.SetError(_err);
             _err.Write(_log.ToString());
             _level.Remove();
@@ -147,6 +148,86 @@ namespace Game.Tests
             Engine.Step();
 
             Assert.Equal(before, ((Delegate)handlers.GetValue(null)).GetInvocationList().Length);
+        }
+
+        [Theory]
+        [InlineData(false, 150)]
+        [InlineData(true, 50)]
+        public void AClosedDoorStopsTheWalkUntilEveryKeyIsPassed(bool aKeyBeyondTheDoor, float end)
+        {
+            var splines = TwoPages();
+            var keys = aKeyBeyondTheDoor ? new[] { splines[0].Waypoints[1], splines[1].Waypoints[2] } : new[] { splines[0].Waypoints[1] };
+            _level.Door(splines[1].Waypoints[1], keys);
+            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+
+            LevelBuilder.Drag(At(-150, 0), At(150, 0));
+            Engine.Step(60);
+
+            Assert.Equal(end, Player.instance.transform.position.x, 0);
+            Assert.Equal(aKeyBeyondTheDoor, Current.DoorOnLevel.IsLocked);
+        }
+
+        [Fact]
+        public void PassingATeleportsPointMovesThePlayerToTheOtherSide()
+        {
+            var left = _level.Page("Paperpart1", Rect.MinMaxRect(-200, -100, -5, 100));
+            var right = _level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
+            var a = _level.Spline("waypoint1", left, new Vector2(-150, 0), new Vector2(-100, 0), new Vector2(-50, 0));
+            var b = _level.Spline("waypoint2", right, new Vector2(50, 50), new Vector2(100, 50), new Vector2(150, 50));
+            _level.Teleport(a.Waypoints[1], b.Waypoints[1]);
+            _level.Start(a.Waypoints[0], b.Waypoints.Last());
+
+            LevelBuilder.Drag(At(-150, 0), At(0, 0));
+            Engine.Step(90);
+
+            Assert.Equal(Wp("waypoint2_1").transform.position, Player.instance.transform.position);
+        }
+
+        [Fact]
+        public void SteppingOntoANightPathSwitchesTheLevelToNight()
+        {
+            var splines = TwoPages();
+            var night = splines[1];
+            night.SplineLevelMode = LevelMode.Night;
+            night.SplineMeshRenderer = night.gameObject.AddComponent<MeshRenderer>();
+            _level.Ink(night.Waypoints[1]);
+            _level.Start(splines[0].Waypoints[0], night.Waypoints.Last());
+            var nightPath = Current.GetSplineByName("waypoint2").SplineMeshRenderer;
+            Assert.False(nightPath.enabled);
+
+            LevelBuilder.Drag(At(-150, 0), At(100, 0));
+            Engine.Step(60);
+
+            Assert.Equal(LevelMode.Night, Current.CurrentLevelMode);
+            Assert.True(Assets.Scripts.Level.Objects.InkBottle.IsInk);
+            Assert.True(nightPath.enabled);
+            Assert.True(Wp("waypoint2_1").transform.Find("Ink(Clone)/Night").gameObject.activeSelf);
+            Assert.Equal("Night", Current.InteractiveItemList[0].GetComponent<Renderer>().sharedMaterial.name);
+            Assert.Equal("Ink", Player.instance.RenderObject.sharedMaterial.name);
+            Assert.Equal("Night", InteractiveTable.instance.GetComponent<Renderer>().sharedMaterial.name);
+        }
+
+        [Theory]
+        [InlineData(false, 1)]
+        [InlineData(true, 0)]
+        public void APageUnderAnotherRefusesToFoldAndTheCoverBlinks(bool covered, int state)
+        {
+            var splines = TwoPages();
+            var left = (Segment)_level.Level.InteractiveItemList[0];
+            if (covered)
+                _level.Page("Paperpart3", Rect.MinMaxRect(-120, 40, -80, 90), 1);
+            _level.Fold(left, MoveDirection.HORIZONTAL, MoveOrientation.POSITIVE, Rect.MinMaxRect(5, -100, 200, 100));
+            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+
+            LevelBuilder.Drag(At(-150, -50), At(150, -50));
+            Engine.Step(30);
+
+            Assert.Equal(state, Current.InteractiveItemList[0].CurrentState);
+            Assert.Equal(state, Moves());
+            // A blink plays on a copy of the cover's material; the refused page does not blink.
+            Assert.Null(Current.InteractiveItemList[0].GetComponent<Renderer>().sharedMaterial);
+            if (covered)
+                Assert.NotNull(Current.InteractiveItemList[2].GetComponent<Renderer>().sharedMaterial);
         }
     }
 }

@@ -1,11 +1,16 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Common.Config;
+using Assets.Scripts.Common.PSDK;
+using Assets.Scripts.Common.Shop;
+using Assets.Scripts.Gui.Popups;
+using Assets.Scripts.Gui.Popups.Common;
 using Assets.Scripts.Gui.Common;
 using Assets.Scripts.MainMenu;
 using Assets.Scripts.MainMenu.Camera;
 using Eon;
 using UnityEngine;
+using TabTale.Plugins.PSDK;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -23,6 +28,7 @@ namespace Game.Tests
 
         public override void Dispose()
         {
+            PopupManager.CloseAll();
             Views.EndScene();
             base.Dispose();
         }
@@ -172,6 +178,122 @@ namespace Game.Tests
             Views.Back();
 
             Assert.True(Engine.QuitRequested);
+        }
+
+        private static string En(string key)
+        {
+            return Views.Locale("en", key);
+        }
+
+        private static T Find<T>() where T : Object
+        {
+            return Object.FindObjectOfType<T>();
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void GlobalMode_AWorldNotBoughtShowsItsOffer_ABoughtOneTheTapHand(bool bought)
+        {
+            GameProgress.instance.SetCurrentLevel(1, 0);
+            if (bought)
+                Seller.SetPurchased(Product.World2);
+            MainMenuManager.CurrentMode = MenuMode.GLOBAL;
+            var menu = BuildMenu();
+
+            menu.OnResume();
+
+            var screen = MenuScreen.instance;
+            Assert.Equal(!bought, screen.PurchItems.activeSelf);
+            Assert.Equal(bought, screen.backButton.gameObject.activeSelf);
+            Assert.Equal(bought, screen.galleryButton.gameObject.activeSelf);
+            Assert.Equal(bought, screen.tapHand.activeSelf);
+            Assert.False(screen.downloadButton.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void Gallery_FadesThenOpensTheGalleryOfTheCurrentWorld()
+        {
+            GameProgress.instance.SetCurrentLevel(0, 5);
+            MainMenuManager.CurrentMode = MenuMode.GLOBAL;
+            Views.GalleryView();
+            var menu = BuildMenu();
+            menu.OnResume();
+
+            Views.Tap(MenuScreen.instance.galleryButton);
+
+            Assert.False(menu.ControlsEnabled);
+            Assert.Null(Find<Gallery>());
+            Assert.True(Engine.StepUntil(() => Find<Gallery>() != null, 60));
+            Assert.Equal(En("world_name1") + " " + En("world"), Find<Gallery>().Title.text);
+        }
+
+        [Fact]
+        public void GemCounter_ShowsTheGems_PlusOpensTheShop_ClosingItGivesBackTheControls()
+        {
+            UserConfig.SetGems(42);
+            MainMenuManager.CurrentMode = MenuMode.GLOBAL;
+            Views.PurchaseView();
+            var menu = BuildMenu();
+            menu.OnResume();
+            var counter = MenuScreen.instance.gemCounterGO;
+
+            Assert.Equal("42", counter.GetComponent<GemCounter>().countText.text);
+
+            Views.Tap(counter.transform.Find("Add").GetComponent<Eon.Gui.Button>());
+
+            Assert.NotNull(Find<Purchase>());
+            Assert.False(menu.ControlsEnabled);
+
+            Views.Back();
+
+            Assert.Null(Find<Purchase>());
+            Assert.True(menu.ControlsEnabled);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void MoreGames_OpensTheAppShelf_OnlyOnline(bool online)
+        {
+            // The launch starts the PSDK; its More Games location (Facebook) reports that it has loaded.
+            PsdkServices.Init();
+            PSDKMgr.StandInSetAdReady(true, false);
+            if (online)
+                Engine.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
+            Views.InfoView();
+            var menu = BuildMenu();
+            menu.OnResume();
+            PSDKMgr.RequestedAds.Clear();
+
+            Views.Tap(MenuScreen.instance.moreGamesButton);
+
+            Assert.Equal(online ? new[] { PsdkLocation.Facebook.ToString() } : new string[0], PSDKMgr.RequestedAds);
+            Assert.Equal(online, Find<Info>() == null);
+        }
+
+        [Fact]
+        public void Settings_Restore_OkRestoresTheOwnedWorldAndShowsTheResult()
+        {
+            // As the launch does (EntryPoint): the store is set up before the menu.
+            new GameObject("Events").AddComponent<UnityEventGeneration>();
+            PurchaseManager.instance.Setup();
+            UM_InAppPurchaseManager.StandInSetOwned(LocalConfig.Purchases.Ids[LocalConfig.Purchases.Id.World2]);
+            Engine.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
+            Views.SettingsPopups();
+            Views.Popup<Waiting>((p, root) => p.Message = Views.Text(root, "Message"));
+            var menu = BuildMenu();
+            menu.OnResume();
+
+            Views.Tap(MenuScreen.instance.settingsButton);
+            Views.Tap(Find<Settings>(), "Restore");
+            Views.Tap(Find<Confirm>(), "Ok");
+
+            Assert.True(Engine.StepUntil(() => Find<Waiting>() != null, 60));
+            // The store answers a frame after it is asked.
+            Assert.True(Engine.StepUntil(() => Find<Waiting>() == null, 3));
+            Assert.Equal(En("restore_success_title"), Find<Info>().Message.text);
+            Assert.True(Seller.IsWorldPurchased(1));
         }
     }
 }

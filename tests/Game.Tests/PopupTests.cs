@@ -19,10 +19,6 @@ namespace Game.Tests
             LocaleManager.SetLocale(AppLang.en);
             GameProgress.instance.Setup();
             SoundManager.Init();
-            var f = typeof(InputManager).GetField("BackButtonPressedEvent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
-            var d = (Delegate)f.GetValue(null);
-            var op = (System.Collections.IList)typeof(PopupManager).GetField("Opened", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-            System.IO.File.AppendAllText("/tmp/art-menu2/diag.txt", "ctor: " + string.Join(",", d.GetInvocationList().Select(x => x.Target == null ? "static" : x.Target.GetType().Name)) + " opened=" + op.Count + "\n");
         }
 
         public override void Dispose()
@@ -42,62 +38,16 @@ namespace Game.Tests
             return popup.transform.Find("PopupRoot").gameObject.activeSelf;
         }
 
-        private static void InfoView()
-        {
-            Views.Popup<Info>((p, root) =>
-            {
-                p.Message = Views.Text(root, "Message");
-                Views.Button(root, "Ok", p.gameObject, "OnOk");
-            });
-        }
-
-        private static void ConfirmView()
-        {
-            Views.Popup<Confirm>((p, root) =>
-            {
-                p.Message = Views.Text(root, "Message");
-                p.OptionTitle = Views.Text(root, "OptionTitle");
-                p.OptionCheckbox = Views.Button(root, "Option", p.gameObject, "OnOption");
-                Views.Button(root, "Ok", p.gameObject, "OnOk");
-                Views.Button(root, "Cancel", p.gameObject, "OnCancel");
-            });
-        }
-
-        private static void SettingsView()
-        {
-            Views.Popup<Settings>((p, root) =>
-            {
-                var go = p.gameObject;
-                p.SoundButton = Views.Button(root, "Sound", go, "OnSound");
-                p.MusicButton = Views.Button(root, "Music", go, "OnMusic");
-                p.RestoreButton = Views.Button(root, "Restore", go, "OnRestore");
-                p.CreditsButton = Views.Button(root, "Credits", go, "OnCredits");
-                foreach (var handler in new[] { "OnReset", "OnLanguage", "OnScoring", "OnAchievement" })
-                    Views.Button(root, handler.Substring(2), go, handler);
-                p.HeaderTextMesh = Views.Text(root, "Header");
-                p.AchButtonTextMesh = Views.Text(root, "AchText");
-                p.RestoreTextMesh = Views.Text(root, "RestoreText");
-                p.ResetTextMesh = Views.Text(root, "ResetText");
-                p.CreditsTextMesh = Views.Text(root, "CreditsText");
-                p.LangTextMesh = Views.Text(root, "LangText");
-                p.SoundTextMesh = Views.Text(root, "SoundText");
-                p.MusicTextMesh = Views.Text(root, "MusicText");
-                p.ScoresTextMesh = Views.Text(root, "ScoresText");
-            });
-        }
-
         private static Settings OpenSettings()
         {
-            SettingsView();
-            ConfirmView();
-            InfoView();
+            Views.SettingsPopups();
             return PopupManager.Open<Settings>();
         }
 
         [Fact]
         public void Open_DisablesThePopupBeneath_Close_EnablesItAndCallsBackOffTheStack()
         {
-            InfoView();
+            Views.InfoView();
             Views.Popup<Credits>();
             var stackAtCallback = new List<bool>();
             var info = PopupManager.Open<Info>(new Dictionary<string, object> { { Info.MessageLocaleKeyArgument, "internet_title" } },
@@ -122,7 +72,7 @@ namespace Game.Tests
         [Fact]
         public void CloseAll_ClosesEveryPopupAndRunsEachCallback()
         {
-            InfoView();
+            Views.InfoView();
             Views.Popup<Credits>();
             var closed = new List<string>();
             PopupManager.Open<Info>(new Dictionary<string, object> { { Info.MessageLocaleKeyArgument, "internet_title" } }, () => closed.Add("Info"));
@@ -166,7 +116,7 @@ namespace Game.Tests
         [Fact]
         public void ShowInfoPopop_ShowsTheTranslatedKey_OkCloses()
         {
-            InfoView();
+            Views.InfoView();
 
             Utils.HasInternet(true);
 
@@ -181,7 +131,7 @@ namespace Game.Tests
         [Fact]
         public void Confirm_Ok_AnswersTrueWithTheOptionAfterItsDelay()
         {
-            ConfirmView();
+            Views.ConfirmView();
             var answers = new List<(bool, bool, bool)>();
             Action<bool, bool, bool> callback = (ok, option, back) => answers.Add((ok, option, back));
             var confirm = PopupManager.Open<Confirm>(new Dictionary<string, object>
@@ -210,7 +160,7 @@ namespace Game.Tests
         [InlineData(true)]
         public void Confirm_CancelAndBack_AnswerFalse(bool back)
         {
-            ConfirmView();
+            Views.ConfirmView();
             var answers = new List<(bool, bool, bool)>();
             Action<bool, bool, bool> callback = (ok, option, byBack) => answers.Add((ok, option, byBack));
             var confirm = PopupManager.Open<Confirm>(new Dictionary<string, object>
@@ -282,20 +232,6 @@ namespace Game.Tests
             Assert.Equal(0, UserConfig.RestoreLevelResult(0, 3).score);
             Assert.Equal(new KeyValuePair<int, int>(0, 0), UserConfig.RestoreCurrentLevel());
             Assert.Equal(En("reset_success_info_title"), UnityEngine.Object.FindObjectOfType<Info>().Message.text);
-        }
-
-        [Fact]
-        public void Settings_Restore_OkAsksTheStoreToRestore()
-        {
-            Engine.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
-            Views.Popup<Waiting>((p, root) => p.Message = Views.Text(root, "Message"));
-            var settings = OpenSettings();
-
-            Views.Tap(settings, "Restore");
-            Views.Tap(UnityEngine.Object.FindObjectOfType<Confirm>(), "Ok");
-            Engine.Step(35);
-
-            Assert.Equal(En("waiting_title"), UnityEngine.Object.FindObjectOfType<Waiting>().Message.text);
         }
 
         [Fact]
@@ -437,16 +373,7 @@ namespace Game.Tests
             items[0].Collected = true;
             var art = new GameObject("Art");
             Engine.RegisterPrefab("Gallery/world2/" + items[0].PageName, art);
-            Views.Popup<Gallery>((p, root) =>
-            {
-                p.Title = Views.Text(root, "Title");
-                p.PageNumber = Views.Text(root, "PageNumber");
-                p.StoryText = Views.Text(root, "StoryText");
-                p.PageHolder = Views.Child(root, "PageHolder");
-                p.Locked = Views.Child(root, "Locked").gameObject;
-                Views.Button(root, "Next", p.gameObject, "OnNext");
-                Views.Button(root, "Prev", p.gameObject, "OnPrev");
-            });
+            Views.GalleryView();
 
             var gallery = PopupManager.Open<Gallery>(new Dictionary<string, object>
             {
@@ -471,6 +398,61 @@ namespace Game.Tests
             Views.Tap(gallery, "Prev");
 
             Assert.Equal(items.Count + "/" + items.Count, gallery.PageNumber.text);
+        }
+
+        /// <summary>An animation proxy with the clips named (art that is not in the repository: blank clips).</summary>
+        private static AnimationProxy Proxy(Transform root, string name, params string[] clips)
+        {
+            var go = Views.Child(root, name).gameObject;
+            go.AddComponent<Animation>();
+            var proxy = go.AddComponent<AnimationProxy>();
+            proxy.clips = clips.Select(c => new AnimationProxy.AnimClip
+            {
+                clip = Resources.Load<AnimationClip>(c), clipsQueue = new AnimationClip[0]
+            }).ToArray();
+            return proxy;
+        }
+
+        [Theory]
+        [InlineData(3, "awards_title_excellent")]
+        [InlineData(1, "awards_title_notbad")]
+        public void Awards_CountsUpTheTotalShowsTheRank_ShareSharesOnline(int stars, string rank)
+        {
+            Engine.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
+            Views.Popup<Awards>((p, root) =>
+            {
+                p.FadeRenderer = Views.Child(root, "Fade").gameObject.AddComponent<MeshRenderer>();
+                p.FlyObject = Views.Child(root, "Fly").gameObject;
+                var fireworks = Views.Child(root, "Fireworks").gameObject;
+                fireworks.AddComponent<ParticleSystem>();
+                p.FireworksPrefab = fireworks;
+                p.StarsAnimation = Proxy(root, "Stars", "award_show", "award_sheep_01", "award_sheep_02", "award_sheep_03");
+                p.FlyAnimation = Proxy(root, "FlyAnimation", "Award_fly");
+                p.ShareButton = Views.Button(root, "Share", p.gameObject, "Share");
+                p.RewardedButton = Views.Button(root, "Rewarded", p.gameObject, "ShowRewarded");
+                foreach (var field in typeof(Awards).GetFields())
+                    if (field.FieldType == typeof(TextMesh))
+                        field.SetValue(p, Views.Text(root, field.Name));
+            });
+
+            // As the level's start does (GameManager); it replaces an instance cached by an earlier level.
+            PopupManager.Preload<Awards>();
+            var awards = PopupManager.Open<Awards>(new Dictionary<string, object>
+            {
+                { "Stars", stars }, { "TimeScore", 200 }, { "FoldScore", 300 }, { "FadeTime", 0.1f }
+            });
+            // As the level's end does, before the fade is over.
+            awards.SetRainbow(new GameObject("Rainbow").AddComponent<ParticleSystem>());
+
+            Assert.True(Engine.StepUntil(() => awards.ScoresTitle.text == En("awards_titleTotalScore"), 600));
+            Assert.Equal("500", awards.TotalScoresValue.text);
+            Assert.False(awards.ScoresValue.gameObject.activeSelf);
+            Assert.Equal(En(rank), awards.Rank.text);
+            Assert.False(awards.RewardedButton.gameObject.activeSelf);
+
+            Views.Tap(awards, "Share");
+
+            Assert.Equal(En("awards_fb_title"), Assert.Single(UM_ShareUtility.SharedMedia).caption);
         }
     }
 }

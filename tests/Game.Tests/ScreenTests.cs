@@ -44,11 +44,8 @@ namespace Game.Tests
             Assert.Equal(1f, fits.CharSize);
         }
 
-        [Theory]
-        [InlineData(Side.TopRight, 0f, 1f, 1f)]
-        [InlineData(Side.BottomLeft, 0.25f, -0.5f, -1f)]
-        [InlineData(Side.Center, 0f, 0f, 0f)]
-        public void Button_AnchorsToTheGuiCamerasEdge(Side side, float offsetX, float expectedX, float expectedY)
+        /// <summary>An orthographic GUI camera, half a view 5 units high (and 5 * 1280 / 720 wide).</summary>
+        private static void GuiCamera()
         {
             var camera = new GameObject("GuiCamera");
             camera.SetActive(false);
@@ -57,6 +54,15 @@ namespace Game.Tests
             cam.orthographicSize = 5f;
             camera.AddComponent<GuiCameraHolder>();
             camera.SetActive(true);
+        }
+
+        [Theory]
+        [InlineData(Side.TopRight, 0f, 1f, 1f)]
+        [InlineData(Side.BottomLeft, 0.25f, -0.5f, -1f)]
+        [InlineData(Side.Center, 0f, 0f, 0f)]
+        public void Button_AnchorsToTheGuiCamerasEdge(Side side, float offsetX, float expectedX, float expectedY)
+        {
+            GuiCamera();
             var button = Views.Button(null, "Button");
             button.anchor = new AnchorSetup { side = side, relativeOffset = new Vector2(offsetX, 0f) };
 
@@ -66,6 +72,23 @@ namespace Game.Tests
             var halfWidth = 5f * 1280f / 720f;
             Assert.Equal(expectedX * halfWidth, button.transform.position.x, 3);
             Assert.Equal(expectedY * 5f, button.transform.position.y, 3);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Dummy_FollowsTheGuiCamerasEdgeEachFrame_KeepingItsHeightIfAsked(bool useSetupHeight)
+        {
+            GuiCamera();
+            var dummy = new GameObject("Dummy").AddComponent<AnchhoredDummy>();
+            dummy.anchor = new AnchorSetup { side = Side.TopRight };
+            dummy.useSetupHeight = useSetupHeight;
+            dummy.transform.position = new Vector3(0f, 2f, 0f);
+
+            Engine.Step();
+
+            Assert.Equal(5f * 1280f / 720f, dummy.transform.position.x, 3);
+            Assert.Equal(useSetupHeight ? 2f : 5f, dummy.transform.position.y, 3);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Xml;
+using Assets.Scripts.Gui.Popups;
 using Eon.Gui;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -27,6 +28,79 @@ namespace Game.Tests
             if (fill != null)
                 fill(popup, root);
             Engine.RegisterPrefab("Prefabs/Popups/" + typeof(T).Name, go);
+        }
+
+        public static void InfoView()
+        {
+            Popup<Info>((p, root) =>
+            {
+                p.Message = Text(root, "Message");
+                Button(root, "Ok", p.gameObject, "OnOk");
+            });
+        }
+
+        public static void ConfirmView()
+        {
+            Popup<Confirm>((p, root) =>
+            {
+                p.Message = Text(root, "Message");
+                p.OptionTitle = Text(root, "OptionTitle");
+                p.OptionCheckbox = Button(root, "Option", p.gameObject, "OnOption");
+                Button(root, "Ok", p.gameObject, "OnOk");
+                Button(root, "Cancel", p.gameObject, "OnCancel");
+            });
+        }
+
+        /// <summary>Settings and the Confirm and Info popups it opens.</summary>
+        public static void SettingsPopups()
+        {
+            Popup<Settings>((p, root) =>
+            {
+                var go = p.gameObject;
+                p.SoundButton = Button(root, "Sound", go, "OnSound");
+                p.MusicButton = Button(root, "Music", go, "OnMusic");
+                p.RestoreButton = Button(root, "Restore", go, "OnRestore");
+                p.CreditsButton = Button(root, "Credits", go, "OnCredits");
+                foreach (var handler in new[] { "OnReset", "OnLanguage", "OnScoring", "OnAchievement" })
+                    Button(root, handler.Substring(2), go, handler);
+                p.HeaderTextMesh = Text(root, "Header");
+                p.AchButtonTextMesh = Text(root, "AchText");
+                p.RestoreTextMesh = Text(root, "RestoreText");
+                p.ResetTextMesh = Text(root, "ResetText");
+                p.CreditsTextMesh = Text(root, "CreditsText");
+                p.LangTextMesh = Text(root, "LangText");
+                p.SoundTextMesh = Text(root, "SoundText");
+                p.MusicTextMesh = Text(root, "MusicText");
+                p.ScoresTextMesh = Text(root, "ScoresText");
+            });
+            ConfirmView();
+            InfoView();
+        }
+
+        public static void GalleryView()
+        {
+            Popup<Gallery>((p, root) =>
+            {
+                p.Title = Text(root, "Title");
+                p.PageNumber = Text(root, "PageNumber");
+                p.StoryText = Text(root, "StoryText");
+                p.PageHolder = Child(root, "PageHolder");
+                p.Locked = Child(root, "Locked").gameObject;
+                Button(root, "Next", p.gameObject, "OnNext");
+                Button(root, "Prev", p.gameObject, "OnPrev");
+            });
+        }
+
+        /// <summary>The gem shop; a serialized array is empty, not null, when nothing is assigned.</summary>
+        public static void PurchaseView()
+        {
+            Popup<Purchase>((p, root) =>
+            {
+                foreach (var field in typeof(Purchase).GetFields())
+                    if (field.FieldType == typeof(TextMesh[]))
+                        field.SetValue(p, new TextMesh[0]);
+                p.shopVersions = new[] { Child(root, "Shop").gameObject, Child(root, "ShopVip").gameObject };
+            });
         }
 
         public static Transform Child(Transform parent, string name)

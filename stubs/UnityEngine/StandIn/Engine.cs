@@ -29,7 +29,7 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>
-        /// A fresh world: every object is gone (no messages are sent), time is 0, no input or
+        /// A fresh world: every object is gone (OnDisable and OnDestroy sent), time is 0, no input or
         /// registered prefab, nothing recorded, default screen, no internet, PlayerPrefs read again
         /// from the current GAME_DATA_DIR, Random seeded with 0.
         /// </summary>

@@ -49,7 +49,8 @@ namespace Assets.Scripts.Managers
 
 		public static AssetBundle Set(RemoteBundleInfo remoteBundleInfo, byte[] data)
 		{
-			if (data == null)
+			// Bytes whose CRC differs from the expected hash are refused, as GetData refuses such a file.
+			if (data == null || RemoteBundleInfo.CalculateHash(data) != remoteBundleInfo.Hash)
 			{
 				return null;
 			}

@@ -102,6 +102,7 @@ namespace Assets.Scripts.Tutorial
     /////////events subscribes
     void Subscribe()
     {
+      Singleton<InputManager>.instance.TouchBegan_Event += TouchHandler;
       Singleton<TutorialManager>.instance.AnimChangeStateEvent += SetMoveComplete;
     }
 

@@ -140,6 +140,13 @@ namespace Assets.Scripts.Tutorial.Common {
 
 				}
 
+				// Star hints for the levels that StarHelper names.
+				if (LocalConfig.LevelNo >= 3 && LocalConfig.LevelNo <= 5) {
+					var tsh = new GameObject("TutorialStarHelper", typeof(StarHelper)).GetComponent<StarHelper>();
+					tsh.transform.parent = transform;
+					_tutorialSteps.Add(tsh);
+				}
+
 				if (LocalConfig.LevelNo == 7) {
 					//Складання важкого аркуша
 					var tf = new GameObject("TutorialTutorialHardFold", typeof(HardFold)).GetComponent<HardFold>();
@@ -225,8 +232,7 @@ namespace Assets.Scripts.Tutorial.Common {
 				}
 
 			}
-			// This resets the guard in StartTutorial. Nothing shown sets it to true, so every call
-			// to StartTutorial begins execution of all steps again.
+			// This resets the guard in StartTutorial, so the new steps begin once.
 			_isStarted = false;
 		}
 
@@ -235,6 +241,7 @@ namespace Assets.Scripts.Tutorial.Common {
 				foreach (var deferredTut in _tutorialSteps) {
 					deferredTut.BeginExecution();
 				}
+				_isStarted = true;
 			}
 		}
 
