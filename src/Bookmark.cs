@@ -412,6 +412,7 @@ public class Bookmark : InteractiveItem
         }
         // target
                 Bone.SetLookDirection(Vector3.Lerp(startDir, targetDir, 1), Vector3.up);
+        Bone.transform.position = new Vector3(Bone.transform.position.x, endHeight, Bone.transform.position.z);
 
         _currentState = destInd;
         if (_currentState != _previousState)

@@ -242,7 +242,7 @@ namespace UnityEngine
         /// readonly or [NonSerialized], of a type that Unity serializes.</summary>
         private static bool IsSerialized(FieldInfo field)
         {
-            return field.IsPublic && !field.IsInitOnly && !field.IsNotSerialized && IsSerializedType(field.FieldType);
+            return field.IsPublic && !field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute), false) && IsSerializedType(field.FieldType);
         }
 
         private static bool IsSerializedType(Type type)

@@ -107,5 +107,53 @@ namespace Game.Tests
                 SolutionManager.HintReminderEvent -= count;
             }
         }
+
+        /// <summary>The hint teleport and its mark, which the level scene's SolutionManager loads.</summary>
+        static void TeleportHintPrefabs()
+        {
+            var hint = new GameObject("TeleportHint");
+            hint.SetActive(false);
+            var teleport = hint.AddComponent<Teleport>();
+            teleport.PointsLeftSide = new System.Collections.Generic.List<Waypoint>();
+            teleport.PointsRightSide = new System.Collections.Generic.List<Waypoint>();
+            Engine.RegisterPrefab("Solutions/Objects/TeleportHint", hint);
+            var mark = new GameObject("Teleport");
+            mark.SetActive(false);
+            LevelBuilder.Child(mark, "Sign");
+            LevelBuilder.Child(mark, "Disc").AddComponent<ParticleSystem>();
+            Engine.RegisterPrefab("Solutions/Objects/Teleport", mark);
+        }
+
+        [Fact]
+        public void Hint2BuildsATeleportThatTakesThePlayerToTheNextSplineAndChargesItsPrice()
+        {
+            TeleportHintPrefabs();
+            var splines = TwoPathsApart();
+            LevelJobs.Start(_level, splines);
+            UserConfig.SetGems(int.Parse(Seller.GetPrice(Product.Hint2, Currency.Gems)) + 5);
+
+            typeof(GameScreen).GetMethod("OnHint2", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameScreen.instance, null);
+            Engine.Step(180);
+
+            Assert.Equal(5, Seller.GetGems());
+            Assert.Equal(1, LevelJobs.Current.Stats.HintUsed);
+            Assert.Equal(50, Player.instance.transform.position.x, 0);
+        }
+
+        [Fact]
+        public void AHintWithTooFewGemsOpensTheShopInstead()
+        {
+            Views.PurchaseView();
+            var splines = TwoPathsApart();
+            LevelJobs.Start(_level, splines);
+            UserConfig.SetGems(Price - 1);
+
+            Hint1();
+
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Purchase>());
+            Assert.Equal(Price - 1, Seller.GetGems());
+            Assert.False(Lit(splines[1].Waypoints[0]));
+            Assert.Equal(0, LevelJobs.Current.Stats.HintUsed);
+        }
     }
 }

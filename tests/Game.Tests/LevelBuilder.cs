@@ -34,14 +34,26 @@ namespace Game.Tests
         public readonly Level Level;
         readonly AnimController _animController = NewPrefab("AnimController").AddComponent<AnimController>();
         readonly List<AnimationPolygons> _polygons = new List<AnimationPolygons>();
-        readonly string _polygonsFile = Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "AnimationPolygons", "world" + World, Name + ".xml");
+        readonly int _world;
+        readonly int _levelNo;
+        readonly string _name;
+        readonly string _polygonsFile;
 
-        public LevelBuilder()
+        public LevelBuilder() : this(World, LevelNo)
         {
-            Root = NewPrefab(Name);
+        }
+
+        /// <summary>The level of the world and number (from 1), for jobs that the game ties to a level's name.</summary>
+        public LevelBuilder(int world, int levelNo)
+        {
+            _world = world;
+            _levelNo = levelNo;
+            _name = LocalConfig.Info.LevelNames[world - 1, levelNo - 1];
+            _polygonsFile = Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "AnimationPolygons", "world" + world, _name + ".xml");
+            Root = NewPrefab(_name);
             Root.AddComponent<Animator>();
             Level = Root.AddComponent<Level>();
-            Level.LevelName = Name;
+            Level.LevelName = _name;
             Level.RootPaperpart = Child(Root, "Root");
             Level.RootPaperpart.AddComponent<Bone>();
             Level.LevelRender = Root.AddComponent<LevelRenderer>();
@@ -102,6 +114,58 @@ namespace Game.Tests
             Level.LevelRender.AddMeterialHolder(Holder(part));
             Level.InteractiveItemList.Add(segment);
             return segment;
+        }
+
+        /// <summary>
+        /// A moving bookmark (type Moving): a bone at the first of the world positions it slides
+        /// between, with a flat part of the given size, a level up.
+        /// </summary>
+        public Bookmark Bookmark(string name, BookmarkType type, Vector2 size, params Vector3[] positions)
+        {
+            var bone = Child(Level.RootPaperpart, name + "_bone");
+            bone.AddComponent<Bone>();
+            bone.transform.localPosition = Local(positions[0]);
+            return NewBookmark(Child(bone, name), type, positions, Quad(new Rect(0, 0, size.x, size.y)));
+        }
+
+        /// <summary>
+        /// A rotating bookmark: a bone at the world pivot looking along the first of its directions,
+        /// with a flat tab of the given size reaching from the pivot that way. Its paper faces up
+        /// (forward up), as the level's parts do.
+        /// </summary>
+        public Bookmark Bookmark(string name, Vector3 pivot, Vector2 size, params Vector3[] directions)
+        {
+            var bone = Child(Level.RootPaperpart, name + "_bone");
+            bone.AddComponent<Bone>();
+            bone.transform.localPosition = Local(pivot);
+            // Facing up and looking along the direction (the level is turned 180 degrees), the
+            // bone's right points back to the pivot.
+            bone.transform.localRotation = Quaternion.Inverse(Quaternion.Euler(0, 180, 0)) * Quaternion.LookRotation(Vector3.up, Vector3.Cross(directions[0], Vector3.up));
+            var part = Child(bone, name);
+            part.transform.localPosition = new Vector3(-size.x / 2, 0, 0);
+            part.transform.localRotation = Quaternion.identity;
+            float w = size.x / 2, h = size.y / 2;
+            var tab = new Mesh
+            {
+                name = "tab",
+                vertices = new[] { new Vector3(-w, -h, 0), new Vector3(w, -h, 0), new Vector3(w, h, 0), new Vector3(-w, h, 0) },
+                triangles = new[] { 0, 1, 2, 0, 2, 3 }
+            };
+            return NewBookmark(part, BookmarkType.Rotating, directions, tab);
+        }
+
+        Bookmark NewBookmark(GameObject part, BookmarkType type, Vector3[] positions, Mesh mesh)
+        {
+            part.layer = LayerMask.NameToLayer("TouchCollider");
+            var bookmark = part.AddComponent<Bookmark>();
+            bookmark.type = type;
+            bookmark.positions = positions;
+            bookmark.StartLevel = 1;
+            part.AddComponent<InputListenerHolder>().listener = part.AddComponent<InputListener>();
+            part.AddComponent<MeshCollider>().sharedMesh = mesh;
+            Level.LevelRender.AddMeterialHolder(Holder(part));
+            Level.InteractiveItemList.Add(bookmark);
+            return bookmark;
         }
 
         /// <summary>A flat mesh around the part's centre, spanning the world rectangle.</summary>
@@ -166,6 +230,27 @@ namespace Game.Tests
             return ink;
         }
 
+        /// <summary>A sticky point on the waypoint (in every work group), facing as the waypoint does.</summary>
+        public StickyPoint StickyPoint(Waypoint at)
+        {
+            at.OnStickyPoint = true;
+            var stickyPoint = at.gameObject.AddComponent<StickyPoint>();
+            stickyPoint.Waypoint = at;
+            stickyPoint.WorkGroups = new List<int>();
+            Level.StickyPointList.Add(stickyPoint);
+            return stickyPoint;
+        }
+
+        /// <summary>A connector on the waypoint (in every work group): where a path may join another.</summary>
+        public Connector Connector(Waypoint at)
+        {
+            var connector = at.gameObject.AddComponent<Connector>();
+            connector.Waypoint = at;
+            connector.WorkGroups = new List<int>();
+            Level.ConnectorList.Add(connector);
+            return connector;
+        }
+
         /// <summary>A teleport between the first points of its two sides.</summary>
         public Teleport Teleport(Waypoint left, Waypoint right)
         {
@@ -201,7 +286,24 @@ namespace Game.Tests
             var startArea = PageArea(page);
             _polygons.Add(EndState(index, 1, page, startArea, startArea, endArea));
             _polygons.Add(EndState(index, 0, page, startArea, endArea, startArea));
+            foreach (var item in involved)
+                Stays(index, item);
             return anim;
+        }
+
+        /// <summary>A part that the fold moves along with its base (a second base item: a move fold).</summary>
+        public void Carry(AnimationItem fold, InteractiveItem part)
+        {
+            fold._secondBaseItems.Add(new NamedInteractiveItem { nameItem = part.name });
+            Stays(_animController.animations.IndexOf(fold), part);
+        }
+
+        /// <summary>The part's own area, stored for both ends of the fold (the stand-in leaves it in place).</summary>
+        void Stays(int index, InteractiveItem part)
+        {
+            var area = PageArea(part);
+            foreach (var polygons in _polygons.Where(p => p.AnimationIndex == index))
+                polygons.PolygonItems.Add(EndState(index, polygons.EndProgress, part, area, area, area).PolygonItems[0]);
         }
 
         static Rect PageArea(InteractiveItem page)
@@ -244,8 +346,8 @@ namespace Game.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(_polygonsFile));
             using (var writer = new StreamWriter(_polygonsFile))
                 new XmlSerializer(typeof(List<AnimationPolygons>)).Serialize(writer, _polygons);
-            Engine.RegisterPrefab("Levels/world" + World + "/" + Name, Root);
-            Engine.RegisterPrefab("AnimConrollers/AnimController_" + Name, _animController.gameObject);
+            Engine.RegisterPrefab("Levels/world" + _world + "/" + _name, Root);
+            Engine.RegisterPrefab("AnimConrollers/AnimController_" + _name, _animController.gameObject);
             Engine.RegisterPrefab("Objects/Player", Player());
             var door = NewPrefab("Door");
             door.AddComponent<Animator>();
@@ -268,8 +370,8 @@ namespace Game.Tests
             // The awards popup that the level scene preloads (its view is not this area's).
             Engine.RegisterPrefab("Prefabs/Popups/Awards", NewPrefab("Awards"));
             Scene();
-            LocalConfig.WorldNo = World;
-            LocalConfig.LevelNo = LevelNo;
+            LocalConfig.WorldNo = _world;
+            LocalConfig.LevelNo = _levelNo;
             new GameObject("GameManager").AddComponent<GameManager>();
             Engine.Step(2);
         }
@@ -323,7 +425,21 @@ namespace Game.Tests
             // A global service that the start sets up.
             new GameObject("Achievements").AddComponent<Achievements>().Setup();
             new GameObject("AutoGetDataController").AddComponent<AutoGetDataController>();
-            new GameObject("BindingController").AddComponent<BindingController>();
+            var binding = new GameObject("BindingController").AddComponent<BindingController>();
+            // The link drawn between joined paths: the binder, a particle at each end and the model
+            // (scene fields; registered only so that they are held as assets, out of the world).
+            var binder = NewPrefab("Binder");
+            binder.AddComponent<Binder>();
+            Engine.RegisterPrefab("Prefabs/Binder", binder);
+            binding.BinderPrefab = binder;
+            var particle = NewPrefab("BindParticle");
+            particle.AddComponent<ParticleSystem>();
+            Engine.RegisterPrefab("Prefabs/BindParticle", particle);
+            binding.ParticlePrefab = particle;
+            var model = NewPrefab("BindModel");
+            Child(model, "Mesh").AddComponent<MeshRenderer>();
+            Engine.RegisterPrefab("Prefabs/BindModel", model);
+            binding.ModelBindPrefab = model;
             var table = new GameObject("InteractiveTable");
             table.AddComponent<MeshRenderer>();
             var interactiveTable = table.AddComponent<InteractiveTable>();

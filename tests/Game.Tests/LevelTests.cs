@@ -229,5 +229,204 @@ namespace Game.Tests
             if (covered)
                 Assert.NotNull(Current.InteractiveItemList[2].GetComponent<Renderer>().sharedMaterial);
         }
+
+        [Fact]
+        public void ADraggedBookmarkSnapsToTheNearestPlaceAndATapCyclesOn()
+        {
+            var splines = TwoPages();
+            // A bookmark of 40 by 40 on the right page; its middle place (100, 0) covers waypoint2_1.
+            _level.Bookmark("Bookmark1", BookmarkType.Moving, new Vector2(40, 40), At(100, -60), At(100, 0), At(100, 60));
+            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+            var bookmark = (Bookmark)Current.InteractiveItemList[2];
+
+            LevelBuilder.Drag(At(100, -60), At(100, -15));
+            Engine.Step(10);
+
+            Assert.Equal(1, bookmark.CurrentPosition);
+            // Snapped onto its place a level above the page under it.
+            Assert.Equal(new Vector3(100, 3, 0), bookmark.GetPosition());
+            Assert.True(Wp("waypoint2_1").isBlocked);
+
+            LevelBuilder.Tap(At(100, 0));
+            Engine.Step(10);
+
+            Assert.Equal(2, bookmark.CurrentPosition);
+            Assert.Equal(new Vector3(100, 3, 60), bookmark.GetPosition());
+            Assert.False(Wp("waypoint2_1").isBlocked);
+            Assert.Equal(2, Moves());
+        }
+
+        [Fact]
+        public void ABookmarkUnderAPageRefusesToMoveAndTheCoverBlinks()
+        {
+            var splines = TwoPages();
+            _level.Bookmark("Bookmark1", BookmarkType.Moving, new Vector2(40, 40), At(100, -60), At(100, 0));
+            // A flap two levels up over the bookmark's first place (a fold's part, as covers are).
+            var cover = _level.Page("Paperpart3", Rect.MinMaxRect(110, -90, 190, -30), 2);
+            _level.Fold(cover, MoveDirection.VERTICAL, MoveOrientation.POSITIVE, Rect.MinMaxRect(110, 30, 190, 90));
+            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+
+            LevelBuilder.Drag(At(95, -60), At(95, 80));
+            Engine.Step(10);
+
+            Assert.Equal(0, Current.InteractiveItemList[2].CurrentState);
+            Assert.Equal(new Vector3(100, 3, -60), ((Bookmark)Current.InteractiveItemList[2]).GetPosition());
+            Assert.False(Wp("waypoint2_1").isBlocked);
+            Assert.NotNull(Current.InteractiveItemList[3].GetComponent<Renderer>().sharedMaterial);
+        }
+
+        [Fact]
+        public void ARotatedBookmarkSnapsToTheNearestDirectionAndATapTurnsItBack()
+        {
+            var splines = TwoPages();
+            // A tab of 140 by 20 turning about (50, -70): along +x it lies clear of the path, along +z
+            // it covers waypoint2_0 at (50, 0).
+            _level.Bookmark("Bookmark1", At(50, -70), new Vector2(140, 20), Vector3.right, Vector3.forward);
+            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+            var bookmark = (Bookmark)Current.InteractiveItemList[2];
+
+            LevelBuilder.Drag(At(180, -70), At(60, 50));
+            Engine.Step(10);
+
+            Assert.Equal(1, bookmark.CurrentPosition);
+            Assert.True(Vector3.Angle(Vector3.forward, bookmark.Bone.GetLookDir()) < 0.1f);
+            Assert.Equal(3f, bookmark.GetPosition().y);
+            Assert.True(Wp("waypoint2_0").isBlocked);
+
+            LevelBuilder.Tap(At(50, 40));
+            Engine.Step(10);
+
+            Assert.Equal(0, bookmark.CurrentPosition);
+            Assert.True(Vector3.Angle(Vector3.right, bookmark.Bone.GetLookDir()) < 0.1f);
+            Assert.False(Wp("waypoint2_0").isBlocked);
+        }
+
+        /// <summary>
+        /// The player walks to the sticky end of the left path; the right page folds over it, bringing
+        /// its own sticky point (where the stand-in's still paper leaves it: above the player's).
+        /// </summary>
+        [Theory]
+        [InlineData(true, 20, false, true)]
+        [InlineData(false, 20, false, false)]
+        [InlineData(true, 80, false, false)]
+        [InlineData(true, 20, true, false)]
+        public void AfterAFoldThePlayerJumpsToAFacingStickyPointInReach(bool facing, float height, bool covered, bool jumps)
+        {
+            var left = _level.Page("Paperpart1", Rect.MinMaxRect(-200, -100, -5, 100));
+            var right = _level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
+            var a = _level.Spline("waypoint1", left, new Vector2(-150, 0), new Vector2(-100, 0), new Vector2(-50, 0));
+            var b = _level.Spline("waypoint2", right, new Vector2(-100, 0), new Vector2(-45, 0));
+            // A scrap high over the other point alone makes it unreachable.
+            if (covered)
+                _level.Page("Paperpart3", Rect.MinMaxRect(-48, -10, -40, 10), 5);
+            var other = b.Waypoints[1].transform;
+            other.localPosition += new Vector3(0, height, 0);
+            other.localRotation = Quaternion.Euler(facing ? 90 : -90, 0, 0);
+            _level.StickyPoint(a.Waypoints[2]);
+            _level.StickyPoint(b.Waypoints[1]);
+            _level.Fold(right, MoveDirection.HORIZONTAL, MoveOrientation.NEGATIVE, Rect.MinMaxRect(-200, -100, -5, 100));
+            _level.Start(a.Waypoints[0], b.Waypoints[0]);
+
+            // The walk stops at the path's sticky end.
+            LevelBuilder.Drag(At(-150, 0), At(0, 0));
+            Engine.Step(60);
+
+            LevelBuilder.Drag(At(150, 50), At(-150, 50));
+            Engine.Step(30);
+
+            Assert.Equal(jumps ? Wp("waypoint2_1").transform.position : Wp("waypoint1_2").transform.position, Player.instance.transform.position);
+        }
+
+        /// <summary>
+        /// The left path ends in a connector at (-40, 0); a bookmark (40 by 20) carries a path whose
+        /// connector sits 25 from it once the bookmark moves from (0, -60) to (0, 0).
+        /// </summary>
+        [Theory]
+        [InlineData(false, -40)]
+        [InlineData(true, 15)]
+        public void ABookmarkMovedBesideAPathJoinsItAndTheWalkGoesOn(bool moved, float end)
+        {
+            var left = _level.Page("Paperpart1", Rect.MinMaxRect(-200, -100, -5, 100));
+            var right = _level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
+            var a = _level.Spline("waypoint1", left, new Vector2(-150, 0), new Vector2(-100, 0), new Vector2(-40, 0));
+            var c = _level.Spline("waypoint3", right, new Vector2(100, 0), new Vector2(150, 0));
+            var bookmark = _level.Bookmark("Bookmark1", BookmarkType.Moving, new Vector2(40, 20), At(0, -60), At(0, 0));
+            var b = _level.Spline("waypoint2", bookmark, new Vector2(-15, 0), new Vector2(15, 0));
+            _level.Connector(a.Waypoints[2]);
+            _level.Connector(b.Waypoints[0]);
+            _level.Start(a.Waypoints[0], c.Waypoints[1]);
+            Assert.Null(Wp("waypoint1_2").nextWp);
+
+            if (moved)
+                LevelBuilder.Drag(At(0, -60), At(0, -5));
+            Engine.Step(10);
+            LevelBuilder.Drag(At(-150, 0), At(50, 0));
+            Engine.Step(90);
+
+            Assert.Equal(moved, Wp("waypoint1_2").nextWp == Wp("waypoint2_0"));
+            Assert.Equal(moved, UnityEngine.Object.FindObjectOfType<Binder>() != null);
+            Assert.Equal(end, Player.instance.transform.position.x, 0);
+        }
+
+        /// <summary>Paths whose connector ends lie 25 apart across the gap are joined; a fold over one end parts them.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AFoldOverAJoinedEndPartsThePaths(bool folded)
+        {
+            var left = _level.Page("Paperpart1", Rect.MinMaxRect(-200, -100, -5, 100));
+            var right = _level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
+            var a = _level.Spline("waypoint1", left, new Vector2(-150, 0), new Vector2(-15, 0));
+            var b = _level.Spline("waypoint2", right, new Vector2(10, 0), new Vector2(150, 0));
+            _level.Connector(a.Waypoints[1]);
+            _level.Connector(b.Waypoints[0]);
+            _level.Fold(right, MoveDirection.HORIZONTAL, MoveOrientation.NEGATIVE, Rect.MinMaxRect(-200, -100, -5, 100));
+            _level.Start(a.Waypoints[0], b.Waypoints[1]);
+
+            if (folded)
+                LevelBuilder.Drag(At(150, 50), At(-150, 50));
+            Engine.Step(30);
+
+            Assert.Equal(!folded, Wp("waypoint1_1").nextWp == Wp("waypoint2_0"));
+            Assert.Equal(!folded, Wp("waypoint2_0").prevWp == Wp("waypoint1_1"));
+        }
+
+        /// <summary>
+        /// On Level_Rutherfordium a move fold (index 1) that carries the part the player stands under
+        /// (Paperpart1, the player upside down beneath it) frees an involved part over the player
+        /// where the fold's end area holds the player's point in depth too (x, z): here (-100, 50),
+        /// inside the end area's z 20..100 while (-100, 0) lies outside it.
+        /// </summary>
+        [Fact]
+        public void OnRutherfordiumAMoveFoldFreesThePlayerByItsPointInDepth()
+        {
+            var level = new LevelBuilder(1, 14);
+            try
+            {
+                var moved = level.Page("Paperpart1", Rect.MinMaxRect(-200, 20, -5, 100));
+                var stable = level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
+                var involved = level.Page("Paperpart3", Rect.MinMaxRect(-150, 30, -50, 100), 1);
+                var under = level.Spline("waypoint1", moved, new Vector2(-150, 50), new Vector2(-100, 50));
+                foreach (var wp in under.Waypoints)
+                    wp.transform.localRotation = Quaternion.Euler(90, 0, 0);
+                var finish = level.Spline("waypoint2", stable, new Vector2(100, 0), new Vector2(150, 0));
+                // Another fold first, so that the move fold is index 1.
+                level.Fold(stable, MoveDirection.VERTICAL, MoveOrientation.POSITIVE, Rect.MinMaxRect(5, -100, 200, 100));
+                var move = level.Fold(stable, MoveDirection.HORIZONTAL, MoveOrientation.NEGATIVE, Rect.MinMaxRect(-200, 20, -5, 100), involved);
+                level.Carry(move, moved);
+                level.Start(under.Waypoints[1], finish.Waypoints[1]);
+                Assert.True(FlattenController.instance.Flatten);
+
+                LevelBuilder.Drag(At(150, -50), At(-150, -50));
+                Engine.Step(30);
+
+                Assert.Equal(1, Current.InteractiveItemList[1].CurrentState);
+                Assert.False(FlattenController.instance.Flatten);
+            }
+            finally
+            {
+                level.Remove();
+            }
+        }
     }
 }

@@ -11,6 +11,7 @@ using Assets.Scripts.MainMenu.Camera;
 using Eon;
 using UnityEngine;
 using TabTale.Plugins.PSDK;
+using GameAnalyticsSDK;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -24,6 +25,7 @@ namespace Game.Tests
             GameProgress.instance.Setup();
             SoundManager.Init();
             MainMenuManager.CurrentMode = MenuMode.INITIAL;
+            UserConfig.NeedToShowPuzzleCollectInfo = false;
         }
 
         public override void Dispose()
@@ -35,8 +37,9 @@ namespace Game.Tests
 
         /// <summary>
         /// The menu scene's objects that MainMenuManager reads while it wakes: the services it looks
-        /// up, the MenuScreen with its buttons, and three worlds with markers L01..L20 for the level
-        /// prefab Prefabs/MainMenu/level.
+        /// up, the MenuScreen with its buttons, the camera with its spline (one dummy pair), the book
+        /// and page clips, and three worlds with markers L01..L20 for the level prefab
+        /// Prefabs/MainMenu/level.
         /// </summary>
         private static MainMenuManager BuildMenu()
         {
@@ -44,7 +47,20 @@ namespace Game.Tests
             new GameObject("Input").AddComponent<InputManager>();
             new GameObject("TimeCounter").AddComponent<TimeCounter>();
             new GameObject("ResourceContainer").AddComponent<ResourceContainer>();
-            new GameObject("Camera").AddComponent<CameraController>();
+            var services = new GameObject("Services");
+            services.AddComponent<GameServices>();
+            services.AddComponent<Assets.Scripts.Common.Achievements>();
+            var camera = new GameObject("Camera").AddComponent<CameraController>();
+            camera.cameraSetup = new CameraSetup { borderLeft = -1000f, borderRight = 1000f, borderBottom = -1000f, borderTop = 1000f };
+            camera.gameObject.tag = "MainCamera";
+            var splineGo = new GameObject("CameraSpline");
+            splineGo.SetActive(false);
+            var mover = splineGo.AddComponent<CameraSplineMover>();
+            mover.cam = camera.gameObject.AddComponent<UnityEngine.Camera>();
+            mover.splines = new[] { new SplineAnim { positionDummy = Views.Proxy(splineGo.transform, "Position", "Go"), rotationDummy = Views.Proxy(splineGo.transform, "Rotation", "Go") } };
+            var camera2 = splineGo.AddComponent<CameraController2>();
+            camera2.cameraMover = mover;
+            splineGo.SetActive(true);
             var fader = new GameObject("Fader");
             fader.SetActive(false);
             fader.AddComponent<ModernUI>().fadeRenderer = Views.Child(fader.transform, "Fade").gameObject.AddComponent<MeshRenderer>();
@@ -89,11 +105,16 @@ namespace Game.Tests
             var menuGo = new GameObject("MainMenu");
             menuGo.SetActive(false);
             var menu = menuGo.AddComponent<MainMenuManager>();
+            menu.camController = camera;
+            menu.camController2 = camera2;
+            menu.bookAnim = Views.Proxy(menuGo.transform, "Book", "Open");
+            menu.pagesAnim = Views.Proxy(menuGo.transform, "Pages", "Open", "OpenQuick");
             menu.worldItems = Enumerable.Range(0, 3).Select(w =>
             {
                 var world = new GameObject("World" + (w + 1)).AddComponent<WorldItem>();
                 world.modelTransfom = Views.Child(world.transform, "Model");
                 world.particles = new GameObject[0];
+                world.animProxy = Views.Proxy(world.transform, "Anim", "Open", "Close", "OpenQuick", "Idle");
                 for (var i = 1; i <= 20; i++)
                     Views.Child(world.transform, "L" + i.ToString("D2"));
                 return world;
@@ -294,6 +315,201 @@ namespace Game.Tests
             Assert.True(Engine.StepUntil(() => Find<Waiting>() == null, 3));
             Assert.Equal(En("restore_success_title"), Find<Info>().Message.text);
             Assert.True(Seller.IsWorldPurchased(1));
+        }
+
+        /// <summary>
+        /// Back from a level into the menu's detail view: the screen is still faded when the world's
+        /// page has opened and its clip's end event (OnWorldOpenEnd) reaches the menu.
+        /// </summary>
+        private static void ReturnToDetail(MainMenuManager menu)
+        {
+            var sounds = new GameObject("Sound3D");
+            sounds.SetActive(false);
+            sounds.AddComponent<Sound3DController>().rootWorldSoundGameObjects = menu.WorldSounds;
+            sounds.SetActive(true);
+            ModernUI.instance.SetFaded(true);
+            menu.gameObject.SendMessage("OnWorldOpenEnd", SendMessageOptions.DontRequireReceiver);
+        }
+
+        [Fact]
+        public void AfterAWorldsLastLevel_TheMenuShowsWorldComplete_ShareIsReported()
+        {
+            GameProgress.instance.SetCurrentLevel(0, 19);
+            GameProgress.instance.CompleteCurrentLevel(350);
+            MainMenuManager.CurrentMode = MenuMode.DETAIL;
+            Views.Popup<WorldComplete>((p, root) =>
+            {
+                p.TextMesh = Views.Text(root, "Text");
+                p.ShareTextMesh = Views.Text(root, "ShareText");
+                p.Image = Views.Child(root, "Image").gameObject.AddComponent<MeshRenderer>();
+                p.ImageMaterials = Enumerable.Range(1, 3).Select(w => Resources.Load<Material>("World" + w)).ToArray();
+                p.ShareImages = Enumerable.Range(1, 3).Select(w => Resources.Load<Texture2D>("World" + w)).ToArray();
+                Views.Button(root, "Share", p.gameObject, "Share");
+            });
+            var menu = BuildMenu();
+
+            ReturnToDetail(menu);
+
+            Assert.True(Engine.StepUntil(() => Find<WorldComplete>() != null, 120));
+            var popup = Find<WorldComplete>();
+            Assert.Equal(En("world1_congratulations"), popup.TextMesh.text);
+            Assert.Same(popup.ImageMaterials[0], popup.Image.material);
+            Assert.False(UserConfig.RestoreLevelAwardNeedToShow(out _, out _));
+
+            Views.Tap(popup, "Share");
+
+            var world = Assets.Scripts.Common.Analytics.Utils.GetWorldName(0);
+            Assert.Equal(new[] { "Sharing:WorldCompleted:" + world + ":Complete", "Sharing:WorldCompleted:" + world + ":Share" },
+                GameAnalytics.DesignEvents.Select(e => e.eventName).Where(e => e.StartsWith("Sharing")));
+        }
+
+        [Fact]
+        public void BackFromALevelWithAPuzzleCollected_TheMenuShowsThePuzzleInfoOnce()
+        {
+            UserConfig.NeedToShowPuzzleCollectInfo = true;
+            MainMenuManager.CurrentMode = MenuMode.DETAIL;
+            Views.Popup<InfoWithPicture>((p, root) => p.Message = Views.Text(root, "Message"));
+            var menu = BuildMenu();
+
+            ReturnToDetail(menu);
+
+            Assert.True(Engine.StepUntil(() => Find<InfoWithPicture>() != null, 120));
+            Assert.Equal(En("rainbow_popup"), Find<InfoWithPicture>().Message.text);
+            Assert.False(UserConfig.NeedToShowPuzzleCollectInfo);
+        }
+
+
+        /// <summary>
+        /// The messages that the scene's clips send (clip data, not in the repository) once the
+        /// book has opened: the book clip calls CallWorldAnim (which opens the world's page in global
+        /// mode; in the initial mode it waits for no action and so does nothing), the camera spline
+        /// ends (Complete) and the page's clip ends (OnWorldOpenEnd). CallWorldAnim has to come before
+        /// OnWorldOpenEnd, which ends the action.
+        /// </summary>
+        private static void BookOpened(MainMenuManager menu)
+        {
+            menu.gameObject.SendMessage("CallWorldAnim", SendMessageOptions.RequireReceiver);
+            menu.camController2.cameraMover.gameObject.SendMessage("Complete", SendMessageOptions.RequireReceiver);
+            menu.gameObject.SendMessage("OnWorldOpenEnd", SendMessageOptions.RequireReceiver);
+        }
+
+        /// <summary>
+        /// A page turn's clip messages: the old page's clip ends (OnWorldCloseEnd hides it), the next
+        /// page's clip is started (CallWorldAnim, which reads the direction while CurrentWorld is still
+        /// the old one) and ends (OnWorldOpenEnd, which moves CurrentWorld).
+        /// </summary>
+        private static void PageTurned(MainMenuManager menu)
+        {
+            menu.gameObject.SendMessage("OnWorldCloseEnd", SendMessageOptions.RequireReceiver);
+            menu.gameObject.SendMessage("CallWorldAnim", SendMessageOptions.RequireReceiver);
+            menu.gameObject.SendMessage("OnWorldOpenEnd", SendMessageOptions.RequireReceiver);
+        }
+
+        /// <summary>The menu back from a level in global mode: it opens the book at its start.</summary>
+        private static MainMenuManager OpenedInGlobalMode()
+        {
+            MainMenuManager.CurrentMode = MenuMode.GLOBAL;
+            var menu = BuildMenu();
+            Assert.True(Engine.StepUntil(() => !menu.ControlsEnabled, 10));
+            BookOpened(menu);
+            return menu;
+        }
+
+        /// <summary>A navigation button is switched by its model (Button_OFF), its object stays active.</summary>
+        private static bool ModelShown(Component button)
+        {
+            return button.transform.Find("Button_OFF").gameObject.activeSelf;
+        }
+
+        [Fact]
+        public void Play_OpensTheBook_NextAndPrevTurnTheWorlds_BackClosesIt()
+        {
+            Seller.SetPurchased(Product.World2);
+            var menu = BuildMenu();
+            var screen = MenuScreen.instance;
+            var models = menu.worldItems.Select(w => w.modelTransfom.gameObject).ToArray();
+            Assert.True(Engine.StepUntil(() => menu.ControlsEnabled, 120));
+
+            Views.Tap(screen.playButton);
+
+            Assert.False(menu.ControlsEnabled);
+            BookOpened(menu);
+            Assert.Equal(MenuMode.GLOBAL, MainMenuManager.CurrentMode);
+            Assert.True(menu.ControlsEnabled);
+            Assert.Equal(CameraController.State.ZoomOut, menu.camController.CurrentState);
+            Assert.False(screen.playButton.gameObject.activeSelf);
+            Assert.True(screen.backButton.gameObject.activeSelf);
+            Assert.True(ModelShown(screen.nextButton));
+            Assert.False(ModelShown(screen.prevButton));
+
+            Views.Tap(screen.nextButton);
+
+            Assert.False(menu.ControlsEnabled);
+            Assert.Equal(0, menu.CurrentWorld);
+            PageTurned(menu);
+            Assert.Equal(1, menu.CurrentWorld);
+            Assert.True(models[1].activeSelf);
+            Assert.True(ModelShown(screen.prevButton));
+
+            Views.Tap(screen.prevButton);
+            PageTurned(menu);
+
+            Assert.Equal(0, menu.CurrentWorld);
+            Assert.Equal(new[] { true, false, false }, models.Select(m => m.activeSelf));
+
+            Views.Tap(screen.backButton);
+
+            Assert.False(menu.ControlsEnabled);
+            // The page's reversed clip ends (hiding it) and starts the book's and the spline's
+            // reversed clips; the spline's end sets the initial mode.
+            menu.gameObject.SendMessage("OnWorldCloseEnd", SendMessageOptions.RequireReceiver);
+            menu.gameObject.SendMessage("CallWorldAnim", SendMessageOptions.RequireReceiver);
+            menu.camController2.cameraMover.gameObject.SendMessage("Complete", SendMessageOptions.RequireReceiver);
+            Assert.Equal(MenuMode.INITIAL, MainMenuManager.CurrentMode);
+            Assert.True(menu.ControlsEnabled);
+            Assert.False(models[0].activeSelf);
+            Assert.True(screen.playButton.gameObject.activeSelf);
+            Assert.False(screen.backButton.gameObject.activeSelf);
+        }
+
+        [Theory]
+        [InlineData(0, false)]
+        [InlineData(2, true)]
+        public void AtAnEndOfTheWorlds_ThatWaysButtonIsOff_AndTheMenuStays(int world, bool next)
+        {
+            GameProgress.instance.SetCurrentLevel(world, 0);
+            var menu = OpenedInGlobalMode();
+            var screen = MenuScreen.instance;
+
+            Assert.False(ModelShown(next ? screen.nextButton : screen.prevButton));
+            Assert.True(ModelShown(next ? screen.prevButton : screen.nextButton));
+
+            if (next)
+                menu.OnNext();
+            else
+                menu.OnPrev();
+
+            Assert.True(menu.ControlsEnabled);
+            Assert.Equal(world, menu.CurrentWorld);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void NextIntoAWorld_NotBoughtIsShownWithItsOffer_AndTheWorldsShopIsReported(bool bought)
+        {
+            if (bought)
+                Seller.SetPurchased(Product.World2);
+            var menu = OpenedInGlobalMode();
+            var screen = MenuScreen.instance;
+
+            Views.Tap(screen.nextButton);
+            PageTurned(menu);
+
+            Assert.Equal(1, menu.CurrentWorld);
+            Assert.Equal(!bought, screen.PurchItems.activeSelf);
+            Assert.Equal(bought, screen.backButton.gameObject.activeSelf);
+            Assert.Equal(!bought, GameAnalytics.DesignEvents.Any(e => e.eventName.StartsWith("Monetization:StoreOpened:WorldsShop:1:")));
         }
     }
 }

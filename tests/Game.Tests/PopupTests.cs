@@ -337,18 +337,12 @@ namespace Game.Tests
             Assert.Equal("350", score(2));
         }
 
-        [Fact]
-        public void Pause_ShowsSkipsWorldAndLevel_TogglesSound()
+        [Theory]
+        [InlineData("Sound")]
+        [InlineData("Music")]
+        public void Pause_ShowsSkipsWorldAndLevel_TogglesSoundAndMusic(string button)
         {
-            Views.Popup<Pause>((p, root) =>
-            {
-                p.WorldName = Views.Text(root, "WorldName");
-                p.LevelName = Views.Text(root, "LevelName");
-                p.SkipTitle = Views.Text(root, "SkipTitle");
-                p.SkipCount = Views.Text(root, "SkipCount");
-                p.SoundButton = Views.Button(root, "Sound", p.gameObject, "ToggleSound");
-                p.MusicButton = Views.Button(root, "Music", p.gameObject, "ToggleMusic");
-            });
+            Views.PauseView();
 
             var pause = PopupManager.Open<Pause>(new Dictionary<string, object>
             {
@@ -359,11 +353,17 @@ namespace Game.Tests
             Assert.Equal(En("world_name2") + " " + En("world").ToLower() + ".", pause.WorldName.text);
             Assert.Equal(En("pause_chapter") + " 5.", pause.LevelName.text);
 
-            var sound = UserConfig.IsSoundEnabled();
-            Views.Tap(pause, "Sound");
+            Func<bool> stored = button == "Sound" ? (Func<bool>)UserConfig.IsSoundEnabled : UserConfig.IsMusicEnabled;
+            var before = stored();
+            Views.Tap(pause, button);
 
-            Assert.Equal(!sound, UserConfig.IsSoundEnabled());
-            Assert.Equal(!sound, SoundManager.CanPlaySounds);
+            Assert.Equal(!before, stored());
+            if (button == "Sound")
+                Assert.Equal(!before, SoundManager.CanPlaySounds);
+
+            Views.Tap(pause, button);
+
+            Assert.Equal(before, stored());
         }
 
         [Fact]
@@ -400,19 +400,6 @@ namespace Game.Tests
             Assert.Equal(items.Count + "/" + items.Count, gallery.PageNumber.text);
         }
 
-        /// <summary>An animation proxy with the clips named (art that is not in the repository: blank clips).</summary>
-        private static AnimationProxy Proxy(Transform root, string name, params string[] clips)
-        {
-            var go = Views.Child(root, name).gameObject;
-            go.AddComponent<Animation>();
-            var proxy = go.AddComponent<AnimationProxy>();
-            proxy.clips = clips.Select(c => new AnimationProxy.AnimClip
-            {
-                clip = Resources.Load<AnimationClip>(c), clipsQueue = new AnimationClip[0]
-            }).ToArray();
-            return proxy;
-        }
-
         [Theory]
         [InlineData(3, "awards_title_excellent")]
         [InlineData(1, "awards_title_notbad")]
@@ -426,8 +413,8 @@ namespace Game.Tests
                 var fireworks = Views.Child(root, "Fireworks").gameObject;
                 fireworks.AddComponent<ParticleSystem>();
                 p.FireworksPrefab = fireworks;
-                p.StarsAnimation = Proxy(root, "Stars", "award_show", "award_sheep_01", "award_sheep_02", "award_sheep_03");
-                p.FlyAnimation = Proxy(root, "FlyAnimation", "Award_fly");
+                p.StarsAnimation = Views.Proxy(root, "Stars", "award_show", "award_sheep_01", "award_sheep_02", "award_sheep_03");
+                p.FlyAnimation = Views.Proxy(root, "FlyAnimation", "Award_fly");
                 p.ShareButton = Views.Button(root, "Share", p.gameObject, "Share");
                 p.RewardedButton = Views.Button(root, "Rewarded", p.gameObject, "ShowRewarded");
                 foreach (var field in typeof(Awards).GetFields())

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Reflection;
 using Assets.Scripts.Common.Config;
 using Assets.Scripts.Common.Shop;
+using Assets.Scripts.Gui.Popups;
 using Assets.Scripts.Gui.Screens;
 using Assets.Scripts.Level;
 using Assets.Scripts.Tutorial.Common;
@@ -91,17 +92,20 @@ namespace Game.Tests
         {
             // The puzzle step of the level was done before.
             UserConfig.SaveTutorialComplete("3_1", true);
-            Prefabs();
-            LevelJobs.Start(_level, LevelJobs.TwoPages(_level, "waypoint5_b", "waypoint6"));
+            Views.Popup<Pause>();
+            var splines = LevelJobs.TwoPages(_level, "waypoint5_b", "waypoint6");
+            // The finish lies on a path apart, which the hint points to.
+            var apart = _level.Spline("waypoint7", _level.Level.InteractiveItemList[1], new Vector2(50, 80), new Vector2(150, 80));
+            splines[1].Next = apart;
+            Start(3, new[] { splines[0], splines[1], apart });
             var gems = Seller.GetGems();
 
-            LevelJobs.Walk(-100);
-            System.Console.WriteLine("DBG " + Player.instance.transform.position.x + " near " + Player.instance.NearWaypoint() + " steps " + TutorialManager.instance.GetComponentsInChildren<Tutorial>().Length + " " + string.Join(",", TutorialManager.instance.GetComponentsInChildren<Tutorial>().Select(t => t.name)));
+            LevelJobs.Walk(-60);
 
             Assert.Equal(LocaleManager.GetText("rainbow_tutorial2"), Bubble());
             Assert.False(InputManager.instance.IsActive);
             GameManager.instance.OnPause();
-            Assert.True(TutorialManager.instance.TutorialBlockPause);
+            Assert.Null(Object.FindObjectOfType<Pause>());
             Engine.Step(120);
             Assert.True(InputManager.instance.IsActive);
 
@@ -117,6 +121,54 @@ namespace Game.Tests
 
             Assert.True(UserConfig.RestoreTutorialComplete("3_2"));
             Assert.Null(Bubble());
+        }
+
+        [Fact]
+        public void ThePuzzleStepStopsThePlayerOnThePuzzleShowsItsBubbleAndStoresTheKeyTheManagerReads()
+        {
+            // The level's solution step was done before.
+            UserConfig.SaveTutorialComplete("3_2", true);
+            Start(3, LevelJobs.TwoPages(_level, "waypoint3", points: 12));
+
+            LevelJobs.Walk(-30);
+
+            Assert.Equal(LocaleManager.GetText("rainbow_tutorial1"), Bubble());
+            Assert.Equal(LevelJobs.Current.WaypointList.Find(w => w.name == "waypoint3_2").transform.position.x, Player.instance.transform.position.x, 0);
+
+            LevelJobs.Walk(-30);
+
+            Assert.Null(Bubble());
+            Assert.True(UserConfig.NeedToShowPuzzleCollectInfo);
+            Assert.True(UserConfig.RestoreTutorialComplete("3_1"));
+        }
+
+        /// <summary>Five still seconds on a star's path of levels 3-5 show the star hint, however often the tutorial is started.</summary>
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void StandingStillOnAStarsPathShowsTheStarHintAfterFiveSeconds(int starts)
+        {
+            UserConfig.SaveTutorialComplete("4_1", true);
+            Start(4, LevelJobs.TwoPages(_level, "waypoint2", "waypoint3", points: 13), starts);
+
+            LevelJobs.Walk(-10);
+            Assert.Equal("waypoint2_12", Player.instance.NearWaypoint().name);
+            Engine.Step(60 * 3);
+
+            Assert.Null(Bubble());
+            Engine.Step(60 * 3);
+            Assert.Equal(LocaleManager.GetText("tStarCollector_1"), Bubble());
+        }
+
+        [Fact]
+        public void TheFirstTouchClosesTheStarCollectorsFade()
+        {
+            Start(2, LevelJobs.TwoPages(_level));
+
+            LevelBuilder.Tap(LevelJobs.At(100, 50));
+
+            // CompletePart puts the tutorial camera back under the fade's depth.
+            Assert.Equal(1, Object.FindObjectsOfType<Camera>().Single(c => c.name == "TutorialCamera").depth);
         }
     }
 }

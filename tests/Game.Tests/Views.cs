@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Assets.Scripts.Gui.Popups;
 using Eon.Gui;
@@ -91,6 +92,22 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>Pause with its texts and the buttons of its handlers.</summary>
+        public static void PauseView()
+        {
+            Popup<Pause>((p, root) =>
+            {
+                p.WorldName = Text(root, "WorldName");
+                p.LevelName = Text(root, "LevelName");
+                p.SkipTitle = Text(root, "SkipTitle");
+                p.SkipCount = Text(root, "SkipCount");
+                p.SoundButton = Button(root, "Sound", p.gameObject, "ToggleSound");
+                p.MusicButton = Button(root, "Music", p.gameObject, "ToggleMusic");
+                foreach (var handler in new[] { "Resume", "Restart", "ShowMenu", "SkipLevel" })
+                    Button(root, handler, p.gameObject, handler);
+            });
+        }
+
         /// <summary>The gem shop; a serialized array is empty, not null, when nothing is assigned.</summary>
         public static void PurchaseView()
         {
@@ -101,6 +118,21 @@ namespace Game.Tests
                         field.SetValue(p, new TextMesh[0]);
                 p.shopVersions = new[] { Child(root, "Shop").gameObject, Child(root, "ShopVip").gameObject };
             });
+        }
+
+        /// <summary>An animation proxy with the clips named (art that is not in the repository: blank clips).</summary>
+        public static AnimationProxy Proxy(Transform root, string name, params string[] clips)
+        {
+            var go = Child(root, name).gameObject;
+            go.SetActive(false);
+            go.AddComponent<Animation>();
+            var proxy = go.AddComponent<AnimationProxy>();
+            proxy.clips = clips.Select(c => new AnimationProxy.AnimClip
+            {
+                clip = Resources.Load<AnimationClip>(c), clipsQueue = new AnimationClip[0]
+            }).ToArray();
+            go.SetActive(true);
+            return proxy;
         }
 
         public static Transform Child(Transform parent, string name)
