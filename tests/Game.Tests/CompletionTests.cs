@@ -197,16 +197,20 @@ namespace Game.Tests
             Assert.Equal(LevelBuilder.LevelNo, LocalConfig.LevelNo);
         }
 
-        [Fact]
-        public void NextLevelAsksForTheAdThenLoadsTheFollowingLevel()
+        /// <summary>A buyer of any store item gets no ad between levels.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void NextLevelAsksForTheAdThenLoadsTheFollowingLevel(bool buyer)
         {
             LevelJobs.Start(_level, LevelJobs.TwoPages(_level));
             LevelJobs.Walk(195);
+            UserConfig.SetAnyStorePurchase(buyer);
 
             GameManager.instance.OnNextLevel();
             Engine.Step(60);
 
-            Assert.NotEmpty(PSDKMgr.RequestedAds);
+            Assert.Equal(!buyer, PSDKMgr.RequestedAds.Any());
             Assert.Equal(LevelBuilder.LevelNo + 1, LocalConfig.LevelNo);
             Assert.Equal(new KeyValuePair<int, int>(LevelBuilder.World - 1, LevelBuilder.LevelNo), NonScriptableSingleton<GameProgress>.instance.CurrentLevelNum);
             Assert.Equal(SceneType.LEVEL, SceneLoader.sceneType);
