@@ -102,8 +102,8 @@ namespace Game.Tests
             Assert.False(Current.GetSplineByName("waypoint1").IsEnabled);
         }
 
-        [Fact]
-        public void DraggingAPageFoldsItOnceAndCountsOneMove()
+        /// <summary>Two pages with the player on the left one; the right page is dragged over it and folds.</summary>
+        void DragTheRightPageOverTheLeft()
         {
             var splines = TwoPages();
             var right = (Segment)_level.Level.InteractiveItemList[1];
@@ -112,6 +112,12 @@ namespace Game.Tests
 
             LevelBuilder.Drag(At(150, 50), At(-150, 50));
             Engine.Step(30);
+        }
+
+        [Fact]
+        public void DraggingAPageFoldsItOnceAndCountsOneMove()
+        {
+            DragTheRightPageOverTheLeft();
 
             Assert.Equal(1, Current.InteractiveItemList[1].CurrentState);
             Assert.Equal(1, Moves());
@@ -122,13 +128,7 @@ namespace Game.Tests
         [Fact]
         public void PlayerUnderAFoldingPageIsSquashedNoFurtherThanFully()
         {
-            var splines = TwoPages();
-            var right = (Segment)_level.Level.InteractiveItemList[1];
-            _level.Fold(right, MoveDirection.HORIZONTAL, MoveOrientation.NEGATIVE, Rect.MinMaxRect(-200, -100, -5, 100));
-            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
-
-            LevelBuilder.Drag(At(150, 50), At(-150, 50));
-            Engine.Step(30);
+            DragTheRightPageOverTheLeft();
 
             Assert.True(FlattenController.instance.Flatten);
             // The squash is capped at 1 however near the fold's origin the player stands.
