@@ -38,7 +38,7 @@ namespace Game.Tests
         }
 
         /// <summary>The level scene's fader and tutorial camera, the progress and balance the start loads; then the level starts.</summary>
-        public static void Start(LevelBuilder level, Spline[] splines)
+        public static void Start(LevelBuilder level, Spline[] splines, bool recorded = true)
         {
             var fader = new GameObject("ModernUI");
             fader.SetActive(false);
@@ -52,7 +52,7 @@ namespace Game.Tests
                 Balance.instance.Setup();
             NonScriptableSingleton<GameProgress>.instance.Setup();
             NonScriptableSingleton<GameProgress>.instance.SetCurrentLevel(LevelBuilder.World - 1, LevelBuilder.LevelNo - 1);
-            level.Start(splines[0].Waypoints[0], splines.Last().Waypoints.Last());
+            level.Start(splines[0].Waypoints[0], splines.Last().Waypoints.Last(), recorded);
             // The gem counter's text (the screen's own view is not this area's).
             GameScreen.instance.GemCounter.countText = LevelBuilder.Child(GameScreen.instance.GemCounter.gameObject, "Count").AddComponent<TextMesh>();
             Views.Popup<Awards>((popup, root) => Fill(popup, root));

@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Assets.Scripts.Common.Config;
 using Assets.Scripts.Common.Etc;
 using Assets.Scripts.Level;
+using Assets.Scripts.Level.Controllers;
+using Assets.Scripts.Level.Solutions.Folder;
 using Assets.Scripts.Managers;
 using Assets.Scripts.PreProcessing;
 using UnityEngine;
@@ -41,32 +44,45 @@ namespace Game.Tests
         /// Resources: a project folder here whose Assets/Resources is the output's Resources.
         /// </summary>
         [Fact]
-        public void ReplayingTheFoldsWritesTheirEndPolygonsWhichTheLevelLoadsBack()
+        public void ALevelWithNoDataRecordsItsFoldsWhichTheLevelLoadsBack()
         {
             var level = new LevelBuilder();
             var project = Path.Combine(DataDir, "project");
             Directory.CreateDirectory(Path.Combine(project, "Assets"));
             Directory.CreateSymbolicLink(Path.Combine(project, "Assets", "Resources"), Path.Combine(AppContext.BaseDirectory, "Resources"));
+            var graphFile = Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "FolderGraph", "world" + LevelBuilder.World, LevelBuilder.Name + ".xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(graphFile));
             var folder = Directory.GetCurrentDirectory();
             try
             {
                 var splines = LevelJobs.TwoPages(level);
                 level.Fold((Segment)level.Level.InteractiveItemList[1], MoveDirection.HORIZONTAL, MoveOrientation.NEGATIVE, Rect.MinMaxRect(-200, -100, -5, 100));
-                LevelJobs.Start(level, splines);
-                level.Remove();
                 Directory.SetCurrentDirectory(project);
-
-                AutoGetDataController.instance.SaveAllAnimationsPolygons();
+                LevelJobs.Start(level, splines, false);
                 Assert.True(Engine.StepUntil(() => !AutoGetDataController.instance.InProgress, 600));
 
                 var polygons = ResourceManager.LoadAnimationsPolygons(LevelBuilder.World, LevelBuilder.LevelNo);
                 Assert.Equal(new[] { 0, 1 }, polygons.Where(p => p.AnimationIndex == 0).Select(p => p.EndProgress).OrderBy(e => e));
                 Assert.All(polygons, p => Assert.Equal("Paperpart2", p.PolygonItems.Single().PaperpartName));
                 Assert.All(polygons, p => Assert.NotEmpty(p.PolygonItems.Single().Poligons.Single()));
+
+                // Started again, the level finds its recorded start state and the fold out of it.
+                LevelJobs.End(level);
+                LevelJobs.Start(level, splines);
+                var manager = (Manager)typeof(Level).GetField("_folderSolutionManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(LevelJobs.Current);
+                var graph = (Graph)typeof(Manager).GetField("_graph", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(manager);
+                var states = graph.States.Count;
+                var start = manager.GetCurrentState();
+                var fold = graph.Transitions.Single(t => t.From == start && t.To != start);
+                Assert.Equal(states, graph.States.Count);
+                Assert.Same(AnimController.instance.animations[0], fold.Play.Animation);
+                Assert.Equal(1, fold.Play.EndProgress);
+                Assert.Equal(new[] { fold.Play }, manager.GetAnimationPath(start, fold.To));
             }
             finally
             {
                 Directory.SetCurrentDirectory(folder);
+                File.Delete(graphFile);
                 LevelJobs.End(level);
             }
         }

@@ -337,15 +337,17 @@ namespace Game.Tests
 
         /// <summary>
         /// Registers the level, its AnimController and the player as prefabs, writes the level's fold
-        /// polygons, builds the level scene's objects and starts the level as the scene does.
+        /// polygons (unless the level is to be recorded), builds the level scene's objects and starts
+        /// the level as the scene does.
         /// </summary>
-        public void Start(Waypoint start, Waypoint finish)
+        public void Start(Waypoint start, Waypoint finish, bool recorded = true)
         {
             Level.StartWaypoint = start;
             Level.FinishWaypoint = finish;
             Directory.CreateDirectory(Path.GetDirectoryName(_polygonsFile));
-            using (var writer = new StreamWriter(_polygonsFile))
-                new XmlSerializer(typeof(List<AnimationPolygons>)).Serialize(writer, _polygons);
+            if (recorded)
+                using (var writer = new StreamWriter(_polygonsFile))
+                    new XmlSerializer(typeof(List<AnimationPolygons>)).Serialize(writer, _polygons);
             Engine.RegisterPrefab("Levels/world" + _world + "/" + _name, Root);
             Engine.RegisterPrefab("AnimConrollers/AnimController_" + _name, _animController.gameObject);
             Engine.RegisterPrefab("Objects/Player", Player());

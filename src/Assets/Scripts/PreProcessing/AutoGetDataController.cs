@@ -477,6 +477,7 @@ namespace Assets.Scripts.PreProcessing
 			int worldNo = LocalConfig.WorldNo;
 			int levelNo = LocalConfig.LevelNo;
 			ResourceManager.SaveAnimationsPolygons(worldNo, levelNo, _allAnimationPolygons);
+			_folderSolutionManager.Save();
 		}
 
 		private void Deserialize()
@@ -486,6 +487,7 @@ namespace Assets.Scripts.PreProcessing
 			// Collects the data only when nothing is stored yet for the current world and level.
 			_allAnimationPolygons = ResourceManager.LoadAnimationsPolygons(worldNo, levelNo);
 		    if (_allAnimationPolygons != null) {
+		        _folderSolutionManager.Load();
 		        return;
 		    }
 		    Debug.LogWarning("AutoGenDataController: there are no animations polygons! Try to generate...");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Serialization;
 using Assets.Scripts.Common.Config;
 using Assets.Scripts.Level.Controllers;
 using Assets.Scripts.Managers;
@@ -26,7 +27,11 @@ namespace Assets.Scripts.Level.Solutions.Folder
     [Serializable]
     public class AnimationPlay
     {
+        // A scene object can't be written as XML: the file keeps the animation's index, and Load
+        // finds the animation again.
+        [XmlIgnore]
         public AnimationItem Animation;
+        public int AnimationIndex;
         public int EndProgress;
 
         public bool Equal(AnimationItem animation, int endProgress)
@@ -55,9 +60,9 @@ namespace Assets.Scripts.Level.Solutions.Folder
     [Serializable]
     public class Graph
     {
-        public readonly List<State> States = new List<State>();
-        public readonly List<AnimationPlay> AnimationPlays = new List<AnimationPlay>();
-        public readonly List<Transition> Transitions = new List<Transition>();
+        public List<State> States = new List<State>();
+        public List<AnimationPlay> AnimationPlays = new List<AnimationPlay>();
+        public List<Transition> Transitions = new List<Transition>();
     }
     
     public class Manager
@@ -91,6 +96,16 @@ namespace Assets.Scripts.Level.Solutions.Folder
             if (_graph == null)
             {
                 Debug.LogWarning("FolderSolution: error loading graph!");
+                return;
+            }
+            // XML keeps no shared references, so each transition is pointed at the graph's own
+            // states and plays again.
+            _graph.AnimationPlays.ForEach(play => play.Animation = _animController.GetAnimation(play.AnimationIndex));
+            foreach (var transition in _graph.Transitions)
+            {
+                transition.From = GetState(transition.From.Progresses, transition.From.Levels);
+                transition.To = GetState(transition.To.Progresses, transition.To.Levels);
+                transition.Play = GetPlay(_animController.GetAnimation(transition.Play.AnimationIndex), transition.Play.EndProgress);
             }
         }
 
@@ -110,7 +125,7 @@ namespace Assets.Scripts.Level.Solutions.Folder
         {
             var play = GetPlay(animation, (int)animation.Progress);
             if (play != null) return play;
-            play = new AnimationPlay() { Animation = animation, EndProgress = (int)animation.Progress };
+            play = new AnimationPlay() { Animation = animation, AnimationIndex = _animController.GetAnimationIndex(animation), EndProgress = (int)animation.Progress };
             AddPlay(play);
             return play;
         }
