@@ -224,7 +224,17 @@ namespace UnityEngine
                     list.Add(CopyValue(item, map));
                 return list;
             }
-            if (!IsGameSerializable(type))
+            if (value is IDictionary dictionary)
+            {
+                // The engine's own components (an Animator's parameters, an Animation's states) get
+                // state of their own.
+                var d = (IDictionary)Activator.CreateInstance(type);
+                map[value] = d;
+                foreach (DictionaryEntry entry in dictionary)
+                    d.Add(entry.Key, CopyValue(entry.Value, map));
+                return d;
+            }
+            if (!IsGameSerializable(type) && !(IsEngineType(type) && type.IsClass && !typeof(Delegate).IsAssignableFrom(type)))
                 return value;
             copy = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
                 ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type);
