@@ -12,10 +12,9 @@ namespace UnityEngine
         private float _depth;
         private bool _orthographic;
         private float _orthographicSize = 5f;
-        private float _fieldOfView = 60f;
-        private float _nearClipPlane = 0.3f;
-        private bool _hasPixelRect;
-        private Rect _pixelRect;
+        /// <summary>Vertical view angle in degrees, for a perspective camera.</summary>
+        private const float FieldOfView = 60f;
+        private const float NearClipPlane = 0.3f;
 
         /// <summary>The first enabled camera on an active object tagged "MainCamera".</summary>
         public static Camera main
@@ -36,16 +35,10 @@ namespace UnityEngine
         /// <summary>Half the view's height in world units, for an orthographic camera.</summary>
         public float orthographicSize { get { return _orthographicSize; } set { _orthographicSize = value; } }
 
-        /// <summary>Vertical view angle in degrees, for a perspective camera.</summary>
-        public float fieldOfView { get { return _fieldOfView; } set { _fieldOfView = value; } }
-
-        public float nearClipPlane { get { return _nearClipPlane; } set { _nearClipPlane = value; } }
-
-        /// <summary>The whole screen unless set.</summary>
+        /// <summary>The whole screen.</summary>
         public Rect pixelRect
         {
-            get { return _hasPixelRect ? _pixelRect : new Rect(0f, 0f, Screen.width, Screen.height); }
-            set { _pixelRect = value; _hasPixelRect = true; }
+            get { return new Rect(0f, 0f, Screen.width, Screen.height); }
         }
 
         public float aspect { get { return pixelRect.width / pixelRect.height; } }
@@ -80,14 +73,14 @@ namespace UnityEngine
         /// <summary>From the near plane through the screen point (along forward for an orthographic camera).</summary>
         public Ray ScreenPointToRay(Vector3 position)
         {
-            Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, _nearClipPlane));
+            Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, NearClipPlane));
             return new Ray(near, _orthographic ? transform.forward : near - transform.position);
         }
 
         /// <summary>Half the height of the view at the given distance in front of the camera.</summary>
         private float HalfHeight(float distance)
         {
-            return _orthographic ? _orthographicSize : distance * Mathf.Tan(_fieldOfView * 0.5f * Mathf.Deg2Rad);
+            return _orthographic ? _orthographicSize : distance * Mathf.Tan(FieldOfView * 0.5f * Mathf.Deg2Rad);
         }
     }
 }

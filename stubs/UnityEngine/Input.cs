@@ -5,26 +5,24 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     /// <summary>
-    /// Touches, keys and mouse buttons that the host queued for the next frame, seen during that one
-    /// frame; the mouse position stays until the host moves it again.
+    /// Touches and keys that the host queued for the next frame, seen during that one frame. The host
+    /// has no mouse: no button is ever down and the pointer stays at the origin.
     /// </summary>
     public sealed class Input
     {
         internal static readonly List<Touch> NextTouches = new List<Touch>();
         internal static readonly List<KeyCode> NextKeys = new List<KeyCode>();
-        internal static readonly List<int> NextMouseDown = new List<int>();
-        internal static readonly List<int> NextMouseUp = new List<int>();
-        internal static Vector3 NextMousePosition;
         private static Touch[] _touches = new Touch[0];
         private static KeyCode[] _keys = new KeyCode[0];
-        private static int[] _mouseDown = new int[0];
-        private static int[] _mouseUp = new int[0];
         private static Gyroscope _gyro;
 
         /// <summary>When false, only the first touch of a frame is seen.</summary>
         public static bool multiTouchEnabled { get; set; } = true;
 
-        public static Vector3 mousePosition { get; private set; }
+        public static Vector3 mousePosition
+        {
+            get { return Vector3.zero; }
+        }
 
         public static Gyroscope gyro
         {
@@ -48,12 +46,12 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button)
         {
-            return Array.IndexOf(_mouseDown, button) >= 0;
+            return false;
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return Array.IndexOf(_mouseUp, button) >= 0;
+            return false;
         }
 
         internal static void BeginFrame()
@@ -61,18 +59,12 @@ namespace UnityEngine
             int count = multiTouchEnabled ? NextTouches.Count : Math.Min(1, NextTouches.Count);
             _touches = NextTouches.GetRange(0, count).ToArray();
             _keys = NextKeys.ToArray();
-            _mouseDown = NextMouseDown.ToArray();
-            _mouseUp = NextMouseUp.ToArray();
-            mousePosition = NextMousePosition;
             NextTouches.Clear();
             NextKeys.Clear();
-            NextMouseDown.Clear();
-            NextMouseUp.Clear();
         }
 
         internal static void Reset()
         {
-            NextMousePosition = Vector3.zero;
             BeginFrame();
             multiTouchEnabled = true;
             _gyro = null;

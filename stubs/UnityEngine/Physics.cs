@@ -181,9 +181,9 @@ namespace UnityEngine
 
         public Transform transform { get { return _collider != null ? _collider.transform : null; } }
 
-        public Vector3 point { get { return _point; } set { _point = value; } }
+        public Vector3 point { get { return _point; } }
 
-        public float distance { get { return _distance; } set { _distance = value; } }
+        public float distance { get { return _distance; } }
     }
 
     public class Physics

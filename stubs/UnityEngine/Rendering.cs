@@ -62,8 +62,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private Dictionary<string, Color> _colors = new Dictionary<string, Color>();
-        private Dictionary<string, float> _floats = new Dictionary<string, float>();
-        private Dictionary<string, Texture> _textures = new Dictionary<string, Texture>();
 
         internal Material()
         {
@@ -73,8 +71,6 @@ namespace UnityEngine
         {
             name = source.name;
             _colors = new Dictionary<string, Color>(source._colors);
-            _floats = new Dictionary<string, float>(source._floats);
-            _textures = new Dictionary<string, Texture>(source._textures);
         }
 
         /// <summary>The "_Color" property.</summary>
@@ -92,14 +88,13 @@ namespace UnityEngine
             _colors[propertyName] = color;
         }
 
+        /// <summary>Nothing reads a float or texture back, so they are not kept.</summary>
         public void SetFloat(string propertyName, float value)
         {
-            _floats[propertyName] = value;
         }
 
         public void SetTexture(string propertyName, Texture texture)
         {
-            _textures[propertyName] = texture;
         }
     }
 

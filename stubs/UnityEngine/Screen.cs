@@ -3,14 +3,14 @@ using System;
 
 namespace UnityEngine
 {
-    /// <summary>The screen the host sets (1280 x 720 at 320 dpi until it does).</summary>
+    /// <summary>A 1280 x 720 screen at 320 dpi.</summary>
     public sealed class Screen
     {
-        public static int width { get; internal set; } = 1280;
+        public static int width { get; } = 1280;
 
-        public static int height { get; internal set; } = 720;
+        public static int height { get; } = 720;
 
-        public static float dpi { get; internal set; } = 320f;
+        public static float dpi { get; } = 320f;
 
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }

@@ -75,19 +75,16 @@ namespace UnityEngine
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
-            set { rotation = Quaternion.LookRotation(value); }
         }
 
         public Vector3 right
         {
             get { return rotation * Vector3.right; }
-            set { rotation = FromTo(Vector3.right, value); }
         }
 
         public Vector3 up
         {
             get { return rotation * Vector3.up; }
-            set { rotation = FromTo(Vector3.up, value); }
         }
 
         public int childCount
@@ -181,15 +178,6 @@ namespace UnityEngine
         private static Vector3 Divide(Vector3 v, Vector3 scale)
         {
             return new Vector3(scale.x == 0f ? 0f : v.x / scale.x, scale.y == 0f ? 0f : v.y / scale.y, scale.z == 0f ? 0f : v.z / scale.z);
-        }
-
-        /// <summary>The shortest rotation that turns one direction into another.</summary>
-        private static Quaternion FromTo(Vector3 from, Vector3 to)
-        {
-            Vector3 axis = Vector3.Cross(from, to);
-            if (axis.sqrMagnitude < 1e-12f)
-                return Vector3.Dot(from, to) >= 0f ? Quaternion.identity : Quaternion.AngleAxis(180f, Vector3.forward);
-            return Quaternion.AngleAxis(Vector3.Angle(from, to), axis);
         }
     }
 

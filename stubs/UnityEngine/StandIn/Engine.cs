@@ -37,9 +37,8 @@ namespace UnityEngine.StandIn
         {
             World.Reset();
             Input.Reset();
-            SetScreen(1280, 720, 320f);
             Screen.sleepTimeout = SleepTimeout.SystemSetting;
-            Application.internetReachability = NetworkReachability.NotReachable;
+            SetInternetReachability(NetworkReachability.NotReachable);
             PlayerPrefs.Reload();
             Random.InitState(0);
         }
@@ -93,31 +92,6 @@ namespace UnityEngine.StandIn
         public static void PressKey(KeyCode key)
         {
             Input.NextKeys.Add(key);
-        }
-
-        /// <summary>The mouse position from the next frame on.</summary>
-        public static void MoveMouse(Vector3 position)
-        {
-            Input.NextMousePosition = position;
-        }
-
-        /// <summary>A mouse button pressed in the next frame (Input.GetMouseButtonDown).</summary>
-        public static void PressMouseButton(int button)
-        {
-            Input.NextMouseDown.Add(button);
-        }
-
-        /// <summary>A mouse button released in the next frame (Input.GetMouseButtonUp).</summary>
-        public static void ReleaseMouseButton(int button)
-        {
-            Input.NextMouseUp.Add(button);
-        }
-
-        public static void SetScreen(int width, int height, float dpi)
-        {
-            Screen.width = width;
-            Screen.height = height;
-            Screen.dpi = dpi;
         }
 
         public static void SetInternetReachability(NetworkReachability reachability)
