@@ -4,8 +4,8 @@ using Assets.Scripts.Common.Config;
 using Assets.Scripts.Common.Shop;
 using Assets.Scripts.Managers;
 using GameAnalyticsSDK;
+using Start;
 using UnityEngine;
-using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -37,13 +37,9 @@ namespace Game.Tests
         private static void InitRemoteConfig()
         {
             RemoteConfig.GetMethod("Init").Invoke(null, null);
-            // The download runs on a real background task: frames are stepped until it has failed.
-            var watch = System.Diagnostics.Stopwatch.StartNew();
-            while (GameAnalytics.CustomDimensions[1] == null && watch.Elapsed.TotalSeconds < 20)
-            {
-                Engine.Step();
-                System.Threading.Thread.Sleep(1);
-            }
+            // The download runs on a real background task: frames are run at the device's pace
+            // (for up to 20 s) until it has failed.
+            FirstScene.Run(() => GameAnalytics.CustomDimensions[1] != null, 20 * 60);
             Assert.NotNull(GameAnalytics.CustomDimensions[1]);
         }
 

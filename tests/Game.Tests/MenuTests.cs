@@ -201,16 +201,6 @@ namespace Game.Tests
             Assert.True(Engine.QuitRequested);
         }
 
-        private static string En(string key)
-        {
-            return Views.Locale("en", key);
-        }
-
-        private static T Find<T>() where T : Object
-        {
-            return Object.FindObjectOfType<T>();
-        }
-
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -244,9 +234,9 @@ namespace Game.Tests
             Views.Tap(MenuScreen.instance.galleryButton);
 
             Assert.False(menu.ControlsEnabled);
-            Assert.Null(Find<Gallery>());
-            Assert.True(Engine.StepUntil(() => Find<Gallery>() != null, 60));
-            Assert.Equal(En("world_name1") + " " + En("world"), Find<Gallery>().Title.text);
+            Assert.Null(Views.Find<Gallery>());
+            Assert.True(Engine.StepUntil(() => Views.Find<Gallery>() != null, 60));
+            Assert.Equal(Views.En("world_name1") + " " + Views.En("world"), Views.Find<Gallery>().Title.text);
         }
 
         [Fact]
@@ -263,12 +253,12 @@ namespace Game.Tests
 
             Views.Tap(counter.transform.Find("Add").GetComponent<Eon.Gui.Button>());
 
-            Assert.NotNull(Find<Purchase>());
+            Assert.NotNull(Views.Find<Purchase>());
             Assert.False(menu.ControlsEnabled);
 
             Views.Back();
 
-            Assert.Null(Find<Purchase>());
+            Assert.Null(Views.Find<Purchase>());
             Assert.True(menu.ControlsEnabled);
         }
 
@@ -290,7 +280,7 @@ namespace Game.Tests
             Views.Tap(MenuScreen.instance.moreGamesButton);
 
             Assert.Equal(online ? new[] { PsdkLocation.Facebook.ToString() } : new string[0], PSDKMgr.RequestedAds);
-            Assert.Equal(online, Find<Info>() == null);
+            Assert.Equal(online, Views.Find<Info>() == null);
         }
 
         [Fact]
@@ -302,18 +292,18 @@ namespace Game.Tests
             UM_InAppPurchaseManager.StandInSetOwned(LocalConfig.Purchases.Ids[LocalConfig.Purchases.Id.World2]);
             Engine.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
             Views.SettingsPopups();
-            Views.Popup<Waiting>((p, root) => p.Message = Views.Text(root, "Message"));
+            Views.WaitingView();
             var menu = BuildMenu();
             menu.OnResume();
 
             Views.Tap(MenuScreen.instance.settingsButton);
-            Views.Tap(Find<Settings>(), "Restore");
-            Views.Tap(Find<Confirm>(), "Ok");
+            Views.Tap(Views.Find<Settings>(), "Restore");
+            Views.Tap(Views.Find<Confirm>(), "Ok");
 
-            Assert.True(Engine.StepUntil(() => Find<Waiting>() != null, 60));
+            Assert.True(Engine.StepUntil(() => Views.Find<Waiting>() != null, 60));
             // The store answers a frame after it is asked.
-            Assert.True(Engine.StepUntil(() => Find<Waiting>() == null, 3));
-            Assert.Equal(En("restore_success_title"), Find<Info>().Message.text);
+            Assert.True(Engine.StepUntil(() => Views.Find<Waiting>() == null, 3));
+            Assert.Equal(Views.En("restore_success_title"), Views.Find<Info>().Message.text);
             Assert.True(Seller.IsWorldPurchased(1));
         }
 
@@ -350,9 +340,9 @@ namespace Game.Tests
 
             ReturnToDetail(menu);
 
-            Assert.True(Engine.StepUntil(() => Find<WorldComplete>() != null, 120));
-            var popup = Find<WorldComplete>();
-            Assert.Equal(En("world1_congratulations"), popup.TextMesh.text);
+            Assert.True(Engine.StepUntil(() => Views.Find<WorldComplete>() != null, 120));
+            var popup = Views.Find<WorldComplete>();
+            Assert.Equal(Views.En("world1_congratulations"), popup.TextMesh.text);
             Assert.Same(popup.ImageMaterials[0], popup.Image.material);
             Assert.False(UserConfig.RestoreLevelAwardNeedToShow(out _, out _));
 
@@ -373,8 +363,8 @@ namespace Game.Tests
 
             ReturnToDetail(menu);
 
-            Assert.True(Engine.StepUntil(() => Find<InfoWithPicture>() != null, 120));
-            Assert.Equal(En("rainbow_popup"), Find<InfoWithPicture>().Message.text);
+            Assert.True(Engine.StepUntil(() => Views.Find<InfoWithPicture>() != null, 120));
+            Assert.Equal(Views.En("rainbow_popup"), Views.Find<InfoWithPicture>().Message.text);
             Assert.False(UserConfig.NeedToShowPuzzleCollectInfo);
         }
 

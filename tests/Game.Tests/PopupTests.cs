@@ -28,11 +28,6 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        private static string En(string key)
-        {
-            return Views.Locale("en", key);
-        }
-
         private static bool Shown(Popup popup)
         {
             return popup.transform.Find("PopupRoot").gameObject.activeSelf;
@@ -42,6 +37,26 @@ namespace Game.Tests
         {
             Views.SettingsPopups();
             return PopupManager.Open<Settings>();
+        }
+
+        /// <summary>
+        /// Taps the popup's Sound or Music button: the stored switch flips (Sound also drives
+        /// SoundManager); a second tap flips it back.
+        /// </summary>
+        private static void AssertTogglesAndBack(Popup popup, string button)
+        {
+            Func<bool> stored = button == "Sound" ? (Func<bool>)UserConfig.IsSoundEnabled : UserConfig.IsMusicEnabled;
+            var before = stored();
+
+            Views.Tap(popup, button);
+
+            Assert.Equal(!before, stored());
+            if (button == "Sound")
+                Assert.Equal(!before, SoundManager.CanPlaySounds);
+
+            Views.Tap(popup, button);
+
+            Assert.Equal(before, stored());
         }
 
         [Fact]
@@ -67,6 +82,7 @@ namespace Game.Tests
 
             Assert.Equal(new[] { false }, stackAtCallback);
             Assert.False(info);
+            Assert.False(PopupManager.IsAnyPopupOpened);
         }
 
         [Fact]
@@ -114,24 +130,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ShowInfoPopop_ShowsTheTranslatedKey_OkCloses()
-        {
-            Views.InfoView();
-
-            Utils.HasInternet(true);
-
-            var info = UnityEngine.Object.FindObjectOfType<Info>();
-            Assert.Equal(En(LocaleManager.InternetError), info.Message.text);
-
-            Views.Tap(info, "Ok");
-
-            Assert.False(PopupManager.IsAnyPopupOpened);
-        }
-
-        [Fact]
         public void Confirm_Ok_AnswersTrueWithTheOptionAfterItsDelay()
         {
-            Views.ConfirmView();
+            Views.ConfirmView<Confirm>();
             var answers = new List<(bool, bool, bool)>();
             Action<bool, bool, bool> callback = (ok, option, back) => answers.Add((ok, option, back));
             var confirm = PopupManager.Open<Confirm>(new Dictionary<string, object>
@@ -140,8 +141,8 @@ namespace Game.Tests
                 { Confirm.OptionTitleLocaleKeyArgument, LocaleManager.NeverShow },
                 { Confirm.CallbackArgument, callback }
             });
-            Assert.Equal(En("reset_title"), confirm.Message.text);
-            Assert.Equal(En(LocaleManager.NeverShow), confirm.OptionTitle.text);
+            Assert.Equal(Views.En("reset_title"), confirm.Message.text);
+            Assert.Equal(Views.En(LocaleManager.NeverShow), confirm.OptionTitle.text);
 
             Views.Tap(confirm, "Option");
             Views.Tap(confirm, "Ok");
@@ -160,7 +161,7 @@ namespace Game.Tests
         [InlineData(true)]
         public void Confirm_CancelAndBack_AnswerFalse(bool back)
         {
-            Views.ConfirmView();
+            Views.ConfirmView<Confirm>();
             var answers = new List<(bool, bool, bool)>();
             Action<bool, bool, bool> callback = (ok, option, byBack) => answers.Add((ok, option, byBack));
             var confirm = PopupManager.Open<Confirm>(new Dictionary<string, object>
@@ -182,16 +183,12 @@ namespace Game.Tests
         [Fact]
         public void Gift_ShowsTheCount()
         {
-            Views.Popup<Gift>((p, root) =>
-            {
-                p.Message = Views.Text(root, "Message");
-                p.Count = Views.Text(root, "Count");
-            });
+            Views.GiftView();
 
             var gift = PopupManager.Open<Gift>(new Dictionary<string, object> { { Gift.CountArgument, 15 } });
 
             Assert.Equal("15", gift.Count.text);
-            Assert.Equal(En(LocaleManager.RewardedEarned), gift.Message.text);
+            Assert.Equal(Views.En(LocaleManager.RewardedEarned), gift.Message.text);
         }
 
         [Theory]
@@ -200,18 +197,8 @@ namespace Game.Tests
         public void Settings_Toggles_StoreTheSwitchAndDriveSoundManager(string button)
         {
             var settings = OpenSettings();
-            Func<bool> stored = button == "Sound" ? (Func<bool>)UserConfig.IsSoundEnabled : UserConfig.IsMusicEnabled;
-            var before = stored();
 
-            Views.Tap(settings, button);
-
-            Assert.Equal(!before, stored());
-            if (button == "Sound")
-                Assert.Equal(!before, SoundManager.CanPlaySounds);
-
-            Views.Tap(settings, button);
-
-            Assert.Equal(before, stored());
+            AssertTogglesAndBack(settings, button);
         }
 
         [Fact]
@@ -223,15 +210,15 @@ namespace Game.Tests
             var settings = OpenSettings();
 
             Views.Tap(settings, "Reset");
-            var confirm = UnityEngine.Object.FindObjectOfType<Confirm>();
-            Assert.Equal(En("reset_title"), confirm.Message.text);
+            var confirm = Views.Find<Confirm>();
+            Assert.Equal(Views.En("reset_title"), confirm.Message.text);
             Views.Tap(confirm, "Ok");
             Engine.Step(35);
 
             Assert.Equal(LevelState.Closed, GameProgress.instance.GetWorldProgress(0)[3].levelState);
             Assert.Equal(0, UserConfig.RestoreLevelResult(0, 3).score);
             Assert.Equal(new KeyValuePair<int, int>(0, 0), UserConfig.RestoreCurrentLevel());
-            Assert.Equal(En("reset_success_info_title"), UnityEngine.Object.FindObjectOfType<Info>().Message.text);
+            Assert.Equal(Views.En("reset_success_info_title"), Views.Find<Info>().Message.text);
         }
 
         [Fact]
@@ -241,8 +228,8 @@ namespace Game.Tests
 
             Views.Tap(settings, "Restore");
 
-            Assert.Null(UnityEngine.Object.FindObjectOfType<Confirm>());
-            Assert.Equal(En(LocaleManager.InternetError), UnityEngine.Object.FindObjectOfType<Info>().Message.text);
+            Assert.Null(Views.Find<Confirm>());
+            Assert.Equal(Views.En(LocaleManager.InternetError), Views.Find<Info>().Message.text);
         }
 
         [Fact]
@@ -253,7 +240,7 @@ namespace Game.Tests
 
             Views.Tap(settings, "Credits");
 
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Credits>());
+            Assert.NotNull(Views.Find<Credits>());
             Assert.False(Shown(settings));
 
             Views.Back();
@@ -283,18 +270,18 @@ namespace Game.Tests
                 p.Title = Views.Text(root, "Title");
                 Views.Button(root, other.ToString(), p.gameObject, Views.LanguageHandler(other));
             });
-            Assert.Equal(En("settings_popup_header"), settings.HeaderTextMesh.text);
+            Assert.Equal(Views.En("settings_popup_header"), settings.HeaderTextMesh.text);
 
             Views.Tap(settings, "Language");
-            var language = UnityEngine.Object.FindObjectOfType<Language>();
-            Assert.Equal(En("settings_popup_lang"), language.Title.text);
+            var language = Views.Find<Language>();
+            Assert.Equal(Views.En("settings_popup_lang"), language.Title.text);
             Views.Tap(language, other.ToString());
 
             Assert.Equal(other.ToString(), LocaleManager.CurLang);
             Assert.Equal(Views.Locale(other.ToString(), "settings_popup_header"), settings.HeaderTextMesh.text);
             Assert.Equal(Views.Locale(other.ToString(), "settings_popup_sound"), settings.SoundTextMesh.text);
             Assert.True(Shown(settings));
-            Assert.Null(UnityEngine.Object.FindObjectOfType<Language>());
+            Assert.Null(Views.Find<Language>());
         }
 
         [Fact]
@@ -320,15 +307,15 @@ namespace Game.Tests
             var scoring = PopupManager.Open<Scoring>();
             Func<int, string> score = i => scoring.RecordsPositions[i].GetChild(0).Find("Score").GetComponent<TextMesh>().text;
 
-            Assert.Equal(En("world_name1") + " " + En("world"), scoring.HeaderTextMesh.text);
+            Assert.Equal(Views.En("world_name1") + " " + Views.En("world"), scoring.HeaderTextMesh.text);
             Assert.Equal("350", score(2));
             Assert.Equal("---", score(0));
             Assert.Equal("---", score(19));
-            Assert.Equal(En("pause_chapter") + " 20", scoring.RecordsPositions[19].GetChild(0).Find("Desc").GetComponent<TextMesh>().text);
+            Assert.Equal(Views.En("pause_chapter") + " 20", scoring.RecordsPositions[19].GetChild(0).Find("Desc").GetComponent<TextMesh>().text);
 
             Views.Tap(scoring, "Prev");
 
-            Assert.Equal(En("world_name3") + " " + En("world"), scoring.HeaderTextMesh.text);
+            Assert.Equal(Views.En("world_name3") + " " + Views.En("world"), scoring.HeaderTextMesh.text);
             Assert.Equal("420", score(19));
             Assert.Equal("---", score(2));
 
@@ -350,20 +337,10 @@ namespace Game.Tests
             });
 
             Assert.Equal("2", pause.SkipCount.text);
-            Assert.Equal(En("world_name2") + " " + En("world").ToLower() + ".", pause.WorldName.text);
-            Assert.Equal(En("pause_chapter") + " 5.", pause.LevelName.text);
+            Assert.Equal(Views.En("world_name2") + " " + Views.En("world").ToLower() + ".", pause.WorldName.text);
+            Assert.Equal(Views.En("pause_chapter") + " 5.", pause.LevelName.text);
 
-            Func<bool> stored = button == "Sound" ? (Func<bool>)UserConfig.IsSoundEnabled : UserConfig.IsMusicEnabled;
-            var before = stored();
-            Views.Tap(pause, button);
-
-            Assert.Equal(!before, stored());
-            if (button == "Sound")
-                Assert.Equal(!before, SoundManager.CanPlaySounds);
-
-            Views.Tap(pause, button);
-
-            Assert.Equal(before, stored());
+            AssertTogglesAndBack(pause, button);
         }
 
         [Fact]
@@ -380,9 +357,9 @@ namespace Game.Tests
                 { Gallery.WorldArgument, 2 }, { Gallery.PageArgument, 1 }, { Gallery.InGameArgument, false }
             });
 
-            Assert.Equal(En("world_name2") + " " + En("world"), gallery.Title.text);
+            Assert.Equal(Views.En("world_name2") + " " + Views.En("world"), gallery.Title.text);
             Assert.Equal("1/" + items.Count, gallery.PageNumber.text);
-            Assert.Equal(En("story_2_1_1"), gallery.StoryText.text);
+            Assert.Equal(Views.En("story_2_1_1"), gallery.StoryText.text);
             Assert.Equal("Art(Clone)", gallery.PageHolder.GetChild(0).name);
             Assert.False(gallery.Locked.activeSelf);
             Assert.True(items[0].Seen);
@@ -431,15 +408,15 @@ namespace Game.Tests
             // As the level's end does, before the fade is over.
             awards.SetRainbow(new GameObject("Rainbow").AddComponent<ParticleSystem>());
 
-            Assert.True(Engine.StepUntil(() => awards.ScoresTitle.text == En("awards_titleTotalScore"), 600));
+            Assert.True(Engine.StepUntil(() => awards.ScoresTitle.text == Views.En("awards_titleTotalScore"), 600));
             Assert.Equal("500", awards.TotalScoresValue.text);
             Assert.False(awards.ScoresValue.gameObject.activeSelf);
-            Assert.Equal(En(rank), awards.Rank.text);
+            Assert.Equal(Views.En(rank), awards.Rank.text);
             Assert.False(awards.RewardedButton.gameObject.activeSelf);
 
             Views.Tap(awards, "Share");
 
-            Assert.Equal(En("awards_fb_title"), Assert.Single(UM_ShareUtility.SharedMedia).caption);
+            Assert.Equal(Views.En("awards_fb_title"), Assert.Single(UM_ShareUtility.SharedMedia).caption);
         }
     }
 }

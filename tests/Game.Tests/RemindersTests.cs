@@ -24,7 +24,7 @@ namespace Game.Tests
 
             var scheduled = UM_NotificationController.ScheduledNotifications;
             Assert.Equal(64, scheduled.Count);
-            var texts = new[] { 1, 2, 3 }.Select(i => Views.Locale("en", "LocalNotification" + i)).ToArray();
+            var texts = new[] { 1, 2, 3 }.Select(i => Views.En("LocalNotification" + i)).ToArray();
             Assert.All(scheduled, n => Assert.Contains(n.message, texts));
             Assert.All(scheduled, n => Assert.Equal("Fold the World", n.title));
             for (int i = 1; i < scheduled.Count; i++)

@@ -6,7 +6,6 @@ using Assets.Scripts.Common.Shop;
 using Assets.Scripts.Gui.Popups;
 using Assets.Scripts.Gui.Popups.Common;
 using Eon;
-using Eon.Gui;
 using GameAnalyticsSDK;
 using TabTale.Plugins.PSDK;
 using UnityEngine;
@@ -24,6 +23,9 @@ namespace Game.Tests
     {
         public ShopTests()
         {
+            // A new process: the PurchaseManager is new, so no restore that an earlier world left
+            // unanswered keeps it restoring.
+            NewProcess();
             // What the first scene holds and what EntryPoint starts for the shop; a new world is a
             // new scene, so the popups of an earlier one are closed as a scene change does.
             PopupManager.CloseAll();
@@ -32,12 +34,12 @@ namespace Game.Tests
             PurchaseManager.instance.Setup();
             Seller.Setup();
             PsdkServices.Init();
-            RegisterPopups();
+            Views.InfoView();
+            Views.WaitingView();
+            Views.GiftView();
+            Views.ConfirmView<ConfirmRewarded>();
+            Views.PurchaseView();
             Engine.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
-            Engine.Step(2);
-            // A restore that an earlier world left unanswered keeps the PurchaseManager restoring
-            // (it is kept for the whole run); the store's answer to a restore ends it.
-            PurchaseManager.instance.RestorePurchases();
             Engine.Step(2);
         }
 
@@ -276,16 +278,13 @@ namespace Game.Tests
         public void AndroidInventoryIsMirroredWhenBillingConnects()
         {
             // A later launch, with items the store says are owned.
-            Engine.Reset();
-            new GameObject("Global", typeof(UnityEventGeneration));
             UM_InAppPurchaseManager.StandInSetOwned("UnlockWorld2");
             UM_InAppPurchaseManager.StandInSetOwned("EnergyPack1");
             var updated = false;
             Action handler = () => updated = true;
             Seller.PurchasesUpdated += handler;
 
-            PurchaseManager.instance.Setup();
-            Seller.Setup();
+            Relaunch();
             Engine.Step(2);
             Seller.PurchasesUpdated -= handler;
 
@@ -301,10 +300,7 @@ namespace Game.Tests
         public void PricesReachSubscribersThatCameAfterSetup()
         {
             // A launch: the shop is set up, then a popup subscribes before the store connects.
-            Engine.Reset();
-            new GameObject("Global", typeof(UnityEventGeneration));
-            PurchaseManager.instance.Setup();
-            Seller.Setup();
+            Relaunch();
             var told = false;
             Action handler = () => told = true;
             Seller.PriceUpdated += handler;
@@ -369,6 +365,15 @@ namespace Game.Tests
             Assert.Equal("NaN", Seller.GetPrice(Product.NaN, Currency.Gems));
         }
 
+        /// <summary>A later launch: a new world in which the shop is set up again.</summary>
+        private static void Relaunch()
+        {
+            Engine.Reset();
+            new GameObject("Global", typeof(UnityEventGeneration));
+            PurchaseManager.instance.Setup();
+            Seller.Setup();
+        }
+
         /// <summary>What a shop button does: Invoke of the handler on the popup, then the store's answer.</summary>
         private static void Press(Popup popup, string handler)
         {
@@ -381,66 +386,6 @@ namespace Game.Tests
         {
             var info = Object.FindObjectsOfType<Info>().SingleOrDefault(i => !(i is Waiting));
             return info == null ? null : info.Message.text;
-        }
-
-        private static void RegisterPopups()
-        {
-            var info = NewPopup<Info>();
-            info.Message = Text(info, "Message");
-            Register(info);
-
-            var waiting = NewPopup<Waiting>();
-            waiting.Message = Text(waiting, "Message");
-            Register(waiting);
-
-            var gift = NewPopup<Gift>();
-            gift.Message = Text(gift, "Message");
-            gift.Count = Text(gift, "Count");
-            Register(gift);
-
-            var confirm = NewPopup<ConfirmRewarded>();
-            confirm.Message = Text(confirm, "Message");
-            confirm.OptionTitle = Text(confirm, "OptionTitle");
-            var checkbox = Child(confirm.gameObject, "OptionCheckbox");
-            foreach (var part in new[] { "Button_OFF", "Button_ON", "Button_icon" })
-                Child(checkbox, part);
-            confirm.OptionCheckbox = checkbox.AddComponent<Button>();
-            confirm.OptionCheckbox.action = new ActionSetup { actionType = ActionType.NONE };
-            confirm.OptionCheckbox.anchor = new AnchorSetup();
-            Register(confirm);
-
-            // A serialized array is empty, not null, when nothing is assigned.
-            var shop = NewPopup<Purchase>();
-            foreach (var field in typeof(Purchase).GetFields().Where(f => f.FieldType == typeof(TextMesh[])))
-                field.SetValue(shop, new TextMesh[0]);
-            shop.shopVersions = new[] { Child(shop.gameObject, "Shop"), Child(shop.gameObject, "ShopVip") };
-            Register(shop);
-        }
-
-        /// <summary>An inactive popup object with its "PopupRoot", to be filled and registered.</summary>
-        private static T NewPopup<T>() where T : Popup
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.SetActive(false);
-            Child(go, "PopupRoot");
-            return go.AddComponent<T>();
-        }
-
-        private static void Register(Popup popup)
-        {
-            Engine.RegisterPrefab("Prefabs/Popups/" + popup.GetType().Name, popup.gameObject);
-        }
-
-        private static TextMesh Text(Popup popup, string name)
-        {
-            return Child(popup.gameObject, name).AddComponent<TextMesh>();
-        }
-
-        private static GameObject Child(GameObject parent, string name)
-        {
-            var child = new GameObject(name);
-            child.transform.parent = parent.transform;
-            return child;
         }
     }
 }

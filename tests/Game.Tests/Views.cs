@@ -40,15 +40,30 @@ namespace Game.Tests
             });
         }
 
-        public static void ConfirmView()
+        /// <summary>Confirm, or a subclass such as ConfirmRewarded that loads its own prefab.</summary>
+        public static void ConfirmView<T>() where T : Confirm
         {
-            Popup<Confirm>((p, root) =>
+            Popup<T>((p, root) =>
             {
                 p.Message = Text(root, "Message");
                 p.OptionTitle = Text(root, "OptionTitle");
                 p.OptionCheckbox = Button(root, "Option", p.gameObject, "OnOption");
                 Button(root, "Ok", p.gameObject, "OnOk");
                 Button(root, "Cancel", p.gameObject, "OnCancel");
+            });
+        }
+
+        public static void WaitingView()
+        {
+            Popup<Waiting>((p, root) => p.Message = Text(root, "Message"));
+        }
+
+        public static void GiftView()
+        {
+            Popup<Gift>((p, root) =>
+            {
+                p.Message = Text(root, "Message");
+                p.Count = Text(root, "Count");
             });
         }
 
@@ -74,7 +89,7 @@ namespace Game.Tests
                 p.MusicTextMesh = Text(root, "MusicText");
                 p.ScoresTextMesh = Text(root, "ScoresText");
             });
-            ConfirmView();
+            ConfirmView<Confirm>();
             InfoView();
         }
 
@@ -225,6 +240,18 @@ namespace Game.Tests
         private static string LocaleFile()
         {
             return Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "LocaleDB.xml");
+        }
+
+        /// <summary>The English text of key.</summary>
+        public static string En(string key)
+        {
+            return Locale("en", key);
+        }
+
+        /// <summary>The first component of type T on an active object, or null.</summary>
+        public static T Find<T>() where T : UnityEngine.Object
+        {
+            return UnityEngine.Object.FindObjectOfType<T>();
         }
 
         /// <summary>The text of key in language lang, read from the data file the game loads.</summary>
