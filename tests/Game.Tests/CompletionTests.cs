@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +21,7 @@ namespace Game.Tests
     /// <summary>
     /// What the jobs at a level's end need beside LevelBuilder's level: the scene's fader and
     /// tutorial camera, the Awards popup's view, and the progress and balance the start sets up.
+    /// Also the layouts, waypoint lookups and hint taps that the level's tests share.
     /// </summary>
     internal static class LevelJobs
     {
@@ -33,6 +33,17 @@ namespace Game.Tests
             var a = level.Spline(first, left, Enumerable.Range(0, points).Select(i => new Vector2(-190 + 180f * i / (points - 1), 0)).ToArray());
             var b = level.Spline(second, right, new Vector2(50, 0), new Vector2(100, 0), new Vector2(150, 0));
             LevelBuilder.Link(a.Waypoints.Last(), b.Waypoints.First());
+            a.Next = b;
+            return new[] { a, b };
+        }
+
+        /// <summary>Two pages side by side with a path on each that does not lead on to the other, so a hint has a next spline to point to.</summary>
+        public static Spline[] PathsApart(LevelBuilder level)
+        {
+            var left = level.Page("Paperpart1", Rect.MinMaxRect(-200, -100, -5, 100));
+            var right = level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
+            var a = level.Spline("waypoint1", left, new Vector2(-150, 0), new Vector2(-100, 0), new Vector2(-50, 0));
+            var b = level.Spline("waypoint2", right, new Vector2(50, 0), new Vector2(100, 0), new Vector2(150, 0));
             a.Next = b;
             return new[] { a, b };
         }
@@ -52,26 +63,12 @@ namespace Game.Tests
                 Balance.instance.Setup();
             NonScriptableSingleton<GameProgress>.instance.Setup();
             NonScriptableSingleton<GameProgress>.instance.SetCurrentLevel(LevelBuilder.World - 1, LevelBuilder.LevelNo - 1);
-            level.Start(splines[0].Waypoints[0], splines.Last().Waypoints.Last(), recorded);
+            level.Start(splines, recorded);
             // The gem counter's text (the screen's own view is not this area's).
             GameScreen.instance.GemCounter.countText = LevelBuilder.Child(GameScreen.instance.GemCounter.gameObject, "Count").AddComponent<TextMesh>();
-            Views.Popup<Awards>((popup, root) => Fill(popup, root));
+            Views.Popup<Awards>(LevelBuilder.FillViews);
             PopupManager.Preload<Awards>();
             Engine.Step(30);
-        }
-
-        /// <summary>Every view field of the popup gets an object of its own under root.</summary>
-        public static void Fill(Component owner, Transform root)
-        {
-            foreach (var field in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-            {
-                if (field.FieldType == typeof(Eon.Gui.Button))
-                    field.SetValue(owner, Views.Button(root, field.Name));
-                else if (typeof(Component).IsAssignableFrom(field.FieldType))
-                    field.SetValue(owner, typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(field.FieldType).Invoke(LevelBuilder.Child(root.gameObject, field.Name), null));
-                else if (field.FieldType == typeof(GameObject))
-                    field.SetValue(owner, LevelBuilder.Child(root.gameObject, field.Name));
-            }
         }
 
         public static Level Current
@@ -82,6 +79,26 @@ namespace Game.Tests
         public static Vector3 At(float x, float z)
         {
             return new Vector3(x, 0, z);
+        }
+
+        /// <summary>The live level's waypoint of the name.</summary>
+        public static Waypoint Wp(string name)
+        {
+            return Current.WaypointList.Find(w => w.name == name);
+        }
+
+        /// <summary>Whether the live level's waypoint of the (prefab's) waypoint's name shows its hint indicator.</summary>
+        public static bool Lit(Waypoint prefabWaypoint)
+        {
+            var waypoint = Wp(prefabWaypoint.name);
+            return waypoint.GetComponentsInChildren<ParticleSystem>().Any(p => p.gameObject != waypoint.gameObject && p.gameObject.activeSelf && p.name.Contains("Indicator") && !p.name.Contains("Disable"));
+        }
+
+        /// <summary>The game screen's handler of hint button 1 or 2 runs (as a tap on the button runs it), then a frame.</summary>
+        public static void Hint(int number)
+        {
+            typeof(GameScreen).GetMethod("OnHint" + number, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameScreen.instance, null);
+            Engine.Step();
         }
 
         /// <summary>Drags the player from the level's start to the world point and lets it walk.</summary>
@@ -105,8 +122,9 @@ namespace Game.Tests
     }
 
     /// <summary>
-    /// The end of a level: completion with its score and stars, skip, restart, next level and the
-    /// main menu.
+    /// The end of a level: completion with its score and stars, skip with no skips left, next level.
+    /// (Restart, the main menu and skip from the pause are in HudTests; restart and next level from
+    /// the awards in AwardsTests.)
     /// </summary>
     public class CompletionTests : WorldTest
     {
@@ -148,21 +166,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SkipEndsTheLevelAsSkippedWithScoreZero()
-        {
-            LevelJobs.Start(_level, LevelJobs.TwoPages(_level));
-
-            GameManager.instance.SkipLevel();
-            Engine.Step();
-
-            Assert.Empty(_completeEvents);
-            var result = LevelJobs.Result();
-            Assert.Equal(LevelState.Skip, result.levelState);
-            Assert.Equal(0, result.score);
-            Assert.Equal(1, NonScriptableSingleton<GameProgress>.instance.GetAvaliableSkips());
-        }
-
-        [Fact]
         public void SkipWithNoSkipsLeftOnlyShowsTheInfo()
         {
             var info = false;
@@ -182,19 +185,6 @@ namespace Game.Tests
             Assert.True(info);
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<Info>());
             Assert.Equal(LevelState.Closed, LevelJobs.Result().levelState);
-        }
-
-        [Fact]
-        public void RestartLoadsTheLevelSceneAgain()
-        {
-            LevelJobs.Start(_level, LevelJobs.TwoPages(_level));
-
-            GameManager.instance.OnRestart();
-            Engine.Step(60);
-
-            Assert.Equal(1, Engine.LoadedLevels.Last());
-            Assert.Equal(SceneType.LEVEL, SceneLoader.sceneType);
-            Assert.Equal(LevelBuilder.LevelNo, LocalConfig.LevelNo);
         }
 
         /// <summary>A buyer of any store item gets no ad between levels.</summary>
@@ -228,19 +218,6 @@ namespace Game.Tests
 
             Assert.Equal(SceneType.MENU, SceneLoader.sceneType);
             Assert.Equal(LevelBuilder.LevelNo, LocalConfig.LevelNo);
-        }
-
-        [Fact]
-        public void MainMenuLoadsTheMenu()
-        {
-            LevelJobs.Start(_level, LevelJobs.TwoPages(_level));
-
-            GameManager.instance.OnMainMenu();
-            Engine.Step(60);
-
-            Assert.Equal(SceneType.MENU, SceneLoader.sceneType);
-            Assert.Equal(1, Engine.LoadedLevels.Last());
-            Assert.Empty(PSDKMgr.RequestedAds);
         }
     }
 }

@@ -1,10 +1,6 @@
 using System;
-using System.Linq;
-using System.Reflection;
 using Assets.Scripts.Common.Config;
 using Assets.Scripts.Common.Shop;
-using Assets.Scripts.Gui.Popups;
-using Assets.Scripts.Gui.Screens;
 using Assets.Scripts.Level;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -12,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Hints from the game screen's buttons: paid or free, the shop when short of gems, the idle reminder.</summary>
+    /// <summary>Hints from the game screen's buttons: paid or free, the idle reminder. (Short of gems a hint opens the shop: HudTests.)</summary>
     public class HintTests : WorldTest
     {
         readonly LevelBuilder _level;
@@ -28,30 +24,6 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        /// <summary>The player's path ends before the next spline, which a hint points to.</summary>
-        Spline[] TwoPathsApart()
-        {
-            var left = _level.Page("Paperpart1", Rect.MinMaxRect(-200, -100, -5, 100));
-            var right = _level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
-            var a = _level.Spline("waypoint1", left, new Vector2(-150, 0), new Vector2(-100, 0), new Vector2(-50, 0));
-            var b = _level.Spline("waypoint2", right, new Vector2(50, 0), new Vector2(100, 0), new Vector2(150, 0));
-            a.Next = b;
-            return new[] { a, b };
-        }
-
-        static void Hint1()
-        {
-            typeof(GameScreen).GetMethod("OnHint1", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameScreen.instance, null);
-            Engine.Step();
-        }
-
-        /// <summary>Whether the live level's waypoint of the (prefab's) waypoint's name shows its hint indicator.</summary>
-        static bool Lit(Waypoint prefabWaypoint)
-        {
-            var waypoint = LevelJobs.Current.WaypointList.Find(w => w.name == prefabWaypoint.name);
-            return waypoint.GetComponentsInChildren<ParticleSystem>().Any(p => p.gameObject != waypoint.gameObject && p.gameObject.activeSelf && p.name.Contains("Indicator") && !p.name.Contains("Disable"));
-        }
-
         static int Price
         {
             get { return int.Parse(Seller.GetPrice(Product.Hint1, Currency.Gems)); }
@@ -60,29 +32,29 @@ namespace Game.Tests
         [Fact]
         public void Hint1LightsTheNextSplineChargesItsPriceAndCountsTheHint()
         {
-            var splines = TwoPathsApart();
+            var splines = LevelJobs.PathsApart(_level);
             LevelJobs.Start(_level, splines);
             UserConfig.SetGems(Price + 5);
 
-            Hint1();
+            LevelJobs.Hint(1);
 
             Assert.Equal(5, Seller.GetGems());
             Assert.Equal(1, LevelJobs.Current.Stats.HintUsed);
-            Assert.All(splines[1].Waypoints, w => Assert.True(Lit(w)));
-            Assert.DoesNotContain(splines[0].Waypoints, Lit);
+            Assert.All(splines[1].Waypoints, w => Assert.True(LevelJobs.Lit(w)));
+            Assert.DoesNotContain(splines[0].Waypoints, LevelJobs.Lit);
         }
 
         [Fact]
         public void AFreeTutorialHintIsUsedBeforeGems()
         {
-            var splines = TwoPathsApart();
+            var splines = LevelJobs.PathsApart(_level);
             LevelJobs.Start(_level, splines);
             UserConfig.SetGems(Price);
             SolutionManager.instance.GiveFreeTutorialHint(Product.Hint1);
 
-            Hint1();
+            LevelJobs.Hint(1);
 
-            Assert.True(Lit(splines[1].Waypoints[0]));
+            Assert.True(LevelJobs.Lit(splines[1].Waypoints[0]));
             Assert.Equal(Price, Seller.GetGems());
             Assert.Equal(1, LevelJobs.Current.Stats.HintUsed);
         }
@@ -128,32 +100,16 @@ namespace Game.Tests
         public void Hint2BuildsATeleportThatTakesThePlayerToTheNextSplineAndChargesItsPrice()
         {
             TeleportHintPrefabs();
-            var splines = TwoPathsApart();
+            var splines = LevelJobs.PathsApart(_level);
             LevelJobs.Start(_level, splines);
             UserConfig.SetGems(int.Parse(Seller.GetPrice(Product.Hint2, Currency.Gems)) + 5);
 
-            typeof(GameScreen).GetMethod("OnHint2", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameScreen.instance, null);
+            LevelJobs.Hint(2);
             Engine.Step(180);
 
             Assert.Equal(5, Seller.GetGems());
             Assert.Equal(1, LevelJobs.Current.Stats.HintUsed);
             Assert.Equal(50, Player.instance.transform.position.x, 0);
-        }
-
-        [Fact]
-        public void AHintWithTooFewGemsOpensTheShopInstead()
-        {
-            Views.PurchaseView();
-            var splines = TwoPathsApart();
-            LevelJobs.Start(_level, splines);
-            UserConfig.SetGems(Price - 1);
-
-            Hint1();
-
-            Assert.NotNull(UnityEngine.Object.FindObjectOfType<Purchase>());
-            Assert.Equal(Price - 1, Seller.GetGems());
-            Assert.False(Lit(splines[1].Waypoints[0]));
-            Assert.Equal(0, LevelJobs.Current.Stats.HintUsed);
         }
     }
 }

@@ -1,11 +1,15 @@
+using System.Collections.Generic;
 using System.Reflection;
 using Assets.Scripts.Common;
 using Assets.Scripts.Common.Config;
+using Assets.Scripts.Common.Etc;
+using Assets.Scripts.Common.Shop;
 using Assets.Scripts.Gui.Popups;
 using Assets.Scripts.Gui.Screens;
 using Assets.Scripts.Level;
 using Assets.Scripts.MainMenu;
 using Eon.Gui;
+using TabTale.Plugins.PSDK;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -54,17 +58,6 @@ namespace Game.Tests
             Views.Tap(button);
         }
 
-        /// <summary>Two paths apart, so a hint has a next spline to point to.</summary>
-        void StartWithPathsApart()
-        {
-            var left = _level.Page("Paperpart1", Rect.MinMaxRect(-200, -100, -5, 100));
-            var right = _level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
-            var a = _level.Spline("waypoint1", left, new Vector2(-150, 0), new Vector2(-100, 0), new Vector2(-50, 0));
-            var b = _level.Spline("waypoint2", right, new Vector2(50, 0), new Vector2(100, 0), new Vector2(150, 0));
-            a.Next = b;
-            LevelJobs.Start(_level, new[] { a, b });
-        }
-
         static bool Shown(Button button)
         {
             return button.gameObject.activeSelf;
@@ -76,7 +69,8 @@ namespace Game.Tests
         public void HintButtons_ShowSellersPrices_WithoutGemsOpenTheShop_ClosingItResumes(string button, string handler)
         {
             Views.PurchaseView();
-            StartWithPathsApart();
+            var splines = LevelJobs.PathsApart(_level);
+            LevelJobs.Start(_level, splines);
             UserConfig.SetGems(0);
 
             // RemoteConfigValues' gem prices of the two hints.
@@ -86,6 +80,10 @@ namespace Game.Tests
             Press((Button)typeof(GameScreen).GetField(button).GetValue(Screen), handler);
 
             Assert.NotNull(Find<Purchase>());
+            // No hint is given: nothing is charged, counted or lit.
+            Assert.Equal(0, Seller.GetGems());
+            Assert.Equal(0, LevelJobs.Current.Stats.HintUsed);
+            Assert.False(LevelJobs.Lit(splines[1].Waypoints[0]));
             Assert.Equal(GameState.Pause, State);
             Assert.False(Shown(Screen.pauseButton));
 
@@ -133,6 +131,7 @@ namespace Game.Tests
             Assert.True(Shown(Screen.pauseButton));
         }
 
+        /// <summary>Restart loads the same level again; the way to the menu shows no ad.</summary>
         [Theory]
         [InlineData("Restart", SceneType.LEVEL)]
         [InlineData("ShowMenu", SceneType.MENU)]
@@ -148,19 +147,37 @@ namespace Game.Tests
             Assert.Null(Find<Pause>());
             Assert.Equal(new[] { 1 }, Engine.LoadedLevels);
             Assert.Equal(scene, SceneLoader.sceneType);
+            if (scene == SceneType.LEVEL)
+                Assert.Equal(LevelBuilder.LevelNo, LocalConfig.LevelNo);
+            else
+                Assert.Empty(PSDKMgr.RequestedAds);
         }
 
+        /// <summary>Skip uses up one of the skips and ends the level as skipped with score zero, not as completed.</summary>
         [Fact]
-        public void Pause_Skip_EndsTheLevelAsSkipped()
+        public void Pause_Skip_EndsTheLevelAsSkippedWithScoreZero()
         {
             Views.PauseView();
             LevelJobs.Start(_level, LevelJobs.TwoPages(_level));
             Press(Screen.pauseButton, "OnPause");
-
-            Views.Tap(Find<Pause>(), "SkipLevel");
+            var completeEvents = new List<GameState>();
+            GameManager.LevelCompleteEvent += completeEvents.Add;
+            try
+            {
+                Views.Tap(Find<Pause>(), "SkipLevel");
+                Engine.Step();
+            }
+            finally
+            {
+                GameManager.LevelCompleteEvent -= completeEvents.Add;
+            }
 
             Assert.Null(Find<Pause>());
-            Assert.Equal(LevelState.Skip, LevelJobs.Result().levelState);
+            Assert.Empty(completeEvents);
+            var result = LevelJobs.Result();
+            Assert.Equal(LevelState.Skip, result.levelState);
+            Assert.Equal(0, result.score);
+            Assert.Equal(1, NonScriptableSingleton<GameProgress>.instance.GetAvaliableSkips());
             Assert.Equal(GameState.Skipped, State);
         }
 

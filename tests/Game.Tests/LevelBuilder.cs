@@ -378,6 +378,12 @@ namespace Game.Tests
             Engine.Step(2);
         }
 
+        /// <summary>Starts the level from the first spline's first waypoint to the last spline's last.</summary>
+        public void Start(Spline[] splines, bool recorded = true)
+        {
+            Start(splines[0].Waypoints[0], splines.Last().Waypoints.Last(), recorded);
+        }
+
         /// <summary>The level written for a test is removed again.</summary>
         public void Remove()
         {
@@ -450,21 +456,26 @@ namespace Game.Tests
             var screen = new GameObject("GameScreen");
             screen.SetActive(false);
             var gameScreen = screen.AddComponent<GameScreen>();
-            FillViews(gameScreen);
+            FillViews(gameScreen, screen.transform);
             gameScreen.hint1Button.gameObject.AddComponent<Animator>();
             gameScreen.hint2Button.gameObject.AddComponent<Animator>();
             screen.SetActive(true);
         }
 
-        /// <summary>Every view field of the screen (a component or object) gets a child of its own.</summary>
-        static void FillViews(Component owner)
+        /// <summary>
+        /// Every view field of a screen or popup (a button, another component or an object) gets an
+        /// object of its own under root.
+        /// </summary>
+        public static void FillViews(Component owner, Transform root)
         {
             foreach (var field in owner.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
-                if (typeof(Component).IsAssignableFrom(field.FieldType))
-                    field.SetValue(owner, typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(field.FieldType).Invoke(Child(owner.gameObject, field.Name), null));
+                if (field.FieldType == typeof(Eon.Gui.Button))
+                    field.SetValue(owner, Views.Button(root, field.Name));
+                else if (typeof(Component).IsAssignableFrom(field.FieldType))
+                    field.SetValue(owner, typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(field.FieldType).Invoke(Child(root.gameObject, field.Name), null));
                 else if (field.FieldType == typeof(GameObject))
-                    field.SetValue(owner, Child(owner.gameObject, field.Name));
+                    field.SetValue(owner, Child(root.gameObject, field.Name));
             }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Assets.Scripts.Common.Config;
 using GameAnalyticsSDK;
@@ -16,21 +15,16 @@ namespace Game.Tests
     public class LevelTests : WorldTest
     {
         readonly LevelBuilder _level;
-        readonly StringWriter _log = new StringWriter();
-        readonly TextWriter _err = Console.Error;
 
         public LevelTests()
         {
             _level = new LevelBuilder();
-            Console.SetError(_log);
         }
 
         public override void Dispose()
         {
             // The level's objects are destroyed so that static events let go of them.
             Views.EndScene();
-            Console.SetError(_err);
-            _err.Write(_log.ToString());
             _level.Remove();
             base.Dispose();
         }
@@ -38,28 +32,9 @@ namespace Game.Tests
         /// <summary>Two pages side by side (left x -200..-5, right 5..200); a path runs across both.</summary>
         Spline[] TwoPages()
         {
-            var left = _level.Page("Paperpart1", Rect.MinMaxRect(-200, -100, -5, 100));
-            var right = _level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
-            var a = _level.Spline("waypoint1", left, new Vector2(-150, 0), new Vector2(-100, 0), new Vector2(-50, 0));
-            var b = _level.Spline("waypoint2", right, new Vector2(50, 0), new Vector2(100, 0), new Vector2(150, 0));
-            LevelBuilder.Link(a.Waypoints.Last(), b.Waypoints.First());
-            a.Next = b;
-            return new[] { a, b };
-        }
-
-        static Vector3 At(float x, float z)
-        {
-            return new Vector3(x, 0, z);
-        }
-
-        static Level Current
-        {
-            get { return GameManager.instance.CurrentLevel; }
-        }
-
-        static Waypoint Wp(string name)
-        {
-            return Current.WaypointList.Find(w => w.name == name);
+            var splines = LevelJobs.PathsApart(_level);
+            LevelBuilder.Link(splines[0].Waypoints.Last(), splines[1].Waypoints.First());
+            return splines;
         }
 
         /// <summary>Moves counted so far (the score counter starts at 1).</summary>
@@ -73,33 +48,33 @@ namespace Game.Tests
         public void LevelLoadsAndStarts()
         {
             var splines = TwoPages();
-            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+            _level.Start(splines);
             Engine.Step(10);
 
-            Assert.Equal(LevelBuilder.Name + "(Clone)", Current.name);
-            Assert.Equal(Wp("waypoint1_0").transform.position, Player.instance.transform.position);
+            Assert.Equal(LevelBuilder.Name + "(Clone)", LevelJobs.Current.name);
+            Assert.Equal(LevelJobs.Wp("waypoint1_0").transform.position, Player.instance.transform.position);
             Assert.Equal(1, UserConfig.RestoreLaunchLevelCount(LevelBuilder.Name));
             Assert.Contains(GameAnalytics.ProgressionEvents, e => e.status == GAProgressionStatus.Start);
             Assert.True(Eon.TimeCounter.instance.GetTime(LevelBuilder.Name) > 0);
-            Assert.DoesNotContain(Current.WaypointList, w => w.isBlocked);
+            Assert.DoesNotContain(LevelJobs.Current.WaypointList, w => w.isBlocked);
         }
 
         [Fact]
         public void DragFromThePlayerWalksAlongThePathAcrossSplines()
         {
             var splines = TwoPages();
-            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+            _level.Start(splines);
             var passed = new System.Collections.Generic.List<string>();
-            foreach (var wp in Current.WaypointList)
+            foreach (var wp in LevelJobs.Current.WaypointList)
                 wp.Passed_Event += w => passed.Add(w.name);
 
-            LevelBuilder.Drag(At(-150, 0), At(125, 0));
+            LevelBuilder.Drag(LevelJobs.At(-150, 0), LevelJobs.At(125, 0));
             Engine.Step(60);
 
             Assert.Equal(125f, Player.instance.transform.position.x, 0);
             Assert.Equal(new[] { "waypoint1_1", "waypoint1_2", "waypoint2_0", "waypoint2_1" }, passed.Distinct());
             // GameManager.HandleSplineChange closed the way back.
-            Assert.False(Current.GetSplineByName("waypoint1").IsEnabled);
+            Assert.False(LevelJobs.Current.GetSplineByName("waypoint1").IsEnabled);
         }
 
         /// <summary>Two pages with the player on the left one; the right page is dragged over it and folds.</summary>
@@ -108,9 +83,9 @@ namespace Game.Tests
             var splines = TwoPages();
             var right = (Segment)_level.Level.InteractiveItemList[1];
             _level.Fold(right, MoveDirection.HORIZONTAL, MoveOrientation.NEGATIVE, Rect.MinMaxRect(-200, -100, -5, 100));
-            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+            _level.Start(splines);
 
-            LevelBuilder.Drag(At(150, 50), At(-150, 50));
+            LevelBuilder.Drag(LevelJobs.At(150, 50), LevelJobs.At(-150, 50));
             Engine.Step(30);
         }
 
@@ -119,10 +94,10 @@ namespace Game.Tests
         {
             DragTheRightPageOverTheLeft();
 
-            Assert.Equal(1, Current.InteractiveItemList[1].CurrentState);
+            Assert.Equal(1, LevelJobs.Current.InteractiveItemList[1].CurrentState);
             Assert.Equal(1, Moves());
             // The folded page now lies over the left page's path.
-            Assert.True(Wp("waypoint1_1").isBlocked);
+            Assert.True(LevelJobs.Wp("waypoint1_1").isBlocked);
         }
 
         [Fact]
@@ -142,9 +117,9 @@ namespace Game.Tests
             var splines = TwoPages();
             var handlers = typeof(Teleport).GetField("HintTeleportCreateEvent", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
             int before = ((Delegate)handlers.GetValue(null)).GetInvocationList().Length;
-            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+            _level.Start(splines);
 
-            UnityEngine.Object.Destroy(Current.gameObject);
+            UnityEngine.Object.Destroy(LevelJobs.Current.gameObject);
             Engine.Step();
 
             Assert.Equal(before, ((Delegate)handlers.GetValue(null)).GetInvocationList().Length);
@@ -158,13 +133,13 @@ namespace Game.Tests
             var splines = TwoPages();
             var keys = aKeyBeyondTheDoor ? new[] { splines[0].Waypoints[1], splines[1].Waypoints[2] } : new[] { splines[0].Waypoints[1] };
             _level.Door(splines[1].Waypoints[1], keys);
-            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+            _level.Start(splines);
 
-            LevelBuilder.Drag(At(-150, 0), At(150, 0));
+            LevelBuilder.Drag(LevelJobs.At(-150, 0), LevelJobs.At(150, 0));
             Engine.Step(60);
 
             Assert.Equal(end, Player.instance.transform.position.x, 0);
-            Assert.Equal(aKeyBeyondTheDoor, Current.DoorOnLevel.IsLocked);
+            Assert.Equal(aKeyBeyondTheDoor, LevelJobs.Current.DoorOnLevel.IsLocked);
         }
 
         [Fact]
@@ -177,10 +152,10 @@ namespace Game.Tests
             _level.Teleport(a.Waypoints[1], b.Waypoints[1]);
             _level.Start(a.Waypoints[0], b.Waypoints.Last());
 
-            LevelBuilder.Drag(At(-150, 0), At(0, 0));
+            LevelBuilder.Drag(LevelJobs.At(-150, 0), LevelJobs.At(0, 0));
             Engine.Step(90);
 
-            Assert.Equal(Wp("waypoint2_1").transform.position, Player.instance.transform.position);
+            Assert.Equal(LevelJobs.Wp("waypoint2_1").transform.position, Player.instance.transform.position);
         }
 
         [Fact]
@@ -191,18 +166,18 @@ namespace Game.Tests
             night.SplineLevelMode = LevelMode.Night;
             night.SplineMeshRenderer = night.gameObject.AddComponent<MeshRenderer>();
             _level.Ink(night.Waypoints[1]);
-            _level.Start(splines[0].Waypoints[0], night.Waypoints.Last());
-            var nightPath = Current.GetSplineByName("waypoint2").SplineMeshRenderer;
+            _level.Start(splines);
+            var nightPath = LevelJobs.Current.GetSplineByName("waypoint2").SplineMeshRenderer;
             Assert.False(nightPath.enabled);
 
-            LevelBuilder.Drag(At(-150, 0), At(100, 0));
+            LevelBuilder.Drag(LevelJobs.At(-150, 0), LevelJobs.At(100, 0));
             Engine.Step(60);
 
-            Assert.Equal(LevelMode.Night, Current.CurrentLevelMode);
+            Assert.Equal(LevelMode.Night, LevelJobs.Current.CurrentLevelMode);
             Assert.True(Assets.Scripts.Level.Objects.InkBottle.IsInk);
             Assert.True(nightPath.enabled);
-            Assert.True(Wp("waypoint2_1").transform.Find("Ink(Clone)/Night").gameObject.activeSelf);
-            Assert.Equal("Night", Current.InteractiveItemList[0].GetComponent<Renderer>().sharedMaterial.name);
+            Assert.True(LevelJobs.Wp("waypoint2_1").transform.Find("Ink(Clone)/Night").gameObject.activeSelf);
+            Assert.Equal("Night", LevelJobs.Current.InteractiveItemList[0].GetComponent<Renderer>().sharedMaterial.name);
             Assert.Equal("Ink", Player.instance.RenderObject.sharedMaterial.name);
             Assert.Equal("Night", InteractiveTable.instance.GetComponent<Renderer>().sharedMaterial.name);
         }
@@ -217,17 +192,17 @@ namespace Game.Tests
             if (covered)
                 _level.Page("Paperpart3", Rect.MinMaxRect(-120, 40, -80, 90), 1);
             _level.Fold(left, MoveDirection.HORIZONTAL, MoveOrientation.POSITIVE, Rect.MinMaxRect(5, -100, 200, 100));
-            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+            _level.Start(splines);
 
-            LevelBuilder.Drag(At(-150, -50), At(150, -50));
+            LevelBuilder.Drag(LevelJobs.At(-150, -50), LevelJobs.At(150, -50));
             Engine.Step(30);
 
-            Assert.Equal(state, Current.InteractiveItemList[0].CurrentState);
+            Assert.Equal(state, LevelJobs.Current.InteractiveItemList[0].CurrentState);
             Assert.Equal(state, Moves());
             // A blink plays on a copy of the cover's material; the refused page does not blink.
-            Assert.Null(Current.InteractiveItemList[0].GetComponent<Renderer>().sharedMaterial);
+            Assert.Null(LevelJobs.Current.InteractiveItemList[0].GetComponent<Renderer>().sharedMaterial);
             if (covered)
-                Assert.NotNull(Current.InteractiveItemList[2].GetComponent<Renderer>().sharedMaterial);
+                Assert.NotNull(LevelJobs.Current.InteractiveItemList[2].GetComponent<Renderer>().sharedMaterial);
         }
 
         [Fact]
@@ -235,24 +210,24 @@ namespace Game.Tests
         {
             var splines = TwoPages();
             // A bookmark of 40 by 40 on the right page; its middle place (100, 0) covers waypoint2_1.
-            _level.Bookmark("Bookmark1", BookmarkType.Moving, new Vector2(40, 40), At(100, -60), At(100, 0), At(100, 60));
-            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
-            var bookmark = (Bookmark)Current.InteractiveItemList[2];
+            _level.Bookmark("Bookmark1", BookmarkType.Moving, new Vector2(40, 40), LevelJobs.At(100, -60), LevelJobs.At(100, 0), LevelJobs.At(100, 60));
+            _level.Start(splines);
+            var bookmark = (Bookmark)LevelJobs.Current.InteractiveItemList[2];
 
-            LevelBuilder.Drag(At(100, -60), At(100, -15));
+            LevelBuilder.Drag(LevelJobs.At(100, -60), LevelJobs.At(100, -15));
             Engine.Step(10);
 
             Assert.Equal(1, bookmark.CurrentPosition);
             // Snapped onto its place a level above the page under it.
             Assert.Equal(new Vector3(100, 3, 0), bookmark.GetPosition());
-            Assert.True(Wp("waypoint2_1").isBlocked);
+            Assert.True(LevelJobs.Wp("waypoint2_1").isBlocked);
 
-            LevelBuilder.Tap(At(100, 0));
+            LevelBuilder.Tap(LevelJobs.At(100, 0));
             Engine.Step(10);
 
             Assert.Equal(2, bookmark.CurrentPosition);
             Assert.Equal(new Vector3(100, 3, 60), bookmark.GetPosition());
-            Assert.False(Wp("waypoint2_1").isBlocked);
+            Assert.False(LevelJobs.Wp("waypoint2_1").isBlocked);
             Assert.Equal(2, Moves());
         }
 
@@ -260,19 +235,19 @@ namespace Game.Tests
         public void ABookmarkUnderAPageRefusesToMoveAndTheCoverBlinks()
         {
             var splines = TwoPages();
-            _level.Bookmark("Bookmark1", BookmarkType.Moving, new Vector2(40, 40), At(100, -60), At(100, 0));
+            _level.Bookmark("Bookmark1", BookmarkType.Moving, new Vector2(40, 40), LevelJobs.At(100, -60), LevelJobs.At(100, 0));
             // A flap two levels up over the bookmark's first place (a fold's part, as covers are).
             var cover = _level.Page("Paperpart3", Rect.MinMaxRect(110, -90, 190, -30), 2);
             _level.Fold(cover, MoveDirection.VERTICAL, MoveOrientation.POSITIVE, Rect.MinMaxRect(110, 30, 190, 90));
-            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
+            _level.Start(splines);
 
-            LevelBuilder.Drag(At(95, -60), At(95, 80));
+            LevelBuilder.Drag(LevelJobs.At(95, -60), LevelJobs.At(95, 80));
             Engine.Step(10);
 
-            Assert.Equal(0, Current.InteractiveItemList[2].CurrentState);
-            Assert.Equal(new Vector3(100, 3, -60), ((Bookmark)Current.InteractiveItemList[2]).GetPosition());
-            Assert.False(Wp("waypoint2_1").isBlocked);
-            Assert.NotNull(Current.InteractiveItemList[3].GetComponent<Renderer>().sharedMaterial);
+            Assert.Equal(0, LevelJobs.Current.InteractiveItemList[2].CurrentState);
+            Assert.Equal(new Vector3(100, 3, -60), ((Bookmark)LevelJobs.Current.InteractiveItemList[2]).GetPosition());
+            Assert.False(LevelJobs.Wp("waypoint2_1").isBlocked);
+            Assert.NotNull(LevelJobs.Current.InteractiveItemList[3].GetComponent<Renderer>().sharedMaterial);
         }
 
         [Fact]
@@ -281,24 +256,24 @@ namespace Game.Tests
             var splines = TwoPages();
             // A tab of 140 by 20 turning about (50, -70): along +x it lies clear of the path, along +z
             // it covers waypoint2_0 at (50, 0).
-            _level.Bookmark("Bookmark1", At(50, -70), new Vector2(140, 20), Vector3.right, Vector3.forward);
-            _level.Start(splines[0].Waypoints[0], splines[1].Waypoints.Last());
-            var bookmark = (Bookmark)Current.InteractiveItemList[2];
+            _level.Bookmark("Bookmark1", LevelJobs.At(50, -70), new Vector2(140, 20), Vector3.right, Vector3.forward);
+            _level.Start(splines);
+            var bookmark = (Bookmark)LevelJobs.Current.InteractiveItemList[2];
 
-            LevelBuilder.Drag(At(180, -70), At(60, 50));
+            LevelBuilder.Drag(LevelJobs.At(180, -70), LevelJobs.At(60, 50));
             Engine.Step(10);
 
             Assert.Equal(1, bookmark.CurrentPosition);
             Assert.True(Vector3.Angle(Vector3.forward, bookmark.Bone.GetLookDir()) < 0.1f);
             Assert.Equal(3f, bookmark.GetPosition().y);
-            Assert.True(Wp("waypoint2_0").isBlocked);
+            Assert.True(LevelJobs.Wp("waypoint2_0").isBlocked);
 
-            LevelBuilder.Tap(At(50, 40));
+            LevelBuilder.Tap(LevelJobs.At(50, 40));
             Engine.Step(10);
 
             Assert.Equal(0, bookmark.CurrentPosition);
             Assert.True(Vector3.Angle(Vector3.right, bookmark.Bone.GetLookDir()) < 0.1f);
-            Assert.False(Wp("waypoint2_0").isBlocked);
+            Assert.False(LevelJobs.Wp("waypoint2_0").isBlocked);
         }
 
         /// <summary>
@@ -328,13 +303,13 @@ namespace Game.Tests
             _level.Start(a.Waypoints[0], b.Waypoints[0]);
 
             // The walk stops at the path's sticky end.
-            LevelBuilder.Drag(At(-150, 0), At(0, 0));
+            LevelBuilder.Drag(LevelJobs.At(-150, 0), LevelJobs.At(0, 0));
             Engine.Step(60);
 
-            LevelBuilder.Drag(At(150, 50), At(-150, 50));
+            LevelBuilder.Drag(LevelJobs.At(150, 50), LevelJobs.At(-150, 50));
             Engine.Step(30);
 
-            Assert.Equal(jumps ? Wp("waypoint2_1").transform.position : Wp("waypoint1_2").transform.position, Player.instance.transform.position);
+            Assert.Equal(jumps ? LevelJobs.Wp("waypoint2_1").transform.position : LevelJobs.Wp("waypoint1_2").transform.position, Player.instance.transform.position);
         }
 
         /// <summary>
@@ -350,20 +325,20 @@ namespace Game.Tests
             var right = _level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
             var a = _level.Spline("waypoint1", left, new Vector2(-150, 0), new Vector2(-100, 0), new Vector2(-40, 0));
             var c = _level.Spline("waypoint3", right, new Vector2(100, 0), new Vector2(150, 0));
-            var bookmark = _level.Bookmark("Bookmark1", BookmarkType.Moving, new Vector2(40, 20), At(0, -60), At(0, 0));
+            var bookmark = _level.Bookmark("Bookmark1", BookmarkType.Moving, new Vector2(40, 20), LevelJobs.At(0, -60), LevelJobs.At(0, 0));
             var b = _level.Spline("waypoint2", bookmark, new Vector2(-15, 0), new Vector2(15, 0));
             _level.Connector(a.Waypoints[2]);
             _level.Connector(b.Waypoints[0]);
             _level.Start(a.Waypoints[0], c.Waypoints[1]);
-            Assert.Null(Wp("waypoint1_2").nextWp);
+            Assert.Null(LevelJobs.Wp("waypoint1_2").nextWp);
 
             if (moved)
-                LevelBuilder.Drag(At(0, -60), At(0, -5));
+                LevelBuilder.Drag(LevelJobs.At(0, -60), LevelJobs.At(0, -5));
             Engine.Step(10);
-            LevelBuilder.Drag(At(-150, 0), At(50, 0));
+            LevelBuilder.Drag(LevelJobs.At(-150, 0), LevelJobs.At(50, 0));
             Engine.Step(90);
 
-            Assert.Equal(moved, Wp("waypoint1_2").nextWp == Wp("waypoint2_0"));
+            Assert.Equal(moved, LevelJobs.Wp("waypoint1_2").nextWp == LevelJobs.Wp("waypoint2_0"));
             Assert.Equal(moved, UnityEngine.Object.FindObjectOfType<Binder>() != null);
             Assert.Equal(end, Player.instance.transform.position.x, 0);
         }
@@ -384,11 +359,11 @@ namespace Game.Tests
             _level.Start(a.Waypoints[0], b.Waypoints[1]);
 
             if (folded)
-                LevelBuilder.Drag(At(150, 50), At(-150, 50));
+                LevelBuilder.Drag(LevelJobs.At(150, 50), LevelJobs.At(-150, 50));
             Engine.Step(30);
 
-            Assert.Equal(!folded, Wp("waypoint1_1").nextWp == Wp("waypoint2_0"));
-            Assert.Equal(!folded, Wp("waypoint2_0").prevWp == Wp("waypoint1_1"));
+            Assert.Equal(!folded, LevelJobs.Wp("waypoint1_1").nextWp == LevelJobs.Wp("waypoint2_0"));
+            Assert.Equal(!folded, LevelJobs.Wp("waypoint2_0").prevWp == LevelJobs.Wp("waypoint1_1"));
         }
 
         /// <summary>
@@ -417,10 +392,10 @@ namespace Game.Tests
                 level.Start(under.Waypoints[1], finish.Waypoints[1]);
                 Assert.True(FlattenController.instance.Flatten);
 
-                LevelBuilder.Drag(At(150, -50), At(-150, -50));
+                LevelBuilder.Drag(LevelJobs.At(150, -50), LevelJobs.At(-150, -50));
                 Engine.Step(30);
 
-                Assert.Equal(1, Current.InteractiveItemList[1].CurrentState);
+                Assert.Equal(1, LevelJobs.Current.InteractiveItemList[1].CurrentState);
                 Assert.False(FlattenController.instance.Flatten);
             }
             finally

@@ -49,7 +49,7 @@ namespace Game.Tests
             Views.Popup<Pause>();
             Prefabs();
             LevelJobs.Start(_level, LevelJobs.TwoPages(_level, "waypoint5", points: 4));
-            var star = LevelJobs.Current.WaypointList.Find(w => w.name == StarWaypoint);
+            var star = LevelJobs.Wp(StarWaypoint);
             var gems = Seller.GetGems();
 
             LevelJobs.Walk(75);

@@ -1,9 +1,7 @@
 using System.Linq;
-using System.Reflection;
 using Assets.Scripts.Common.Config;
 using Assets.Scripts.Common.Shop;
 using Assets.Scripts.Gui.Popups;
-using Assets.Scripts.Gui.Screens;
 using Assets.Scripts.Level;
 using Assets.Scripts.Tutorial.Common;
 using UnityEngine;
@@ -62,9 +60,7 @@ namespace Game.Tests
             Prefabs();
             LevelJobs.Start(_level, splines);
             Engine.Step(60);
-            // The scene's GUI camera, by which its buttons (unanchored here) are placed.
-            foreach (var button in Object.FindObjectsOfType<Eon.Gui.Button>())
-                button.anchor = new Eon.Gui.AnchorSetup();
+            // The scene's GUI camera, by which its buttons are placed.
             var gui = new GameObject("GuiCamera");
             gui.AddComponent<Camera>();
             gui.AddComponent<GuiCameraHolder>();
@@ -79,12 +75,6 @@ namespace Game.Tests
         {
             var bubble = TutorialManager.instance.OpenedBubbles().SingleOrDefault();
             return bubble == null ? null : bubble.Text.text;
-        }
-
-        static void Hint1()
-        {
-            typeof(GameScreen).GetMethod("OnHint1", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(GameScreen.instance, null);
-            Engine.Step();
         }
 
         [Fact]
@@ -109,7 +99,7 @@ namespace Game.Tests
             Engine.Step(120);
             Assert.True(InputManager.instance.IsActive);
 
-            Hint1();
+            LevelJobs.Hint(1);
             Engine.Step(5);
 
             Assert.Equal(gems, Seller.GetGems());
@@ -133,7 +123,7 @@ namespace Game.Tests
             LevelJobs.Walk(-30);
 
             Assert.Equal(LocaleManager.GetText("rainbow_tutorial1"), Bubble());
-            Assert.Equal(LevelJobs.Current.WaypointList.Find(w => w.name == "waypoint3_2").transform.position.x, Player.instance.transform.position.x, 0);
+            Assert.Equal(LevelJobs.Wp("waypoint3_2").transform.position.x, Player.instance.transform.position.x, 0);
 
             LevelJobs.Walk(-30);
 
