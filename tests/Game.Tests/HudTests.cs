@@ -46,11 +46,6 @@ namespace Game.Tests
             get { return (GameState)typeof(GameManager).GetProperty("GameState", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GameManager.instance); }
         }
 
-        static T Find<T>() where T : Object
-        {
-            return Object.FindObjectOfType<T>();
-        }
-
         /// <summary>The screen's button, wired to its handler as the scene wires it, is tapped.</summary>
         static void Press(Button button, string handler)
         {
@@ -79,7 +74,7 @@ namespace Game.Tests
 
             Press((Button)typeof(GameScreen).GetField(button).GetValue(Screen), handler);
 
-            Assert.NotNull(Find<Purchase>());
+            Assert.NotNull(Views.Find<Purchase>());
             // No hint is given: nothing is charged, counted or lit.
             Assert.Equal(0, Seller.GetGems());
             Assert.Equal(0, LevelJobs.Current.Stats.HintUsed);
@@ -89,7 +84,7 @@ namespace Game.Tests
 
             Views.Back();
 
-            Assert.Null(Find<Purchase>());
+            Assert.Null(Views.Find<Purchase>());
             Assert.Equal(GameState.Game, State);
             Assert.True(Shown(Screen.pauseButton));
             Assert.True(Shown(Screen.hint2Button));
@@ -104,7 +99,7 @@ namespace Game.Tests
 
             Views.Tap(plus);
 
-            Assert.NotNull(Find<Purchase>());
+            Assert.NotNull(Views.Find<Purchase>());
             Assert.Equal(GameState.Pause, State);
             Assert.False(Screen.GemCounter.gameObject.activeSelf);
         }
@@ -117,7 +112,7 @@ namespace Game.Tests
 
             Press(Screen.pauseButton, "OnPause");
 
-            var pause = Find<Pause>();
+            var pause = Views.Find<Pause>();
             Assert.Equal(GameState.Pause, State);
             Assert.Equal(Views.Locale("en", "world_name" + LevelBuilder.World) + " " + Views.Locale("en", "world").ToLower() + ".", pause.WorldName.text);
             Assert.Equal(Views.Locale("en", "pause_chapter") + " " + LevelBuilder.LevelNo + ".", pause.LevelName.text);
@@ -126,7 +121,7 @@ namespace Game.Tests
 
             Views.Tap(pause, "Resume");
 
-            Assert.Null(Find<Pause>());
+            Assert.Null(Views.Find<Pause>());
             Assert.Equal(GameState.Game, State);
             Assert.True(Shown(Screen.pauseButton));
         }
@@ -141,10 +136,10 @@ namespace Game.Tests
             LevelJobs.Start(_level, LevelJobs.TwoPages(_level));
             Press(Screen.pauseButton, "OnPause");
 
-            Views.Tap(Find<Pause>(), button);
+            Views.Tap(Views.Find<Pause>(), button);
             Engine.Step(60);
 
-            Assert.Null(Find<Pause>());
+            Assert.Null(Views.Find<Pause>());
             Assert.Equal(new[] { 1 }, Engine.LoadedLevels);
             Assert.Equal(scene, SceneLoader.sceneType);
             if (scene == SceneType.LEVEL)
@@ -164,7 +159,7 @@ namespace Game.Tests
             GameManager.LevelCompleteEvent += completeEvents.Add;
             try
             {
-                Views.Tap(Find<Pause>(), "SkipLevel");
+                Views.Tap(Views.Find<Pause>(), "SkipLevel");
                 Engine.Step();
             }
             finally
@@ -172,7 +167,7 @@ namespace Game.Tests
                 GameManager.LevelCompleteEvent -= completeEvents.Add;
             }
 
-            Assert.Null(Find<Pause>());
+            Assert.Null(Views.Find<Pause>());
             Assert.Empty(completeEvents);
             var result = LevelJobs.Result();
             Assert.Equal(LevelState.Skip, result.levelState);
@@ -189,12 +184,12 @@ namespace Game.Tests
 
             Views.Back();
 
-            Assert.NotNull(Find<Pause>());
+            Assert.NotNull(Views.Find<Pause>());
             Assert.Equal(GameState.Pause, State);
 
             Views.Back();
 
-            Assert.Null(Find<Pause>());
+            Assert.Null(Views.Find<Pause>());
             Assert.Equal(GameState.Game, State);
         }
 
@@ -208,14 +203,14 @@ namespace Game.Tests
 
             Assert.Equal(GameState.Pause, State);
             Assert.False(Shown(Screen.galleryButton));
-            Assert.Null(Find<Gallery>());
-            Assert.True(Engine.StepUntil(() => Find<Gallery>() != null, 60));
-            Assert.Equal(Views.Locale("en", "world_name" + LevelBuilder.World) + " " + Views.Locale("en", "world"), Find<Gallery>().Title.text);
+            Assert.Null(Views.Find<Gallery>());
+            Assert.True(Engine.StepUntil(() => Views.Find<Gallery>() != null, 60));
+            Assert.Equal(Views.Locale("en", "world_name" + LevelBuilder.World) + " " + Views.Locale("en", "world"), Views.Find<Gallery>().Title.text);
 
             Views.Back();
 
             Assert.True(Engine.StepUntil(() => State == GameState.Game, 60));
-            Assert.Null(Find<Gallery>());
+            Assert.Null(Views.Find<Gallery>());
             Assert.True(Shown(Screen.galleryButton));
         }
 
