@@ -84,9 +84,9 @@ public class TextMeshScaler : MonoBehaviour
 			}
 
 		}
-		// Returns the size from before the last step, one step larger than the fitting size now
-		// set on the TextMesh; if no tuning is needed it returns the original size.
-		return _charSize;
+		// Returns the fitting size now set on the TextMesh; if no tuning is needed it returns the
+		// original size.
+		return _nextCharSize;
 	}
 
 	private Boolean InBound(Vector3 outside, Vector3 inside)

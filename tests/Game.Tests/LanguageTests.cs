@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
+using Assets.Scripts.Common;
 using Assets.Scripts.Common.Config;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -19,6 +22,9 @@ namespace Game.Tests
             Environment.SetEnvironmentVariable("GAME_LANGUAGE", "Russian");
             Assert.Equal("Мир", LocaleManager.GetText("world"));
             Assert.Equal("ru", UserConfig.RestoreLanguage());
+            Notifications.Init();
+            Engine.Pause(true);
+            Assert.Equal(64, UM_NotificationController.ScheduledNotifications.Count(n => !n.message.Contains("not found")));
 
             var raised = 0;
             Action changed = () => raised++;

@@ -322,7 +322,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AfterAWorldsLastLevel_TheMenuShowsWorldComplete_ShareIsReported()
+        public void AfterAWorldsLastLevel_TheMenuShowsWorldComplete_ShareSharesTheWorldAndIsReported()
         {
             GameProgress.instance.SetCurrentLevel(0, 19);
             GameProgress.instance.CompleteCurrentLevel(350);
@@ -348,6 +348,8 @@ namespace Game.Tests
 
             Views.Tap(popup, "Share");
 
+            Assert.Equal((Views.En("awards_fb_title"), Views.En("Facebook.World1Post") + "\nhttp://www.game.example", popup.ShareImages[0]),
+                Assert.Single(UM_ShareUtility.SharedMedia));
             var world = Assets.Scripts.Common.Analytics.Utils.GetWorldName(0);
             Assert.Equal(new[] { "Sharing:WorldCompleted:" + world + ":Complete", "Sharing:WorldCompleted:" + world + ":Share" },
                 GameAnalytics.DesignEvents.Select(e => e.eventName).Where(e => e.StartsWith("Sharing")));

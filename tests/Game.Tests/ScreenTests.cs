@@ -38,9 +38,10 @@ namespace Game.Tests
 
             manager.UpdateTextSizeMulti();
 
-            Assert.InRange(narrow.CharSize, 0.4f, 0.4f + 0.016f);
+            // Shrunk in steps of 0.015 until the text fits its rect, and no step further.
+            Assert.InRange(narrow.GetComponent<MeshRenderer>().bounds.size.x, 2f - 0.08f, 2f);
             Assert.Equal(narrow.CharSize, wide.CharSize);
-            Assert.InRange(alone.CharSize, 0.8f, 0.8f + 0.016f);
+            Assert.InRange(alone.GetComponent<MeshRenderer>().bounds.size.x, 4f - 0.08f, 4f);
             Assert.Equal(1f, fits.CharSize);
         }
 
