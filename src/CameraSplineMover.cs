@@ -48,12 +48,12 @@ public class CameraSplineMover : CustomBehaviour
     }
 
     /// <summary>
-    /// _currentSpline is changed only by Setup, so Update follows that spline even when Play runs a
-    /// different index.
+    /// Update and Complete follow the spline being played.
     /// </summary>
     public void Play(int dummyIndex, AnimPlayMode mode, bool instantly, Callback callback)
     {
         _callback = callback;
+        _currentSpline = dummyIndex;
 
         if (mode == AnimPlayMode.FORWARD)
         {

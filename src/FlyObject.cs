@@ -34,6 +34,7 @@ public class FlyObject : MonoBehaviour {
         _startPosition = transform.position;
         _endPosition = endPosition;
         _timeForMove = time;
+        _completeTime = 0f;
         _fake = fake;
 
         _inMove = true;
@@ -65,8 +66,8 @@ public class FlyObject : MonoBehaviour {
     }
 
     Vector3 CalcPoint() {
-        // A time of zero makes this 0/0, so the position becomes NaN.
-        Vector3 point = Vector3.Lerp(_startPosition, _endPosition, _completeTime / _timeForMove);
+        // A time of zero or less lands on the end position at once.
+        Vector3 point = Vector3.Lerp(_startPosition, _endPosition, _timeForMove > 0 ? _completeTime / _timeForMove : 1f);
         return point;
     }
 

@@ -248,6 +248,7 @@ public class Player : Singleton<Player> {
 	/// completion.
 	/// </summary>
 	public void Show(bool state) {
+		_enabled = state;
 		if (state) {
 			Suscribe();
 		} else {

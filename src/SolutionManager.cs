@@ -127,7 +127,7 @@ public class SolutionManager : Singleton<SolutionManager> {
     void CallHint(SolutionType solType) {
         ResetReminder();
         var cosSpline = Assets.Scripts.Level.Level.GetPlayerSpline();
-        bool isBranchySpline = cosSpline.RouteType == Spline.RouteConnectionType.Branchy;
+        bool isBranchySpline = cosSpline != null && cosSpline.RouteType == Spline.RouteConnectionType.Branchy;
         var finishPoint = Singleton<GameManager>.instance.CurrentLevel.FinishWaypoint;
         Spline lastConnectedSpline;
         var hintSpline = HintSpline(cosSpline, out lastConnectedSpline);
@@ -315,7 +315,6 @@ public class SolutionManager : Singleton<SolutionManager> {
         // to the real balance.
         if (_freeTutorHint) {
             TakeAwayFreeTutorialHint();
-            HintOccurredEvent();
             Singleton<GameManager>.instance.CurrentLevel.OnHintUsed();
             callback();
         }

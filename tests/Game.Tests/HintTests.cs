@@ -59,6 +59,22 @@ namespace Game.Tests
             Assert.Equal(1, LevelJobs.Current.Stats.HintUsed);
         }
 
+        /// <summary>The level's start point is on no spline: it hangs straight under the left page's bone.</summary>
+        [Fact]
+        public void AHintWithThePlayerOnNoSplineLightsAndChargesNothing()
+        {
+            var splines = LevelJobs.PathsApart(_level);
+            splines[0].Waypoints[0].transform.parent = splines[0].transform.parent;
+            LevelJobs.Start(_level, splines);
+            UserConfig.SetGems(Price + 5);
+
+            LevelJobs.Hint(1);
+
+            Assert.Equal(Price + 5, Seller.GetGems());
+            Assert.Equal(0, LevelJobs.Current.Stats.HintUsed);
+            Assert.DoesNotContain(splines[1].Waypoints, LevelJobs.Lit);
+        }
+
         [Fact]
         public void AnIdlePlayerIsRemindedOfTheHintsEveryThirtySeconds()
         {

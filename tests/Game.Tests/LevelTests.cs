@@ -3,6 +3,7 @@ using System.Linq;
 using Assets.Scripts.Common.Config;
 using GameAnalyticsSDK;
 using Assets.Scripts.Level;
+using Assets.Scripts.Level.Controllers;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -59,6 +60,18 @@ namespace Game.Tests
             Assert.DoesNotContain(LevelJobs.Current.WaypointList, w => w.isBlocked);
         }
 
+        /// <summary>A scrap of 3 by 3 on the right page, whose corners all merge into one outline point.</summary>
+        [Fact]
+        public void AScrapTooSmallForAnOutlineLetsTheLevelStart()
+        {
+            var splines = TwoPages();
+            _level.Page("Paperpart3", Rect.MinMaxRect(150, 60, 153, 63), 1);
+            _level.Start(splines);
+            Engine.Step(10);
+
+            Assert.Equal(1, UserConfig.RestoreLaunchLevelCount(LevelBuilder.Name));
+        }
+
         [Fact]
         public void DragFromThePlayerWalksAlongThePathAcrossSplines()
         {
@@ -77,12 +90,14 @@ namespace Game.Tests
             Assert.False(LevelJobs.Current.GetSplineByName("waypoint1").IsEnabled);
         }
 
-        /// <summary>Two pages with the player on the left one; the right page is dragged over it and folds.</summary>
-        void DragTheRightPageOverTheLeft()
+        /// <summary>Two pages with the player on the left one; the right page is dragged over it and folds (if its need is met).</summary>
+        void DragTheRightPageOverTheLeft(NeededInteractiveItem need = null)
         {
             var splines = TwoPages();
             var right = (Segment)_level.Level.InteractiveItemList[1];
-            _level.Fold(right, MoveDirection.HORIZONTAL, MoveOrientation.NEGATIVE, Rect.MinMaxRect(-200, -100, -5, 100));
+            var fold = _level.Fold(right, MoveDirection.HORIZONTAL, MoveOrientation.NEGATIVE, Rect.MinMaxRect(-200, -100, -5, 100));
+            if (need != null)
+                fold._needStateItem.Add(need);
             _level.Start(splines);
 
             LevelBuilder.Drag(LevelJobs.At(150, 50), LevelJobs.At(-150, 50));
@@ -98,6 +113,17 @@ namespace Game.Tests
             Assert.Equal(1, Moves());
             // The folded page now lies over the left page's path.
             Assert.True(LevelJobs.Wp("waypoint1_1").isBlocked);
+        }
+
+        /// <summary>The fold needs the left page (flat, state 0) out of the state: out of 1 it is, out of 0 it is not.</summary>
+        [Theory]
+        [InlineData(1, 1)]
+        [InlineData(0, 0)]
+        public void AFoldThatNeedsAPageOutOfAStateIsMadeOnlyWhileItIsOut(int leftPageNotIn, int state)
+        {
+            DragTheRightPageOverTheLeft(new NeededInteractiveItem { nameItem = "Paperpart1", desiredState = leftPageNotIn, negative = true });
+
+            Assert.Equal(state, LevelJobs.Current.InteractiveItemList[1].CurrentState);
         }
 
         [Fact]

@@ -24,8 +24,9 @@ namespace Assets.Scripts.Level
         {
             get
             {
-                // The parent lookup is cached, but a null result is looked up again on each call.
-                return _parent ?? (_parent = transform.parent.GetComponent<Bone>());
+                // The parent lookup is cached, but a null result is looked up again on each call. A
+                // bone at the scene root has no parent bone.
+                return _parent ?? (_parent = transform.parent != null ? transform.parent.GetComponent<Bone>() : null);
             }
         }
 

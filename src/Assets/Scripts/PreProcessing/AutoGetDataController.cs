@@ -257,11 +257,12 @@ namespace Assets.Scripts.PreProcessing
 						continue;
 					}
 					
-					foreach (AnimationItem requiredAnimation in requiredAnimations) {
+					// The list holds the prerequisite to play first last, so it is played from its
+					// end, and rewound from its start: the last played is undone first.
+					foreach (AnimationItem requiredAnimation in Enumerable.Reverse(requiredAnimations)) {
 						yield return StartCoroutine(PlayAnimation(requiredAnimation, 1));
 					}
 					yield return StartCoroutine(CompleteAnimation(anim));
-					// Prerequisites are rewound in the same order they were played.
 					foreach (AnimationItem requiredAnimation in requiredAnimations) {
 						yield return StartCoroutine(PlayAnimation(requiredAnimation, 0));
 					}

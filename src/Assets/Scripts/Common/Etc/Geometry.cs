@@ -13,8 +13,8 @@ namespace Assets.Scripts.Common.Etc
     public static class Geometry
     {
         /// <summary>
-        /// Builds one convex hull per mesh, in the order the meshes are enumerated. Each mesh needs
-        /// at least two vertices that survive merging, or the hull step indexes past the list.
+        /// Builds one convex hull per mesh, in the order the meshes are enumerated. A mesh with fewer
+        /// than two vertices left after merging is skipped.
         /// </summary>
         public static List<List<Vector2>> CreatePolygon(Transform transform, IEnumerable<Mesh> meshes)
         {
@@ -62,6 +62,11 @@ namespace Assets.Scripts.Common.Etc
                     if(!match)
                         vertices.Add(vertex);
                 }
+
+                // A mesh that merges to fewer than two vertices (all within 5 units, or none) has
+                // no outline and gives no polygon.
+                if (vertices.Count < 2)
+                    continue;
                 
                 var list = new List<Vector2>();
                 var lower = 0;

@@ -144,9 +144,9 @@ namespace Assets.Scripts.Level.Controllers
         public static bool IsAnimationReady(AnimationItem anim)
         {
             var neededItems = anim.NamedNeedStateItems;
-            // Ready only when every needed item is in its desired state and none is flagged
-            // negative; a null list counts as ready.
-            return neededItems == null || neededItems.All(neededItem => neededItem.desiredState == neededItem.item.CurrentState && !neededItem.negative);
+            // Ready only when every needed item is in its desired state, or out of it for an item
+            // flagged negative; a null list counts as ready.
+            return neededItems == null || neededItems.All(neededItem => (neededItem.desiredState == neededItem.item.CurrentState) != neededItem.negative);
         }
 
         public List<InteractiveItem> GetUsedItems()

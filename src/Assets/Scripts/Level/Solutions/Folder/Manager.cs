@@ -90,12 +90,13 @@ namespace Assets.Scripts.Level.Solutions.Folder
         {
             var world = LocalConfig.WorldNo;
             var level = LocalConfig.LevelNo;
-            // A failed load leaves _graph null, and later calls will then throw.
+            // A failed load starts an empty graph, as a new level's is.
             _graph = ResourceManager.LoadFolderGraph(world, level);
 
             if (_graph == null)
             {
                 Debug.LogWarning("FolderSolution: error loading graph!");
+                _graph = new Graph();
                 return;
             }
             // XML keeps no shared references, so each transition is pointed at the graph's own
@@ -163,9 +164,9 @@ namespace Assets.Scripts.Level.Solutions.Folder
                     path.Reverse();
                     return path;
                 }
-                // visited is filled only on dequeue, so a state can be queued more than once.
-                // previousTransition then keeps the last transition found for it.
-                var transitions = from transition in GetStateTransitions(state) where !visited.Contains(transition.To) select transition;
+                // visited is filled only on dequeue, so a state already queued is skipped too: it
+                // keeps the first transition found for it, on a path with the fewest moves.
+                var transitions = from transition in GetStateTransitions(state) where !visited.Contains(transition.To) && !previousTransition.ContainsKey(transition.To) select transition;
                 foreach (var transition in transitions)
                 {
                     previousTransition[transition.To] = transition;
