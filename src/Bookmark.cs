@@ -99,10 +99,17 @@ public class Bookmark : InteractiveItem
             return;
         }
 
+        // The drag segment starts at the current position and the next one (the last position
+        // pairs with the one before it), wherever a tap or a snap left the piece.
+        _backIndex = System.Math.Min(CurrentPosition, positions.Length - 2);
+        _forwardIndex = _backIndex + 1;
+        _backPosition = positions[_backIndex];
+        _forwardPosition = positions[_forwardIndex];
         _currentPath = Utils.CalculatePath(_backPosition, _forwardPosition);
 
-        // Flattening the hit point keeps the angle below measured in the horizontal plane.
-        _hitProjection.y = 0;
+        // Lifting the hit point to the piece's height keeps the angle below measured in the
+        // horizontal plane.
+        _hitProjection.y = Bone.transform.position.y;
         var touchVec = (_hitProjection - Bone.transform.position).normalized;
 
         var controlVector = -Bone.transform.right;
@@ -228,12 +235,10 @@ public class Bookmark : InteractiveItem
 
             if (destEdge)
             {
-                if (_forwardIndex < positions.Length)
+                if (_forwardIndex < positions.Length - 1)
                 {
-                    // Post-increment reads the old indices, so after the forward step the segment
-                    // still uses the pair that was just left; the indices advance first.
-                    _backPosition = positions[_backIndex++];
-                    _forwardPosition = positions[_forwardIndex++];
+                    _backPosition = positions[++_backIndex];
+                    _forwardPosition = positions[++_forwardIndex];
                 }
             }
             else

@@ -14,8 +14,8 @@ using UnityEngine;
 public class Connector : Impactor
 {
     /// <summary>
-    /// Static list shared by every connector, filled in OnAwake; Clear in OnDestroy empties it for
-    /// all of them.
+    /// Static list shared by every connector, filled in OnAwake; each connector leaves it in
+    /// OnDestroy.
     /// </summary>
     private static readonly List<Connector> Connectors = new List<Connector>();
     private bool _finishConnect;
@@ -63,7 +63,7 @@ public class Connector : Impactor
     protected override void OnDestroy()
     {
         Waypoint.CompleteUpdateStateEvent -= Reconnect;
-        Connectors.Clear();
+        Connectors.Remove(this);
     }
 
     protected override void SendBindingState(Impactor main, Impactor additional, List<Impactor> list)

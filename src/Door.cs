@@ -29,7 +29,9 @@ public class Door : CustomBehaviour
                 {
                     SoundManager.PlaySound("switch_move", false, 1f);
                 }
-                _animatorDoor.SetBool("open", !_isLock);
+                // The marker (and its animator) is gone once the door's path was hidden.
+                if (_animatorDoor != null)
+                    _animatorDoor.SetBool("open", !_isLock);
 
                 if (!_isLock)
                 {

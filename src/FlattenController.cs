@@ -352,6 +352,7 @@ public class FlattenController : Singleton<FlattenController>
         {
             _subscribeItemTap = false;
             StopAllCoroutines();
+            time = 0f;
             StartCoroutine(AutoPlayAnimationFlatten(1f, 0.1f));
         }
     }
@@ -516,6 +517,7 @@ public class FlattenController : Singleton<FlattenController>
         // restoring takes 0.3 s.
         if (selfPlay && flag != Flatten)
         {
+            time = 0f;
             if (Flatten)
                 StartCoroutine(AutoPlayAnimationFlatten(1f, 0.001f));
             else

@@ -40,6 +40,8 @@ public class InteractiveTableItem : InputListener
       }
     }
     DeactivateAllStateModels();
+    // The level starts in Day, whose particle plays until the mode changes.
+    _currenttapParticleGameObject = TapModeParticles[(int)currentLevelMode];
   }
 
   override protected void LateInit()
@@ -128,6 +130,7 @@ public class InteractiveTableItem : InputListener
       // is lost.
       ResetValues();
       UpdateStatus(touchWorldPos);
+      return;
     }
     else
     {
@@ -173,9 +176,9 @@ public class InteractiveTableItem : InputListener
 
   protected void PlayParticles(Vector3 worldPos)
   {
-    // Indexed by the level mode and needs an entry for the current mode. Each copy destroys itself
+    // The particle of the current mode, chosen in LevelModeChangeHandler. Each copy destroys itself
     // after particleLifeTime seconds.
-    GameObject newTapParticle = Instantiate(TapModeParticles[(int)currentLevelMode], worldPos, Quaternion.identity) as GameObject;
+    GameObject newTapParticle = Instantiate(_currenttapParticleGameObject, worldPos, Quaternion.identity) as GameObject;
     if (newTapParticle != null)
     {
       newTapParticle.SetActive(true);

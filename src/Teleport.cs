@@ -277,7 +277,7 @@ public class Teleport : LevelObject
 
 	private void SplineEnabledHandler(bool state)
 	{
-		if (!state)
+		if (!state && !PointsLeftSide[0].ParentSpline.IsEnabled && !PointsRightSide[0].ParentSpline.IsEnabled)
 		{
 			DisableTeleport();
 		}

@@ -184,6 +184,28 @@ namespace Game.Tests
             Assert.Equal(LevelJobs.Wp("waypoint2_1").transform.position, Player.instance.transform.position);
         }
 
+        /// <summary>
+        /// A teleport joins a path at z 60 on the left page (leading into waypoint1) to one on the right;
+        /// the walk on to waypoint2 closes waypoint1 behind the player, and with it the left one.
+        /// </summary>
+        [Fact]
+        public void ATeleportStaysOnWhileOnlyOneOfItsPathsIsClosed()
+        {
+            var splines = TwoPages();
+            var a = _level.Spline("waypoint3", _level.Level.InteractiveItemList[0], new Vector2(-150, 60), new Vector2(-100, 60));
+            var b = _level.Spline("waypoint4", _level.Level.InteractiveItemList[1], new Vector2(100, 60), new Vector2(150, 60));
+            a.Next = splines[0];
+            _level.Teleport(a.Waypoints[0], b.Waypoints[0]);
+            _level.Start(splines);
+
+            LevelBuilder.Drag(LevelJobs.At(-150, 0), LevelJobs.At(100, 0));
+            Engine.Step(60);
+
+            Assert.False(LevelJobs.Current.GetSplineByName("waypoint3").IsEnabled);
+            Assert.True(LevelJobs.Current.GetSplineByName("waypoint4").IsEnabled);
+            Assert.True(LevelJobs.Wp("waypoint4_0").transform.Find("Teleport(Clone)/Sign").gameObject.activeSelf);
+        }
+
         [Fact]
         public void SteppingOntoANightPathSwitchesTheLevelToNight()
         {
@@ -257,6 +279,37 @@ namespace Game.Tests
             Assert.Equal(2, Moves());
         }
 
+        /// <summary>
+        /// A moving bookmark (40 by 40) on the right page whose places turn a corner: (40, -80),
+        /// (40, 60), (180, 60); its stretches are longer than a tap's reach. Dragged from the first
+        /// place just past the corner and on, or tapped on to the last place and dragged back.
+        /// </summary>
+        [Theory]
+        [InlineData(false, 2, 180)]
+        [InlineData(true, 1, 40)]
+        public void ABookmarkDraggedRoundACornerMovesAlongTheStretchItIsOn(bool tappedToTheEnd, int place, float x)
+        {
+            var splines = TwoPages();
+            _level.Bookmark("Bookmark1", BookmarkType.Moving, new Vector2(40, 40), LevelJobs.At(40, -80), LevelJobs.At(40, 60), LevelJobs.At(180, 60));
+            _level.Start(splines);
+            var bookmark = (Bookmark)LevelJobs.Current.InteractiveItemList[2];
+
+            if (tappedToTheEnd)
+            {
+                LevelBuilder.Tap(LevelJobs.At(40, -80));
+                Engine.Step(10);
+                LevelBuilder.Tap(LevelJobs.At(40, 60));
+                Engine.Step(10);
+                LevelBuilder.Drag(LevelJobs.At(180, 60), LevelJobs.At(30, 60));
+            }
+            else
+                LevelBuilder.Drag(LevelJobs.At(40, -80), LevelJobs.At(40, 64), LevelJobs.At(180, 64));
+            Engine.Step(10);
+
+            Assert.Equal(place, bookmark.CurrentPosition);
+            Assert.Equal(new Vector3(x, 3, 60), bookmark.GetPosition());
+        }
+
         [Fact]
         public void ABookmarkUnderAPageRefusesToMoveAndTheCoverBlinks()
         {
@@ -276,15 +329,22 @@ namespace Game.Tests
             Assert.NotNull(LevelJobs.Current.InteractiveItemList[3].GetComponent<Renderer>().sharedMaterial);
         }
 
+        /// <summary>
+        /// A rotating bookmark: a tab of 140 by 20 turning about (50, -70); along +x it lies clear of
+        /// the path, along +z it covers waypoint2_0 at (50, 0).
+        /// </summary>
+        Bookmark Tab()
+        {
+            var splines = TwoPages();
+            _level.Bookmark("Bookmark1", LevelJobs.At(50, -70), new Vector2(140, 20), Vector3.right, Vector3.forward);
+            _level.Start(splines);
+            return (Bookmark)LevelJobs.Current.InteractiveItemList[2];
+        }
+
         [Fact]
         public void ARotatedBookmarkSnapsToTheNearestDirectionAndATapTurnsItBack()
         {
-            var splines = TwoPages();
-            // A tab of 140 by 20 turning about (50, -70): along +x it lies clear of the path, along +z
-            // it covers waypoint2_0 at (50, 0).
-            _level.Bookmark("Bookmark1", LevelJobs.At(50, -70), new Vector2(140, 20), Vector3.right, Vector3.forward);
-            _level.Start(splines);
-            var bookmark = (Bookmark)LevelJobs.Current.InteractiveItemList[2];
+            var bookmark = Tab();
 
             LevelBuilder.Drag(LevelJobs.At(180, -70), LevelJobs.At(60, 50));
             Engine.Step(10);
@@ -300,6 +360,21 @@ namespace Game.Tests
             Assert.Equal(0, bookmark.CurrentPosition);
             Assert.True(Vector3.Angle(Vector3.right, bookmark.Bone.GetLookDir()) < 0.1f);
             Assert.False(LevelJobs.Wp("waypoint2_0").isBlocked);
+        }
+
+        [Fact]
+        public void ARotatingBookmarkGrabbedNearItsPivotKeepsPointingAtTheFinger()
+        {
+            var bookmark = Tab();
+
+            // Grabbed on its line 20 from the pivot and drawn on along that line, out of a tap's reach.
+            foreach (var (x, phase) in new[] { (70f, TouchPhase.Began), (195f, TouchPhase.Moved), (200f, TouchPhase.Moved) })
+            {
+                Engine.AddTouch(new Touch { position = LevelBuilder.Screen(LevelJobs.At(x, -70)), phase = phase });
+                Engine.Step();
+            }
+
+            Assert.True(Vector3.Angle(Vector3.right, bookmark.Bone.GetLookDir()) < 2f);
         }
 
         /// <summary>
@@ -390,6 +465,45 @@ namespace Game.Tests
 
             Assert.Equal(!folded, LevelJobs.Wp("waypoint1_1").nextWp == LevelJobs.Wp("waypoint2_0"));
             Assert.Equal(!folded, LevelJobs.Wp("waypoint2_0").prevWp == LevelJobs.Wp("waypoint1_1"));
+        }
+
+        /// <summary>
+        /// With a third connector (on a path of its own) gone, the two joined ends still report their
+        /// joining once for each update of the paths, when both have joined.
+        /// </summary>
+        [Fact]
+        public void AfterOneConnectorIsGoneTheOthersReportTheirJoiningOncePerUpdate()
+        {
+            var left = _level.Page("Paperpart1", Rect.MinMaxRect(-200, -100, -5, 100));
+            var right = _level.Page("Paperpart2", Rect.MinMaxRect(5, -100, 200, 100));
+            var a = _level.Spline("waypoint1", left, new Vector2(-150, 0), new Vector2(-15, 0));
+            var b = _level.Spline("waypoint2", right, new Vector2(10, 0), new Vector2(150, 0));
+            var c = _level.Spline("waypoint3", left, new Vector2(-150, 60), new Vector2(-100, 60));
+            _level.Connector(a.Waypoints[1]);
+            _level.Connector(b.Waypoints[0]);
+            _level.Connector(c.Waypoints[1]);
+            _level.Fold(right, MoveDirection.HORIZONTAL, MoveOrientation.NEGATIVE, Rect.MinMaxRect(-200, -100, -5, 100));
+            _level.Start(a.Waypoints[0], b.Waypoints[1]);
+            UnityEngine.Object.Destroy(LevelJobs.Current.ConnectorList[2]);
+            Engine.Step();
+            int updates = 0, reports = 0;
+            Action<LevelMode> updated = mode => updates++;
+            Action<Assets.Scripts.Level.Objects.Event, System.Collections.Generic.Dictionary<string, object>> reported = (e, args) => reports++;
+            Waypoint.CompleteUpdateStateEvent += updated;
+            Connector.ConnectCompleteEvent += reported;
+            try
+            {
+                LevelBuilder.Drag(LevelJobs.At(150, 50), LevelJobs.At(-150, 50));
+                Engine.Step(30);
+            }
+            finally
+            {
+                Waypoint.CompleteUpdateStateEvent -= updated;
+                Connector.ConnectCompleteEvent -= reported;
+            }
+
+            Assert.NotEqual(0, updates);
+            Assert.Equal(updates, reports);
         }
 
         /// <summary>

@@ -9,7 +9,13 @@ namespace Game.Tests
     /// <summary>The table's decorations beside the level: a tap steps one through its states with sound and particles.</summary>
     public class TableTests : WorldTest
     {
-        readonly LevelBuilder _level = new LevelBuilder();
+        readonly LevelBuilder _level;
+
+        public TableTests()
+        {
+            // Built after the world's reset (a field initializer would run before it).
+            _level = new LevelBuilder();
+        }
 
         public override void Dispose()
         {
@@ -17,8 +23,8 @@ namespace Game.Tests
             base.Dispose();
         }
 
-        /// <summary>Tagged glasses on the table beyond the pages: two state models and a day and a night tap particle.</summary>
-        static TableGlasses Glasses(Vector3 at)
+        /// <summary>Tagged glasses on the table beyond the pages: two state models and a tap particle for each mode (by default a day and a night one).</summary>
+        static TableGlasses Glasses(Vector3 at, params string[] particles)
         {
             var go = new GameObject("Glasses");
             go.SetActive(false);
@@ -29,7 +35,7 @@ namespace Game.Tests
             var glasses = go.AddComponent<TableGlasses>();
             go.AddComponent<InputListenerHolder>().listener = glasses;
             glasses.StateModels = new[] { "Cracked", "Broken" }.Select(n => { var m = LevelBuilder.Child(go, n); m.AddComponent<MeshRenderer>(); return m; }).ToArray();
-            glasses.TapModeParticles = new[] { "DayParticle", "NightParticle" }.Select(n => { var p = LevelBuilder.Child(go, n); p.AddComponent<ParticleSystem>(); p.SetActive(false); return p; }).ToArray();
+            glasses.TapModeParticles = (particles.Length > 0 ? particles : new[] { "DayParticle", "NightParticle" }).Select(n => { var p = LevelBuilder.Child(go, n); p.AddComponent<ParticleSystem>(); p.SetActive(false); return p; }).ToArray();
             go.SetActive(true);
             return glasses;
         }
@@ -68,6 +74,23 @@ namespace Game.Tests
             Assert.Single(Sounds(), s => s.StartsWith("Sound_glass_broke_0"));
             UnityEngine.StandIn.Engine.Step(60 * 4);
             Assert.DoesNotContain(Object.FindObjectsOfType<ParticleSystem>(), p => p.name.StartsWith("DayParticle"));
+        }
+
+        [Fact]
+        public void AtNightATapOnGlassesWithOnlyADayParticlePlaysThatOne()
+        {
+            var splines = LevelJobs.TwoPages(_level);
+            splines[1].SplineLevelMode = Assets.Scripts.Level.LevelMode.Night;
+            LevelJobs.Start(_level, splines);
+            var at = LevelJobs.At(0, 200);
+            Glasses(at, "DayParticle");
+            UnityEngine.StandIn.Engine.Step();
+            LevelJobs.Walk(100);
+            Assert.Equal(Assets.Scripts.Level.LevelMode.Night, LevelJobs.Current.CurrentLevelMode);
+
+            LevelBuilder.Tap(at);
+
+            Assert.Single(Object.FindObjectsOfType<ParticleSystem>(), p => p.name.StartsWith("DayParticle"));
         }
     }
 }

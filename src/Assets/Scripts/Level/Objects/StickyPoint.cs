@@ -122,6 +122,7 @@ namespace Assets.Scripts.Level.Objects
             // Of the points facing each other, the highest in world Y wins.
             var stickyPoint = _candidates.Where(IsLookedToMe).OrderByDescending(sticky => sticky.transform.position.y).FirstOrDefault();
             _candidates.Clear();
+            _activeForStick = false;
 
             if (stickyPoint == null) return; 
 	            
