@@ -11,8 +11,8 @@ public class TextMeshScaler : MonoBehaviour
 	public Int32 SizeGroup;
 
 	/// <summary>
-	/// 700 tries of 0.015 give at most 10.5 in total, so larger starting sizes can still overflow,
-	/// and the size can go below zero.
+	/// 700 tries of 0.015 give at most 10.5 in total, so larger starting sizes can still overflow;
+	/// the size stops at its last step above zero.
 	/// </summary>
 	private Single ScaleDelta = 0.015f;
 	private Int32 _tryCount = 700;
@@ -73,7 +73,7 @@ public class TextMeshScaler : MonoBehaviour
 		Init();
 		if (tuningRequired)
 		{
-			for (Int32 i = 0; i < _tryCount && !_tuningComplete; i++)
+			for (Int32 i = 0; i < _tryCount && !_tuningComplete && _nextCharSize > ScaleDelta; i++)
 			{
 				_charSize = _nextCharSize;
 				_nextCharSize = (_charSize - ScaleDelta);

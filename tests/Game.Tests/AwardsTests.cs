@@ -1,7 +1,9 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Scripts.Common.Config;
 using Assets.Scripts.Common.Etc;
 using Assets.Scripts.Gui.Popups;
+using Assets.Scripts.Gui.Popups.Common;
 using Assets.Scripts.MainMenu;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -70,6 +72,31 @@ namespace Game.Tests
             Assert.Equal(SceneType.LEVEL, SceneLoader.sceneType);
             Assert.Equal(LevelBuilder.LevelNo + 1, LocalConfig.LevelNo);
             Assert.Equal(new KeyValuePair<int, int>(LevelBuilder.World - 1, LevelBuilder.LevelNo), NonScriptableSingleton<GameProgress>.instance.CurrentLevelNum);
+        }
+
+        /// <summary>Restart, Next level or Back while the score still counts: the count's looping sound fades out.</summary>
+        [Theory]
+        [InlineData("Restart")]
+        [InlineData("NextLevel")]
+        [InlineData(null)]
+        public void LeavingWhileTheScoreCounts_FadesOutTheCountingSound(string button)
+        {
+            UserConfig.SetSoundEnabled(true);
+            LevelJobs.Start(_level, LevelJobs.TwoPages(_level));
+            // The view that shows the tally, preloaded again as the level's start does.
+            Views.AwardsView();
+            PopupManager.Preload<Awards>();
+            var awards = Complete();
+            System.Func<SoundHelper> counting = () => Object.FindObjectsOfType<SoundHelper>().FirstOrDefault(s => s.Key == "score_count");
+            Assert.True(Engine.StepUntil(() => counting() != null, 600));
+
+            if (button == null)
+                Views.Back();
+            else
+                Views.Tap(awards, button);
+            Engine.Step(10);
+
+            Assert.InRange(counting().GetComponent<AudioSource>().volume, 0f, 0.9f);
         }
     }
 }

@@ -474,6 +474,7 @@ namespace Game.Tests
             var screen = MenuScreen.instance;
 
             Assert.False(ModelShown(next ? screen.nextButton : screen.prevButton));
+            Assert.False((next ? screen.nextButton : screen.prevButton).transform.Find("Button_icon").gameObject.activeSelf);
             Assert.True(ModelShown(next ? screen.prevButton : screen.nextButton));
 
             if (next)
@@ -502,6 +503,52 @@ namespace Game.Tests
             Assert.Equal(!bought, screen.PurchItems.activeSelf);
             Assert.Equal(bought, screen.backButton.gameObject.activeSelf);
             Assert.Equal(!bought, GameAnalytics.DesignEvents.Any(e => e.eventName.StartsWith("Monetization:StoreOpened:WorldsShop:1:")));
+        }
+
+        /// <summary>
+        /// In the detail view the finger drags the camera (by drag, then by last) past the view's
+        /// right or top border, set that far from where it stands, and lets go. Let go slowly, the
+        /// camera is pulled back inside; flicked back in and across the other border, it stops on
+        /// that border. The controls come back once it is inside.
+        /// </summary>
+        [Theory]
+        [InlineData(-30f, 0f, -0.3f, 0f, 20f, 1000f)]
+        [InlineData(0f, -30f, 0f, -0.3f, 1000f, 20f)]
+        [InlineData(-30f, 0f, 30f, -30f, 20f, 40f)]
+        [InlineData(0f, -30f, -30f, 30f, 40f, 20f)]
+        public void ADetailDragPastTheBorder_EndsInside_ThenTheControlsComeBack(float dragX, float dragY, float lastX, float lastY, float right, float top)
+        {
+            MainMenuManager.CurrentMode = MenuMode.DETAIL;
+            var menu = BuildMenu();
+            Engine.Step(5);
+            // The book's spline clip ends before the page's.
+            menu.camController2.cameraMover.gameObject.SendMessage("Complete", SendMessageOptions.RequireReceiver);
+            ReturnToDetail(menu);
+            Assert.True(Engine.StepUntil(() => menu.ControlsEnabled, 120));
+            var camera = menu.camController.transform;
+            InputManager.instance.cam = InputManager.instance.guiCam = camera.GetComponent<UnityEngine.Camera>();
+            var setup = menu.camController.cameraSetup;
+            setup.borderRight = camera.position.x + right;
+            setup.borderTop = camera.position.y + top;
+            setup.zPosZoomed = camera.position.z;
+
+            var drag = new Vector2(dragX, dragY);
+            var finger = new Vector2(640f, 360f);
+            Engine.AddTouch(new Touch { position = finger, phase = TouchPhase.Began });
+            Engine.Step();
+            foreach (var move in new[] { 5f * drag }.Concat(Enumerable.Repeat(drag, 8)).Concat(new[] { new Vector2(lastX, lastY) }))
+            {
+                finger += move;
+                Engine.AddTouch(new Touch { position = finger, deltaPosition = move, phase = TouchPhase.Moved });
+                Engine.Step();
+            }
+            Engine.AddTouch(new Touch { position = finger, phase = TouchPhase.Ended });
+            Engine.Step();
+
+            Assert.False(menu.ControlsEnabled);
+            Assert.True(Engine.StepUntil(() => menu.ControlsEnabled, 120));
+            Assert.InRange(camera.position.x, setup.borderLeft, setup.borderRight + 0.001f);
+            Assert.InRange(camera.position.y, setup.borderBottom, setup.borderTop + 0.001f);
         }
     }
 }

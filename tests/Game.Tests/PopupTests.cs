@@ -103,11 +103,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Open_ReusesThePreloadedInstance()
+        public void Open_ReusesThePreloadedInstanceOnce_ASecondOpenLoadsItsOwn()
         {
             Views.Popup<Credits>();
             PopupManager.Preload<Credits>();
             var other = new GameObject("Other");
+            Views.Child(other.transform, "PopupRoot");
             other.AddComponent<Credits>();
             Engine.RegisterPrefab("Prefabs/Popups/Credits", other);
 
@@ -116,6 +117,16 @@ namespace Game.Tests
             var credits = PopupManager.Open<Credits>();
 
             Assert.Equal("Credits(Clone)", credits.name);
+
+            var nested = PopupManager.Open<Credits>();
+
+            Assert.Equal("Other(Clone)", nested.name);
+
+            Views.Back();
+
+            Assert.False(nested);
+            Assert.True(Shown(credits));
+            Assert.True(PopupManager.IsAnyPopupOpened);
         }
 
         [Fact]
@@ -383,21 +394,7 @@ namespace Game.Tests
         public void Awards_CountsUpTheTotalShowsTheRank_ShareSharesOnline(int stars, string rank)
         {
             Engine.SetInternetReachability(NetworkReachability.ReachableViaLocalAreaNetwork);
-            Views.Popup<Awards>((p, root) =>
-            {
-                p.FadeRenderer = Views.Child(root, "Fade").gameObject.AddComponent<MeshRenderer>();
-                p.FlyObject = Views.Child(root, "Fly").gameObject;
-                var fireworks = Views.Child(root, "Fireworks").gameObject;
-                fireworks.AddComponent<ParticleSystem>();
-                p.FireworksPrefab = fireworks;
-                p.StarsAnimation = Views.Proxy(root, "Stars", "award_show", "award_sheep_01", "award_sheep_02", "award_sheep_03");
-                p.FlyAnimation = Views.Proxy(root, "FlyAnimation", "Award_fly");
-                p.ShareButton = Views.Button(root, "Share", p.gameObject, "Share");
-                p.RewardedButton = Views.Button(root, "Rewarded", p.gameObject, "ShowRewarded");
-                foreach (var field in typeof(Awards).GetFields())
-                    if (field.FieldType == typeof(TextMesh))
-                        field.SetValue(p, Views.Text(root, field.Name));
-            });
+            Views.AwardsView();
 
             // As the level's start does (GameManager); it replaces an instance cached by an earlier level.
             PopupManager.Preload<Awards>();

@@ -1,3 +1,4 @@
+using Assets.Scripts.Gui.Screens;
 using Eon.Gui;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -90,6 +91,26 @@ namespace Game.Tests
 
             Assert.Equal(5f * 1280f / 720f, dummy.transform.position.x, 3);
             Assert.Equal(useSetupHeight ? 2f : 5f, dummy.transform.position.y, 3);
+        }
+
+        /// <summary>The level scene's screen before a level (and so its tutorial manager) is there.</summary>
+        [Fact]
+        public void GameScreen_HidesAndShowsItsUI_WithoutATutorialManager()
+        {
+            var go = new GameObject("GameScreen");
+            go.SetActive(false);
+            var screen = go.AddComponent<GameScreen>();
+            LevelBuilder.FillViews(screen, go.transform);
+            go.SetActive(true);
+
+            screen.HideUI();
+
+            Assert.False(screen.pauseButton.gameObject.activeSelf);
+
+            screen.ShowUI();
+
+            Assert.True(screen.pauseButton.gameObject.activeSelf);
+            Assert.True(screen.GemCounter.gameObject.activeSelf);
         }
     }
 }

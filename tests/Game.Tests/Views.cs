@@ -123,6 +123,26 @@ namespace Game.Tests
             });
         }
 
+        /// <summary>Awards with the fade, the clips, fireworks, Share and Rewarded buttons and the texts that its show reads.</summary>
+        public static void AwardsView()
+        {
+            Popup<Awards>((p, root) =>
+            {
+                p.FadeRenderer = Child(root, "Fade").gameObject.AddComponent<MeshRenderer>();
+                p.FlyObject = Child(root, "Fly").gameObject;
+                var fireworks = Child(root, "Fireworks").gameObject;
+                fireworks.AddComponent<ParticleSystem>();
+                p.FireworksPrefab = fireworks;
+                p.StarsAnimation = Proxy(root, "Stars", "award_show", "award_sheep_01", "award_sheep_02", "award_sheep_03");
+                p.FlyAnimation = Proxy(root, "FlyAnimation", "Award_fly");
+                p.ShareButton = Button(root, "Share", p.gameObject, "Share");
+                p.RewardedButton = Button(root, "Rewarded", p.gameObject, "ShowRewarded");
+                foreach (var field in typeof(Awards).GetFields())
+                    if (field.FieldType == typeof(TextMesh))
+                        field.SetValue(p, Text(root, field.Name));
+            });
+        }
+
         /// <summary>The gem shop; a serialized array is empty, not null, when nothing is assigned.</summary>
         public static void PurchaseView()
         {

@@ -58,11 +58,11 @@ namespace Eon.Gui {
 
             if(!oldButton) {
 
-                // First throws InvalidOperationException when no child matches. These lookups are
-                // case-sensitive, unlike the one in SwitchButtonState.
+                // First throws InvalidOperationException when no child matches; the icon may be
+                // missing. These lookups are case-sensitive, unlike the one in SwitchButtonState.
                 _buttonOff = children.First(x => x.name.Contains("OFF") || x.name.Contains("_off"));
                 _buttonOn = children.First(x => x.name.Contains("ON") || x.name.Contains("_on"));
-                _buttonIcon = children.First(x => x.name.Contains("ON") || x.name.Contains("_icon"));  
+                _buttonIcon = children.FirstOrDefault(x => x.name.Contains("_icon"));  
             } 
         }
 

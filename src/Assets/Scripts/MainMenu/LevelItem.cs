@@ -246,7 +246,7 @@ namespace Assets.Scripts.MainMenu
 
           if (i < count && obj.childCount == 0)
           {
-            GameObject star = Instantiate(starItemPrefab, obj.position, obj.localRotation) as GameObject;
+            GameObject star = Instantiate(starItemPrefab, obj.position, obj.rotation) as GameObject;
             star.name = obj.name + "_StarItem";
             star.transform.parent = obj;
           }

@@ -199,6 +199,7 @@ namespace Assets.Scripts.Gui.Popups
         private void BreakShow()
         {
             StopAllCoroutines();
+            SoundManager.StopSound(this, "score_count", true);
             ScoresValue.text = _scores.ToString();
             ScoresValueBack.text = _scores.ToString();
 

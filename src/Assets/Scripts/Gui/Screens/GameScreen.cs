@@ -127,13 +127,10 @@ namespace Assets.Scripts.Gui.Screens
             }
 
             var tutorial = TutorialManager.instance;
-            // Without a tutorial manager the method returns early and _isHided stays as it was, so
-            // reminders may still fire.
-            if (tutorial == null)
+            if (tutorial != null)
             {
-                return;
+                tutorial.HideTutorial();
             }
-            tutorial.HideTutorial();
 
             _isHided = true;
         }
@@ -148,7 +145,11 @@ namespace Assets.Scripts.Gui.Screens
             // restricted state survives hide and show.
             UpdateHintButtonsVisibility();
 
-            TutorialManager.instance.ShowTutorial();
+            var tutorial = TutorialManager.instance;
+            if (tutorial != null)
+            {
+                tutorial.ShowTutorial();
+            }
 
             _isHided = false;
         }
@@ -203,10 +204,9 @@ namespace Assets.Scripts.Gui.Screens
         {
             HintRemindersPartivlesEmit(true);
 
-            // StopCoroutine with a fresh enumerator does not match the running one, so an earlier
-            // timer can still end emission before this one's 3 seconds are up.
-            StopCoroutine(HintReminderStopCorr());
-            StartCoroutine(HintReminderStopCorr());
+            // Started and stopped by name, so a new reminder stops the earlier timer.
+            StopCoroutine("HintReminderStopCorr");
+            StartCoroutine("HintReminderStopCorr");
         }
 
         private void BreakHintReminder()

@@ -345,6 +345,7 @@ namespace Assets.Scripts.MainMenu.Camera
                             if (IsInBoundsX(newPos.x))  // Clamp by local border and return inertial.
                             {
                                 transform.position = ClampLocalPosotion(newPos);
+                                Actions.Exec(callback);
                             }
                             else
                             {
@@ -358,9 +359,9 @@ namespace Assets.Scripts.MainMenu.Camera
 
                     if (!IsInBoundsX(transform.position.x))
                     {
-                        // Ends without calling back here, because MoveBackLocal runs the callback;
-                        // the callback below still runs afterwards.
+                        // Ends without calling back here, because MoveBackLocal runs the callback.
                         StartCoroutine(MoveBackLocal(callback));
+                        yield break;
                     }
                 }
                 else  // !yInBounds
@@ -395,6 +396,7 @@ namespace Assets.Scripts.MainMenu.Camera
                             if (IsInBoundsY(newPos.y))
                             {
                                 transform.position = ClampLocalPosotion(newPos);
+                                Actions.Exec(callback);
                             }
                             else
                             {
@@ -409,6 +411,7 @@ namespace Assets.Scripts.MainMenu.Camera
                     if (!IsInBoundsY(transform.position.y))
                     {
                         StartCoroutine(MoveBackLocal(callback));
+                        yield break;
                     }
                 }
             }

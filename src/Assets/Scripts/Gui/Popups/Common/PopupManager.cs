@@ -47,6 +47,7 @@ namespace Assets.Scripts.Gui.Popups.Common
             GameObject boxObject;
             if (Cache.TryGetValue(type, out boxObject))
             {
+                Cache.Remove(type);
                 boxObject.SetActive(true);
             }
             else
@@ -140,6 +141,7 @@ namespace Assets.Scripts.Gui.Popups.Common
 
             if (Cache.ContainsKey(type))
             {
+                UnityEngine.Object.Destroy(Cache[type]);
                 Cache.Remove(type);
             }
 
