@@ -2,8 +2,10 @@ using System.Linq;
 using Assets.Scripts.Common.Config;
 using Assets.Scripts.Common.Shop;
 using Assets.Scripts.Gui.Popups;
+using Assets.Scripts.Gui.Screens;
 using Assets.Scripts.Level;
 using Assets.Scripts.Tutorial.Common;
+using GameAnalyticsSDK;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -35,6 +37,7 @@ namespace Game.Tests
             var hand = Prefab("TutorialHand");
             LevelBuilder.Child(hand, "Hand").AddComponent<Animator>();
             var bubbleGo = Prefab("TutorBubble");
+            bubbleGo.layer = LayerMask.NameToLayer("Tutorial");
             bubbleGo.AddComponent<BoxCollider>();
             var bubble = bubbleGo.AddComponent<TutorialBubble>();
             foreach (var field in typeof(TutorialBubble).GetFields().Where(f => f.FieldType == typeof(Transform)))
@@ -42,7 +45,7 @@ namespace Game.Tests
             bubble.Text = LevelBuilder.Child(bubbleGo, "Text").AddComponent<TextMesh>();
             bubble.Text.gameObject.AddComponent<MeshRenderer>();
             bubble.BubbleRenderrers = new Renderer[0];
-            foreach (var fade in new[] { "FadeTutorial_1_2", "FadeTutorial_1_3" })
+            foreach (var fade in new[] { "FadeTutorial_1_2", "FadeTutorial_1_3", "FadeTutorial_1_4" })
                 Prefab(fade).AddComponent<Animator>();
         }
 
@@ -54,8 +57,8 @@ namespace Game.Tests
             return go;
         }
 
-        /// <summary>Starts the level, then sets up and starts the tutorial of world 1's level as that level would.</summary>
-        void Start(int levelNo, Spline[] splines, int starts = 1)
+        /// <summary>Starts the level, then sets up and starts the tutorial of the world's level as that level would.</summary>
+        void Start(int levelNo, Spline[] splines, int starts = 1, int world = 1)
         {
             Prefabs();
             LevelJobs.Start(_level, splines);
@@ -64,11 +67,18 @@ namespace Game.Tests
             var gui = new GameObject("GuiCamera");
             gui.AddComponent<Camera>();
             gui.AddComponent<GuiCameraHolder>();
+            LocalConfig.WorldNo = world;
             LocalConfig.LevelNo = levelNo;
             TutorialManager.instance.Setup(LevelJobs.Current.WaypointList, LevelJobs.Current.InteractiveItemList);
             Engine.Step();
             for (int i = 0; i < starts; i++)
                 TutorialManager.instance.StartTutorial();
+        }
+
+        /// <summary>The fold that a drag of the right page over the left makes: an item move the steps see.</summary>
+        void FoldTheRightPageOverTheLeft()
+        {
+            _level.Fold((Segment)_level.Level.InteractiveItemList[1], MoveDirection.HORIZONTAL, MoveOrientation.NEGATIVE, Rect.MinMaxRect(-200, -100, -5, 100));
         }
 
         static string Bubble()
@@ -148,6 +158,69 @@ namespace Game.Tests
             Assert.Null(Bubble());
             Engine.Step(60 * 3);
             Assert.Equal(LocaleManager.GetText("tStarCollector_1"), Bubble());
+        }
+
+        [Fact]
+        public void ATappedStarHintShowsAgainAfterAMove()
+        {
+            UserConfig.SaveTutorialComplete("4_1", true);
+            var splines = LevelJobs.TwoPages(_level, "waypoint2", "waypoint3", points: 13);
+            FoldTheRightPageOverTheLeft();
+            Start(4, splines);
+            LevelJobs.Walk(-10);
+            Engine.Step(60 * 6);
+            var bubble = TutorialManager.instance.OpenedBubbles().Single();
+
+            LevelBuilder.Tap(bubble.transform.position);
+            Assert.Null(Bubble());
+            LevelBuilder.Drag(LevelJobs.At(150, 50), LevelJobs.At(-150, 50));
+            Engine.Step(60 * 6);
+
+            Assert.Equal(LocaleManager.GetText("tStarCollector_1"), Bubble());
+        }
+
+        [Fact]
+        public void TheDeadEndHintIsNeitherShownNorReportedWhileTheSheetsLieAsAtTheStart()
+        {
+            UserConfig.SaveTutorialComplete("4_1", true);
+            Start(4, LevelJobs.TwoPages(_level, "waypoint8", points: 2));
+
+            LevelJobs.Walk(-10);
+
+            Assert.Equal("waypoint8_1", Player.instance.NearWaypoint().name);
+            Assert.Null(Bubble());
+            Assert.DoesNotContain(GameAnalytics.DesignEvents, e => e.eventName == "Gameplay:Tutorial:Started:04:2");
+        }
+
+        [Fact]
+        public void ReachingTheEndBeforePressingTheHintEndsThePortalStepAndItsFade()
+        {
+            Start(4, LevelJobs.TwoPages(_level));
+            Engine.Step(120);
+            Assert.True(TutorialManager.instance.TutorialBlockPause);
+
+            LevelJobs.Walk(100);
+
+            Assert.True(UserConfig.RestoreTutorialComplete("4_1"));
+            Assert.False(TutorialManager.instance.TutorialBlockPause);
+            Assert.Equal(Seller.GetGems().ToString(), GameScreen.instance.GemCounter.countText.text);
+        }
+
+        [Fact]
+        public void TheInkMessageStaysWhenTheFirstMoveClosesTheFirstMessage()
+        {
+            var splines = LevelJobs.TwoPages(_level, "waypoint21-22", "waypoint23", 5);
+            FoldTheRightPageOverTheLeft();
+            Start(15, splines, world: 3);
+            Assert.Equal(LocaleManager.GetText("tInk_1"), Bubble());
+
+            LevelJobs.Walk(-10);
+            Assert.Equal(LocaleManager.GetText("tInk_2"), Bubble());
+            LevelBuilder.Drag(LevelJobs.At(150, 50), LevelJobs.At(-150, 50));
+            Engine.Step(30);
+
+            Assert.Equal(1, LevelJobs.Current.InteractiveItemList[1].CurrentState);
+            Assert.Equal(LocaleManager.GetText("tInk_2"), Bubble());
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Assets.Scripts.Tutorial {
 		}
 
 		protected override void Repeater() {
-			if (OnPath(_pathWp)) {
+			if (OnPath(_pathWp) && notMove && _iiList[0].CurrentState == 1 && _iiList[1].CurrentState == 0) {
 				if (!Active) {
 					Message = LocaleManager.GetText("tDeadlock_1") ;
 					ShowText(BubbleType.RightBottom, Message, _messagePosition);
@@ -48,9 +48,8 @@ namespace Assets.Scripts.Tutorial {
 					SelectMoveFinger(new Vector3(tempPos.x, tempPos.y, tempPos.z + 215));
 				}
 			}
-			// Runs after the show branch in the same frame. If the player is off the path, a sheet
-			// is moving, or the sheets are out of the expected states 1 and 0, the hint is hidden
-			// on every frame.
+			// The hint shows only on the path with no sheet moving and the sheets in states 1 and
+			// 0; otherwise it is hidden on every frame.
 			if (!OnPath(_pathWp) || !notMove || _iiList[0].CurrentState != 1 || _iiList[1].CurrentState != 0) {
 				HideMoveFinger();
 				HideText();

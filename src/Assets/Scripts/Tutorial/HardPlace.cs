@@ -141,6 +141,11 @@ namespace Assets.Scripts.Tutorial {
 				Complete = true;
 				Active = false;
 				HideText();
+				// Repeater no longer runs once Complete is set, so the lit spot is put out here.
+				if (_spotHintActive) {
+					_spotHintActive = false;
+					_spotWaypoint.HideHintIndicator();
+				}
 			}
 		}
 

@@ -62,12 +62,15 @@ namespace Assets.Scripts.Tutorial {
 			}
 
 			// Checked last, so the first bubble can open and close within the same frame when a
-			// move is already under way.
+			// move is already under way. The shared bubble stays open while it shows the second
+			// message.
 			if (!_notMove) {
 				if (!_complete_1) {
 					_active_1 = false;
 					_complete_1 = true;
-					HideText();
+					if (!_active_2) {
+						HideText();
+					}
 				}
 			}
 		}

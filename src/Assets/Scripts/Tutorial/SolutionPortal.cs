@@ -171,12 +171,15 @@ namespace Assets.Scripts.Tutorial
         }
       }
 
-      // Reaching the end waypoints before stages one and two skips the whole tutorial.
+      // Reaching the end waypoints before stages one and two skips the whole tutorial; stage
+      // one's fade, pause block, free hint and hint listener are released as a hint would.
       if (OnPath(_endPoints) && !_complete_1 && !_complete_2)
       {
+        HintHandler();
         _complete_1 = true;
         _complete_2 = true;
         _complete_3 = true;
+        Complete = true;
       }
 
       // This runs every frame once both flags are set, so the save and the analytics call repeat

@@ -41,12 +41,12 @@ namespace Assets.Scripts.Tutorial
 
 		/// <summary>
 		/// Each phase clears the other phases' flags when it starts, so only one hint is shown at a
-		/// time.
+		/// time; none is shown while the piece is being dragged.
 		/// </summary>
 		protected override void Repeater()
 		{
 			//ставим палец
-			if(this.OnPath(this._pathWp) && !this._endWp[0].isBlocked && !this._complete1)
+			if(this.OnPath(this._pathWp) && !this._endWp[0].isBlocked && !this._complete1 && notMove)
 			{
 				if(!this.Active)
 				{
@@ -67,7 +67,7 @@ namespace Assets.Scripts.Tutorial
 			}
 
 			//двигаем палец
-			if(this.OnPath(this._endWp) && !this._endWp[0].isBlocked)
+			if(this.OnPath(this._endWp) && !this._endWp[0].isBlocked && notMove)
 			{
 				if(!this._active2)
 				{
@@ -97,7 +97,7 @@ namespace Assets.Scripts.Tutorial
 			}
 
 			//двигаем палец (проверяем нет ли закладки в выключенном режиме)
-			if(this.OnPath(this._otherWp) && this._otherWp[0].isBlocked)
+			if(this.OnPath(this._otherWp) && this._otherWp[0].isBlocked && notMove)
 			{
 				if(!this._active3)
 				{

@@ -87,7 +87,8 @@ namespace Assets.Scripts.Tutorial
 
 		private void OnDisablingWpPassed(Waypoint waypoint)
 		{
-			this._disableWpPassed = true;
+			// Counts only while the second message is up.
+			this._disableWpPassed = this._active2;
 		}
 	}
 }

@@ -346,6 +346,7 @@ namespace Assets.Scripts.Tutorial.Common
                 // back to the select animation.
                 _pathPos = positions;
                 _startPos = _pathPos[0];
+                _endPos = _pathPos[_pathPos.Count - 1];
                 _isMoveInTapMove = false;
             }
         }

@@ -233,6 +233,14 @@ namespace Assets.Scripts.Tutorial.Common
             }
 
             gameObject.SetActive(true);
+            // A non-switchable message that a tap made invisible in place is shown and clickable
+            // again.
+            _isHided = false;
+            _clickCollider.enabled = true;
+            foreach (var renderer in BubbleRenderrers)
+            {
+                renderer.enabled = true;
+            }
             // Order matters: the type picks the corner, the text sets the size, and the origin is
             // applied last so the final position uses both.
             BubbleType = bubbleType;
