@@ -25,6 +25,10 @@ public static class ABConfig
 			{
 				EnabledAdsAfterUpdate();
 			}
+			else
+			{
+				General.SetRewardedDimention(UserConfig.GetNeverShowRewarded(), UserConfig.IsAdsEnabledAfterUpdate());
+			}
 		}
 		else
 		{

@@ -50,7 +50,7 @@ public class GameProgress : NonScriptableSingleton<GameProgress> {
         // Clears memory and saved results first, so the menu refresh below reads the reset state.
         InitProgress();
         UserConfig.SaveScrollShow(false);
-        UserConfig.SaveCurrentLevel(new KeyValuePair<int, int>(0,0));
+        SetCurrentLevel(0, 0);
 
         if(MainMenuManager.instance != null) {
             MainMenuManager.instance.ResetCurrentWorld();

@@ -57,10 +57,11 @@ public class InputEmulator
         }
       break;
 
-      // Began lasts exactly one call before becoming Stationary, even if the mouse moved.
+      // Began lasts exactly one call before becoming Stationary, even if the mouse moved, or
+      // Ended if the button was released in that call.
       case iPhoneTouchPhase.Began:
         iPhoneInput.touches[0].timeDelta = Time.time;
-        iPhoneInput.touches[0].phase = iPhoneTouchPhase.Stationary;
+        iPhoneInput.touches[0].phase = Input.GetMouseButtonUp( 0 ) ? iPhoneTouchPhase.Ended : iPhoneTouchPhase.Stationary;
       break;
 
       case iPhoneTouchPhase.Stationary:

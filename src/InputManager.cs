@@ -56,8 +56,8 @@ public class InputManager : Singleton<InputManager>
     RaycastHit _hitInfo;
     Vector2[] _prevTouchPos = new Vector2[2];
     /// <summary>
-    /// True when the touch began over a GUI collider; stays set until the touch ends so later
-    /// phases keep going to the GUI events.
+    /// True when the touch began over a GUI collider while GUI input was on; stays set until the
+    /// touch ends so later phases keep going to the GUI events.
     /// </summary>
     bool _listenGui;
     int _prevTouchCount;
@@ -164,7 +164,7 @@ public class InputManager : Singleton<InputManager>
                         _startTouch = touch.position;
                         // Whether this hits decides the route for the whole touch; _hitInfo is
                         // reused and overwritten by the later scene raycasts.
-                        _listenGui = Physics.Raycast(guiCam.ScreenPointToRay(touch.position), out _hitInfo, Mathf.Infinity, Layers.GuiMask);
+                        _listenGui = Physics.Raycast(guiCam.ScreenPointToRay(touch.position), out _hitInfo, Mathf.Infinity, Layers.GuiMask) && _isActiveGUI;
                         if (SimpleTouchEvent != null)
                             SimpleTouchEvent(touch, _hitInfo);
 
@@ -388,12 +388,12 @@ public class InputManager : Singleton<InputManager>
 
     /// <summary>
     /// A tap is a touch under 400 ms that stayed within 0.4 inch of its start, e.g. 128 px at 320
-    /// dpi.
+    /// dpi; where the engine reports no dpi (zero), 160 dpi is taken.
     /// </summary>
     private bool IsSingleTouch(iPhoneTouch t)
     {
         float deltaMaxTime = 400;
-        float deltaMaxPixel = Screen.dpi * 0.4f;
+        float deltaMaxPixel = (Screen.dpi > 0 ? Screen.dpi : 160f) * 0.4f;
 
         bool flag =  (DateTime.Now - _startTime).TotalMilliseconds < deltaMaxTime &&
         (t.position - _startTouch).magnitude < deltaMaxPixel;

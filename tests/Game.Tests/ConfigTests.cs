@@ -90,6 +90,7 @@ namespace Game.Tests
             Assert.False(UserConfig.GetNeverShowRewarded());
             Assert.False(UserConfig.GetAlternateRewarded());
             Assert.False(UserConfig.GetForcedRewarded());
+            Assert.Equal("WithRewardedPopup", GameAnalytics.CustomDimensions[0]);
             Assert.Equal("WithoutForcedAds", GameAnalytics.CustomDimensions[1]);
             Assert.Equal("StandardAward", GameAnalytics.CustomDimensions[2]);
         }

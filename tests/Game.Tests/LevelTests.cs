@@ -72,11 +72,22 @@ namespace Game.Tests
             Assert.Equal(1, UserConfig.RestoreLaunchLevelCount(LevelBuilder.Name));
         }
 
-        [Fact]
-        public void DragFromThePlayerWalksAlongThePathAcrossSplines()
+        /// <summary>With underBlockedGui a GUI collider lies over the player while the GUI is blocked, as a tutorial blocks it.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void DragFromThePlayerWalksAlongThePathAcrossSplines(bool underBlockedGui)
         {
             var splines = TwoPages();
             _level.Start(splines);
+            if (underBlockedGui)
+            {
+                var gui = new GameObject("GuiPanel");
+                gui.layer = LayerMask.NameToLayer("GUI");
+                gui.transform.position = new Vector3(-150, 10, 0);
+                gui.AddComponent<BoxCollider>().size = new Vector3(60, 1, 60);
+                InputManager.instance.BlockGUI(true);
+            }
             var passed = new System.Collections.Generic.List<string>();
             foreach (var wp in LevelJobs.Current.WaypointList)
                 wp.Passed_Event += w => passed.Add(w.name);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Assets.Scripts.Common.Shop;
 using Assets.Scripts.Common.Analytics.Events;
@@ -355,9 +356,9 @@ namespace Assets.Scripts.Common.Config
 		{
 			// The prefix already ends with '_', so keys look like "TimeConsume__name".
 			var key = string.Format("{0}_{1}", _timeCousumerPrefix, consumerName);
-			// Written with the current culture, and decimal.Parse reads it back with the current
-			// culture, so a culture change between runs can break the parse.
-			Set(key, globalTime.ToString());
+			// Written and read back with the invariant culture, so a culture change between runs
+			// reads the same value.
+			Set(key, globalTime.ToString(CultureInfo.InvariantCulture));
 		}
 
 		public static decimal RestoreTimeConsumer(string consumerName)
@@ -369,7 +370,7 @@ namespace Assets.Scripts.Common.Config
 			{
 				time = "0";
 			}
-			return decimal.Parse(time);
+			return decimal.Parse(time, CultureInfo.InvariantCulture);
 		}
 
 		public static void SetInterstitialShowTime(DateTime time)
